@@ -18,12 +18,6 @@ namespace Aldaro
 	#region Main Class
     public partial class Aldaro : ServiceBase
     {
-		private volatile bool isCleaning = false;
-		private volatile bool isDataLoaded = false;
-		
-        private Server server;
-        private System.Timers.Timer cleanupTimer;
-
 		#region Processes
         private void OnCleanupElapsed(object sender, System.Timers.ElapsedEventArgs e)
         {

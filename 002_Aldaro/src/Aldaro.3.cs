@@ -6,8 +6,6 @@ using System.Timers;
 using System.Data.SqlClient;
 using System.Threading;
 using Ionic.Zip;
-using KellermanSoftware.NetFtpLibrary;
-using KellermanSoftware.NetSftpLibrary;
 using Verifide.ServiceUtils;
 
 using System.Security.Cryptography.X509Certificates;

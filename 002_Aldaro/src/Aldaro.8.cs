@@ -2,8 +2,6 @@
 #define TRACE
 
 using Ionic.Zip;
-using KellermanSoftware.NetFtpClient;
-using KellermanSoftware.NetSftpClient;
 using System;
 using System.Runtime.InteropServices;
 using System.ServiceProcess;

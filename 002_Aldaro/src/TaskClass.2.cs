@@ -236,7 +236,7 @@ namespace Aldaro
             {
                 // Opens the existing archive so it can be pruned and then refreshed. Save rewrites
                 // it with the settings below.
-                using (ZipFile ZipFile = ZipFile.Read(DestinationZipFile, Encoding.GetEncoding(GetOEMCP())))
+                using (ZipFile ZipFile = ZipFile.Read(DestinationZipFile, new ReadOptions { Encoding = Encoding.GetEncoding(GetOEMCP()) }))
                 {
                     ZipFile.SaveProgress += new EventHandler<SaveProgressEventArgs>(this.OnSaveProgress);
                     ZipFile.TempFileFolder = _server.Get_CommonAppDataPath() + "\\TmpZip";

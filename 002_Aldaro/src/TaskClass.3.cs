@@ -49,7 +49,7 @@ namespace Aldaro
             // common app-data path, where StartRestoreFilesFromFtp_Zip saves the file. Entry names
             // are decoded with the system OEM code page, so non-ASCII names written by OEM-based
             // zip tools are read back correctly.
-            using (ZipFile zip = ZipFile.Read(tmpPath, Encoding.GetEncoding(GetOEMCP())))
+            using (ZipFile zip = ZipFile.Read(tmpPath, new ReadOptions { Encoding = Encoding.GetEncoding(GetOEMCP()) }))
             {
                 zip.ExtractProgress += new EventHandler<ExtractProgressEventArgs>(OnExtractProgress);
                 zip.TempFileFolder = _server.Get_CommonAppDataPath() + @"\TmpZip";

@@ -4,7 +4,7 @@ using System.ServiceProcess;
 using System.IO;
 using System.Data;
 using ServerClient;
-using Lormedex.ServiceUtils;
+using Verifide.ServiceUtils;
 using System.Net.Mail;
 using System.Net;
 

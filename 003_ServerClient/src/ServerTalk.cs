@@ -531,10 +531,10 @@ namespace ServerClient
             DataRow row = DS_ServiceSettings.Tables[0].Rows.Find("Code");
             if (row != null)
             {
-                // The stored value goes through UnscrambleCode with 777 and then DecodeCode before
+                // The stored value goes through Norma with 777 and then GetMd5Hex before
                 // _Check_StartTrn gives the flag; if no "Code" row exists the flag keeps its last
                 // value.
-                flag_start_trn = _Check_StartTrn(DecodeCode(UnscrambleCode(row["Value"].ToString(), 777)));
+                flag_start_trn = _Check_StartTrn(GetMd5Hex(Norma(row["Value"].ToString(), 777)));
             }
             if (flag_start_trn == 0)
             {

@@ -821,18 +821,18 @@ namespace ServerClient
         //passed delegates
         public static delUserInfo NewUser
         {
-            get { return la; }
-            set { la = value; }
+            get { return userInfoHandler; }
+            set { userInfoHandler = value; }
         }
         public static delServerTalkToServer ServerTalkToServer
         {
-            get { return sa; }
-            set { sa = value; }
+            get { return serverTalkToServerHandler; }
+            set { serverTalkToServerHandler = value; }
         }
         public static delCommand OrderToServer
         {
-            get { return va; }
-            set { va = value; }
+            get { return commandHandler; }
+            set { commandHandler = value; }
         }
 
         /// <summary>
