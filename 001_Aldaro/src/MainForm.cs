@@ -211,42 +211,42 @@ namespace Aldaro
                 // is missing and keeps that file open while the image exists.
                 if (_client.StatusEmailNotification)
                 {
-                    toolStripButton8.Image = System.Drawing.Image.FromFile(Application.StartupPath + @"\Images\emailntfon32.png");
+                    toolStripButton8.Image = System.Drawing.Image.FromFile(System.IO.Path.Combine(Application.StartupPath, "Images", "emailntfon32.png"));
                     emailNtfToolStripMenuItem.Checked = true;
                 }
                 else
                 {
-                    toolStripButton8.Image = System.Drawing.Image.FromFile(Application.StartupPath + @"\Images\emailntfoff32.png");
+                    toolStripButton8.Image = System.Drawing.Image.FromFile(System.IO.Path.Combine(Application.StartupPath, "Images", "emailntfoff32.png"));
                     emailNtfToolStripMenuItem.Checked = false;
                 }
                 if (_client.StatusSmsNotification)
                 {
-                    toolStripButton15.Image = System.Drawing.Image.FromFile(Application.StartupPath + @"\Images\smsntfon32.png");
+                    toolStripButton15.Image = System.Drawing.Image.FromFile(System.IO.Path.Combine(Application.StartupPath, "Images", "smsntfon32.png"));
                     smsNtfToolStripMenuItem.Checked = true;
                 }
                 else
                 {
-                    toolStripButton15.Image = System.Drawing.Image.FromFile(Application.StartupPath + @"\Images\smsntfoff32.png");
+                    toolStripButton15.Image = System.Drawing.Image.FromFile(System.IO.Path.Combine(Application.StartupPath, "Images", "smsntfoff32.png"));
                     smsNtfToolStripMenuItem.Checked = false;
                 }
                 if (_client.StatusSoundNotification)
                 {
-                    toolStripButton9.Image = System.Drawing.Image.FromFile(Application.StartupPath + @"\Images\soundntfon32.png");
+                    toolStripButton9.Image = System.Drawing.Image.FromFile(System.IO.Path.Combine(Application.StartupPath, "Images", "soundntfon32.png"));
                     SoundNtfToolStripMenuItem.Checked = true;
                 }
                 else
                 {
-                    toolStripButton9.Image = System.Drawing.Image.FromFile(Application.StartupPath + @"\Images\soundntfoff32.png");
+                    toolStripButton9.Image = System.Drawing.Image.FromFile(System.IO.Path.Combine(Application.StartupPath, "Images", "soundntfoff32.png"));
                     SoundNtfToolStripMenuItem.Checked = false;
                 }
                 if (_client.StatusTrayNotification)
                 {
-                    toolStripButton10.Image = System.Drawing.Image.FromFile(Application.StartupPath + @"\Images\trayntfon32.png");
+                    toolStripButton10.Image = System.Drawing.Image.FromFile(System.IO.Path.Combine(Application.StartupPath, "Images", "trayntfon32.png"));
                     trayNtfToolStripMenuItem.Checked = true;
                 }
                 else
                 {
-                    toolStripButton10.Image = System.Drawing.Image.FromFile(Application.StartupPath + @"\Images\trayntfoff32.png");
+                    toolStripButton10.Image = System.Drawing.Image.FromFile(System.IO.Path.Combine(Application.StartupPath, "Images", "trayntfoff32.png"));
                     trayNtfToolStripMenuItem.Checked = false;
                 }
 
@@ -275,17 +275,17 @@ namespace Aldaro
             }
 
             // Loaded in both branches; the notification icons above only when connected.
-            toolStripSplitButton1.Image = System.Drawing.Image.FromFile(Application.StartupPath + @"\Images\addtask32.png");
-            toolStripButton1.Image = System.Drawing.Image.FromFile(Application.StartupPath + @"\Images\restore32.png");
-            toolStripButton2.Image = System.Drawing.Image.FromFile(Application.StartupPath + @"\Images\edittask32.png");
-            toolStripButton3.Image = System.Drawing.Image.FromFile(Application.StartupPath + @"\Images\deletetask32.png");
-            toolStripButton4.Image = System.Drawing.Image.FromFile(Application.StartupPath + @"\Images\start32.png");
-            toolStripButton5.Image = System.Drawing.Image.FromFile(Application.StartupPath + @"\Images\stop32.png");
-            toolStripButton6.Image = System.Drawing.Image.FromFile(Application.StartupPath + @"\Images\settings.png");
-            toolStripButton7.Image = System.Drawing.Image.FromFile(Application.StartupPath + @"\Images\help32.png");
-            toolStripButton11.Image = System.Drawing.Image.FromFile(Application.StartupPath + @"\Images\explorer32.png");
-            toolStripButton12.Image = System.Drawing.Image.FromFile(Application.StartupPath + @"\Images\start_all32.png");
-            toolStripButton13.Image = System.Drawing.Image.FromFile(Application.StartupPath + @"\Images\taskhistory32.png");
+            toolStripSplitButton1.Image = System.Drawing.Image.FromFile(System.IO.Path.Combine(Application.StartupPath, "Images", "addtask32.png"));
+            toolStripButton1.Image = System.Drawing.Image.FromFile(System.IO.Path.Combine(Application.StartupPath, "Images", "restore32.png"));
+            toolStripButton2.Image = System.Drawing.Image.FromFile(System.IO.Path.Combine(Application.StartupPath, "Images", "edittask32.png"));
+            toolStripButton3.Image = System.Drawing.Image.FromFile(System.IO.Path.Combine(Application.StartupPath, "Images", "deletetask32.png"));
+            toolStripButton4.Image = System.Drawing.Image.FromFile(System.IO.Path.Combine(Application.StartupPath, "Images", "start32.png"));
+            toolStripButton5.Image = System.Drawing.Image.FromFile(System.IO.Path.Combine(Application.StartupPath, "Images", "stop32.png"));
+            toolStripButton6.Image = System.Drawing.Image.FromFile(System.IO.Path.Combine(Application.StartupPath, "Images", "settings.png"));
+            toolStripButton7.Image = System.Drawing.Image.FromFile(System.IO.Path.Combine(Application.StartupPath, "Images", "help32.png"));
+            toolStripButton11.Image = System.Drawing.Image.FromFile(System.IO.Path.Combine(Application.StartupPath, "Images", "explorer32.png"));
+            toolStripButton12.Image = System.Drawing.Image.FromFile(System.IO.Path.Combine(Application.StartupPath, "Images", "start_all32.png"));
+            toolStripButton13.Image = System.Drawing.Image.FromFile(System.IO.Path.Combine(Application.StartupPath, "Images", "taskhistory32.png"));
         }              
 
         private void profileToolStripMenuItem_Click(object sender, EventArgs e)
@@ -790,9 +790,9 @@ namespace Aldaro
 
                         li.SubItems[7].Text = row["LastBackupStatus"].ToString();
 
-                        // Only for the selected task while it runs: Run is disabled, Stop is
-                        // enabled on the main menu and toolbar, and restore is disabled in all
-                        // three places.
+                        // Only for the selected task while it runs: Run is disabled, and Stop is
+                        // enabled and restore disabled in all three places (menu, toolbar, list
+                        // context menu).
                         if (Convert.ToBoolean(row["IsBackuping"]))
                         {
                             if (listViewHost1.SelectedItems.Count > 0 && listViewHost1.SelectedItems[0].SubItems[8].Text == row["TaskId"].ToString())
@@ -801,7 +801,7 @@ namespace Aldaro
                                 toolStripButton4.Enabled = false;
 
                                 stopToolStripMenuItem.Enabled = true;
-                                stop_ToolStripMenuItem.Enabled = false;
+                                stop_ToolStripMenuItem.Enabled = true;
                                 toolStripButton5.Enabled = true;
 
                                 toolStripButton1.Enabled = false;
@@ -1479,7 +1479,7 @@ namespace Aldaro
             if (!_client.StatusSoundNotification)
             {
                 _client.StatusSoundNotification = true;
-                toolStripButton9.Image = System.Drawing.Image.FromFile(Application.StartupPath + @"\Images\soundntfon32.png");
+                toolStripButton9.Image = System.Drawing.Image.FromFile(System.IO.Path.Combine(Application.StartupPath, "Images", "soundntfon32.png"));
                 SoundNtfToolStripMenuItem.Checked = true;
 
                 
@@ -1487,7 +1487,7 @@ namespace Aldaro
             else
             {
                 _client.StatusSoundNotification = false;
-                toolStripButton9.Image = System.Drawing.Image.FromFile(Application.StartupPath + @"\Images\soundntfoff32.png");
+                toolStripButton9.Image = System.Drawing.Image.FromFile(System.IO.Path.Combine(Application.StartupPath, "Images", "soundntfoff32.png"));
                 SoundNtfToolStripMenuItem.Checked = false;
             }
 
@@ -1524,7 +1524,7 @@ namespace Aldaro
             if (!_client.StatusTrayNotification)
             {
                 _client.StatusTrayNotification = true;
-                toolStripButton10.Image = System.Drawing.Image.FromFile(Application.StartupPath + @"\Images\trayntfon32.png");
+                toolStripButton10.Image = System.Drawing.Image.FromFile(System.IO.Path.Combine(Application.StartupPath, "Images", "trayntfon32.png"));
                 trayNtfToolStripMenuItem.Checked = true;
 
                 
@@ -1532,7 +1532,7 @@ namespace Aldaro
             else
             {
                 _client.StatusTrayNotification = false;
-                toolStripButton10.Image = System.Drawing.Image.FromFile(Application.StartupPath + @"\Images\trayntfoff32.png");
+                toolStripButton10.Image = System.Drawing.Image.FromFile(System.IO.Path.Combine(Application.StartupPath, "Images", "trayntfoff32.png"));
                 trayNtfToolStripMenuItem.Checked = false;
             }
 
@@ -1569,14 +1569,14 @@ namespace Aldaro
             if (!_client.StatusEmailNotification)
             {
                 _client.StatusEmailNotification = true;
-                toolStripButton8.Image = System.Drawing.Image.FromFile(Application.StartupPath + @"\Images\emailntfon32.png");
+                toolStripButton8.Image = System.Drawing.Image.FromFile(System.IO.Path.Combine(Application.StartupPath, "Images", "emailntfon32.png"));
                 emailNtfToolStripMenuItem.Checked = true;
                 
             }
             else
             {
                 _client.StatusEmailNotification = false;
-                toolStripButton8.Image = System.Drawing.Image.FromFile(Application.StartupPath + @"\Images\emailntfoff32.png");
+                toolStripButton8.Image = System.Drawing.Image.FromFile(System.IO.Path.Combine(Application.StartupPath, "Images", "emailntfoff32.png"));
                 emailNtfToolStripMenuItem.Checked = false;
             }
 
@@ -1611,14 +1611,14 @@ namespace Aldaro
             if (!_client.StatusSmsNotification)
             {
                 _client.StatusSmsNotification = true;
-                toolStripButton15.Image = System.Drawing.Image.FromFile(Application.StartupPath + @"\Images\smsntfon32.png");
+                toolStripButton15.Image = System.Drawing.Image.FromFile(System.IO.Path.Combine(Application.StartupPath, "Images", "smsntfon32.png"));
                 smsNtfToolStripMenuItem.Checked = true;
                 
             }
             else
             {
                 _client.StatusSmsNotification = false;
-                toolStripButton15.Image = System.Drawing.Image.FromFile(Application.StartupPath + @"\Images\smsntfoff32.png");
+                toolStripButton15.Image = System.Drawing.Image.FromFile(System.IO.Path.Combine(Application.StartupPath, "Images", "smsntfoff32.png"));
                 smsNtfToolStripMenuItem.Checked = false;
             }
 
@@ -2301,7 +2301,7 @@ namespace Aldaro
         private void toolStripButton7_Click(object sender, EventArgs e)
         {
             // Always opens Help\English.chm from the start-up folder, whatever the UI culture.
-            System.Windows.Forms.Help.ShowHelp(this, Application.StartupPath + @"\Help\English.chm");
+            System.Windows.Forms.Help.ShowHelp(this, System.IO.Path.Combine(Application.StartupPath, "Help", "English.chm"));
         }
 
         private void buyToolStripMenuItem_Click(object sender, EventArgs e)

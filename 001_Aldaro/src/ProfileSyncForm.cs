@@ -1,21 +1,18 @@
 using System;
 using System.Data;
-using System.Windows.Forms;
 
 namespace Aldaro
 {
-    public class ProfileSyncForm : System.Windows.Forms.Form
+    /// <summary>
+    /// Editor for one sync task (TaskType 100 and above): the backup task editor with the sync
+    /// options (direction, action on an existing file, delete what is gone) in place of the
+    /// backup and zip options.
+    /// </summary>
+    public class ProfileSyncForm : ProfileBackupForm
     {
-        private string taskName = "";
-
         public ProfileSyncForm(bool isEdit, DataSet DS_Main, string taskName)
+            : base(isEdit, DS_Main, taskName, true)
         {
-            this.taskName = taskName;
-        }
-
-        public string GetTaskName
-        {
-            get { return taskName; }
         }
     }
 }

@@ -22,9 +22,9 @@ namespace Aldaro {
         /// </summary>
         private void OnTimerElapsed(object sender, System.Timers.ElapsedEventArgs e) {
 
-            // The tick is skipped while cleaning is in progress. In that case the timer is not
-            // restarted here, because the restart happens only at the end of this method.
-            if (isCleaning) return;
+            // The tick is skipped while cleaning is in progress. The one-shot timer is restarted
+            // first, so scheduling goes on once the cleanup ends.
+            if (isCleaning) { runTimer.Start(); return; }
 
             // isDataLoaded stays false while the tick runs. At the end it is set to
             // willMonitoringOpen, which is true only if no task was running or started.
@@ -451,6 +451,7 @@ namespace Aldaro {
                                     task.dataForResultTable.CurrentShortStatus = "";
                                     task.dataForResultTable.ExecuteDuration = "";
                                     task.dataForResultTable.ProgressbarValue = 0;
+                                    task.dataToRunProcess.IsWarning = false;
                                     // IsProcessRunning is set before the work is queued, so the
                                     // next tick cannot start the same task a second time.
                                     task.dataToRunProcess.IsProcessRunning = true;
@@ -462,6 +463,7 @@ namespace Aldaro {
                                     // TaskDirection 0 means local and 1 means FTP. ZipCompression
                                     // chooses between the folder and zip variants of each restore.
                                     if (task.dataToRunProcess.IsRestoreTaskNow) {
+                                        task.dataToRunProcess.IsRestoreTaskNow = false;
                                         if (task.TaskDirection == 0 && task.ZipCompression == false) //Restore normal
                                             ThreadPool.QueueUserWorkItem(new WaitCallback(RunRestoreFromFolder), task);
                                         if (task.TaskDirection == 0 && task.ZipCompression == true) //Restore ZipCompression
@@ -483,9 +485,9 @@ namespace Aldaro {
                                     }
                                     else {
                                         if (task.TaskDirection == 0) //Local Path
-                                            ThreadPool.QueueUserWorkItem(new WaitCallback(TaskExecutionOfSynchronizeLocal), task);
+                                            ThreadPool.QueueUserWorkItem(new WaitCallback(dataFolderTask), task);
                                         else if (task.TaskDirection == 1)  //Ftp Dest
-                                            ThreadPool.QueueUserWorkItem(new WaitCallback(TaskExecutionOfSynchronizeFtp), task);
+                                            ThreadPool.QueueUserWorkItem(new WaitCallback(dataFolderTaskFtp), task);
                                     }
                                     // A task started on this tick keeps monitoring closed, just as
                                     // one that is already running does.

@@ -46,7 +46,7 @@ namespace Aldaro
 
             // The first status shows the task as busy before any file system access, so a slow
             // path creation below is still visible.
-            SetTaskStatus_SearchingForChanges(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message1"].ToString());
+            saveLogFile_Start(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message1"].ToString());
             cur.dataToRunProcess.CurrentSourcePath = cur.SourceFolder;
             // Date placeholders in the destination are expanded on each run, so every run can
             // write to a fresh dated folder.
@@ -84,7 +84,7 @@ namespace Aldaro
                 // If the destination cannot be created, the copy steps are skipped. Scheduling,
                 // status and alerts still run below, and the run is recorded as an error.
                 isBreakAndNotCopy = true;
-                SetTaskStatus_Cancelled(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message2"].ToString() + " " + cur.dataToRunProcess.CurrentDestinationPath);
+                saveLogFile_Error(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message2"].ToString() + " " + cur.dataToRunProcess.CurrentDestinationPath);
             }
             #endregion
 
@@ -137,11 +137,11 @@ namespace Aldaro
                         cur.dataForResultTable.CurrentShortStatus = cur.dataForResultTable.CurrentShortStatus.Replace("%step%", singleStep.ToString());
                         cur.dataForResultTable.CurrentShortStatus = cur.dataForResultTable.CurrentShortStatus.Replace("%steps%", steps.ToString());
 
-                        SetTaskStatus_ReportScanningProgress(cur.Id, cur.dataForResultTable.CurrentShortStatus);
+                        saveLogFile_Progress(cur.Id, cur.dataForResultTable.CurrentShortStatus);
 
                         cur.dataForResultTable.CurrentStatus = dataSet.Tables[messageTableName].Rows[0]["CRL_Message4"].ToString();
 
-                        SetTaskStatus_ReportScanningProgress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message4"].ToString());
+                        saveLogFile_Progress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message4"].ToString());
 
                         currentIndex = 0;
                         testMirr.Clear();
@@ -151,7 +151,7 @@ namespace Aldaro
                         // Builds two parallel lists. Entry z of the first list is the expected
                         // source path and entry z of the second is the matching destination path,
                         // so both lists must stay the same length and order.
-                        CalculateMirrorSourceAndDestFiles(cur.dataToRunProcess.CurrentSourcePath, cur.dataToRunProcess.CurrentDestinationPath, ref cur, ref testMirr, ref destPathMirror, true, ref currentIndex);
+                        getFileAndFolderList_2(cur.dataToRunProcess.CurrentSourcePath, cur.dataToRunProcess.CurrentDestinationPath, ref cur, ref testMirr, ref destPathMirror, true, ref currentIndex);
 
                         if (testMirr.Count > 0)
                         {
@@ -179,7 +179,7 @@ namespace Aldaro
                                             // One undeletable destination file does not stop the
                                             // mirror step. The run goes on and a warning status is
                                             // sent.
-                                            SetTaskStatus_Warning(cur.Id, "warning");
+                                            saveLogFile_Warning(cur.Id, "warning");
                                         }
                                     }
                                 }
@@ -196,10 +196,10 @@ namespace Aldaro
 
                             cur.dataForResultTable.CurrentStatus = dataSet.Tables[messageTableName].Rows[0]["CRL_Message10"].ToString();
 
-                            SetTaskStatus_ReportScanningProgress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message10"].ToString());
+                            saveLogFile_Progress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message10"].ToString());
 
                             currentIndex = 0;
-                            DeleteEmptyFolders(cur.dataToRunProcess.CurrentDestinationPath, ref cur, true, ref currentIndex);
+                            getFileAndFolderList_CheckForEmptyFolders(cur.dataToRunProcess.CurrentDestinationPath, ref cur, true, ref currentIndex);
                         }
                     }
                 }
@@ -214,14 +214,14 @@ namespace Aldaro
                 cur.dataForResultTable.CurrentShortStatus = cur.dataForResultTable.CurrentShortStatus.Replace("%step%", singleStep.ToString());
                 cur.dataForResultTable.CurrentShortStatus = cur.dataForResultTable.CurrentShortStatus.Replace("%steps%", steps.ToString());
 
-                SetTaskStatus_ReportScanningProgress(cur.Id, cur.dataForResultTable.CurrentShortStatus);
+                saveLogFile_Progress(cur.Id, cur.dataForResultTable.CurrentShortStatus);
                 // Counters are reset again after the mirror step, so the copy totals cover only
                 // the files collected here and exclude the deletions counted above.
                 cur.dataForResultTable.ResetToDefault();
                 cur.dataToRunProcess.ResetToDefault();
 
                 cur.dataForResultTable.CurrentStatus = dataSet.Tables[messageTableName].Rows[0]["CRL_Message5"].ToString();
-                SetTaskStatus_ReportScanningProgress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message5"].ToString());
+                saveLogFile_Progress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message5"].ToString());
 
                 testMirr.Clear();
                 destPathMirror.Clear();
@@ -244,7 +244,7 @@ namespace Aldaro
 
                         cur.dataForResultTable.CurrentStatus = dataSet.Tables[messageTableName].Rows[0]["CRL_Message6"].ToString();
 
-                        SetTaskStatus_ReportScanningProgress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message6"].ToString());
+                        saveLogFile_Progress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message6"].ToString());
 
                         // The copy sets TotalFilesToCopy, TotalFilesCopied and the warning flag
                         // that the checks below read.
@@ -267,13 +267,13 @@ namespace Aldaro
                                         cur.dataForResultTable.CurrentShortStatus = cur.dataForResultTable.CurrentShortStatus.Replace("%step%", singleStep.ToString());
                                         cur.dataForResultTable.CurrentShortStatus = cur.dataForResultTable.CurrentShortStatus.Replace("%steps%", steps.ToString());
 
-                                        SetTaskStatus_ReportScanningProgress(cur.Id, cur.dataForResultTable.CurrentShortStatus);
+                                        saveLogFile_Progress(cur.Id, cur.dataForResultTable.CurrentShortStatus);
                                     }
                                     if (cur.DeleteIfCopyIsSuccesful)
                                     {
                                         cur.dataForResultTable.CurrentStatus = dataSet.Tables[messageTableName].Rows[0]["CRL_Message7"].ToString();
 
-                                        SetTaskStatus_ReportScanningProgress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message7"].ToString());
+                                        saveLogFile_Progress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message7"].ToString());
 
                                         //Delete the source files
                                         cur.dataForResultTable.ProgressbarMaximum = testMirr.Count;
@@ -304,7 +304,7 @@ namespace Aldaro
                                                         // warning instead of a success, but the remaining
                                                         // files are still processed.
                                                         cur.dataToRunProcess.IsWarning = true;
-                                                        SetTaskStatus_Warning(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message8"].ToString().Replace("%filename%", newFileName));
+                                                        saveLogFile_Warning(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message8"].ToString().Replace("%filename%", newFileName));
                                                     }
                                                 }
                                             }
@@ -312,7 +312,7 @@ namespace Aldaro
                                             {
                                                 // Cancelling stops the deletion at once, and files
                                                 // not yet reached stay in the source.
-                                                SetTaskStatus_Cancelled(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString());
+                                                saveLogFile_Error(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString());
                                                 break;
                                             }
                                             cur.dataForResultTable.ProgressbarValue += 1;
@@ -326,7 +326,7 @@ namespace Aldaro
                                         if (!cur.dataToRunProcess.CancelRunning && cur.DeleteEmptyFoldersFromSource)
                                         {
                                             currentIndex = 0;
-                                            DeleteEmptyFolders(cur.dataToRunProcess.CurrentSourcePath, ref cur, true, ref currentIndex);
+                                            getFileAndFolderList_CheckForEmptyFolders(cur.dataToRunProcess.CurrentSourcePath, ref cur, true, ref currentIndex);
                                         }
                                         // The bar is pinned to full, since the deletion loop may
                                         // stop early on cancel.
@@ -340,7 +340,7 @@ namespace Aldaro
                         // through.
                         if (cur.dataToRunProcess.CancelRunning)
                         {
-                            SetTaskStatus_Cancelled(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString());
+                            saveLogFile_Error(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString());
                         }
                     }
                 }
@@ -352,7 +352,7 @@ namespace Aldaro
             {
 
 
-                SetTaskStatus_SearchingForChanges(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message11"].ToString());
+                saveLogFile_Start(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message11"].ToString());
 
 
 
@@ -367,7 +367,7 @@ namespace Aldaro
                 // sent.
                 if (!cur.dataToRunProcess.CancelRunning)
                 {
-                    SetTaskStatus_Result(cur.Id, resultText);
+                    saveLogFile_Info(cur.Id, resultText);
                 }
 
 
@@ -437,7 +437,7 @@ namespace Aldaro
                 if (cur.EmailSucceed || cur.EmailWarning || cur.EmailPartly || cur.EmailFailed)
                     SendStatusEmail(cur, cur.dataForResultTable.TotalFilesToCopy.ToString(), cur.dataForResultTable.TotalFilesCopied.ToString());
 
-                if (cur.SmsSucceed || cur.SmsWarning || cur.SoundPartly || cur.SoundFailed)
+                if (cur.SmsSucceed || cur.SmsWarning || cur.SmsPartly || cur.SmsFailed)
                     SendStatusSms(cur, cur.dataForResultTable.TotalFilesToCopy.ToString(), cur.dataForResultTable.TotalFilesCopied.ToString());
                 #region Alert Message
                 if (cur.TraySucceed || cur.TrayWarning || cur.TrayPartly || cur.TrayFailed)
@@ -450,7 +450,7 @@ namespace Aldaro
 
                 // The task and its status are saved before the running flag is cleared, so a new
                 // run cannot start while the saved state is still out of date.
-                SaveTaskToDatabase(cur, false);
+                TaskResult(cur, false);
                 SaveTaskStatus(cur);
 
                 // Clearing this flag frees the task for its next scheduled run. It is set on every
@@ -469,7 +469,7 @@ namespace Aldaro
             SetRunningState(cur, 1);
 
 
-            SetTaskStatus_SearchingForChanges(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message1"].ToString());
+            saveLogFile_Start(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message1"].ToString());
             cur.dataToRunProcess.CurrentSourcePath = cur.SourceFolder;
             cur.dataToRunProcess.CurrentDestinationPath = ExpandDatePlaceholders(cur.DestinationFolder);
 
@@ -500,7 +500,7 @@ namespace Aldaro
             catch (Exception)
             {
                 isBreakAndNotCopy = true;
-                SetTaskStatus_Cancelled(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message2"].ToString() + " " + cur.dataToRunProcess.CurrentDestinationPath);
+                saveLogFile_Error(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message2"].ToString() + " " + cur.dataToRunProcess.CurrentDestinationPath);
             }
             #endregion
 
@@ -536,19 +536,19 @@ namespace Aldaro
                 cur.dataForResultTable.CurrentShortStatus = cur.dataForResultTable.CurrentShortStatus.Replace("%step%", singleStep.ToString());
                 cur.dataForResultTable.CurrentShortStatus = cur.dataForResultTable.CurrentShortStatus.Replace("%steps%", steps.ToString());
 
-                SetTaskStatus_ReportScanningProgress(cur.Id, cur.dataForResultTable.CurrentShortStatus);
+                saveLogFile_Progress(cur.Id, cur.dataForResultTable.CurrentShortStatus);
                 cur.dataForResultTable.ResetToDefault();
                 cur.dataToRunProcess.ResetToDefault();
 
                 cur.dataForResultTable.CurrentStatus = dataSet.Tables[messageTableName].Rows[0]["CRL_Message5"].ToString();
-                SetTaskStatus_ReportScanningProgress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message5"].ToString());
+                saveLogFile_Progress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message5"].ToString());
 
                 testMirr.Clear();
 
                 destPathMirror.Clear();
                 // The zip run collects only source files. The empty destination argument leaves
                 // the per-file target to the zip step.
-                CalculateMirrorSourceFiles_v3(cur.dataToRunProcess.CurrentSourcePath, "", ref cur, ref testMirr, ref destPathMirror, true, ref currentIndex);
+                getFileAndFolderList(cur.dataToRunProcess.CurrentSourcePath, "", ref cur, ref testMirr, ref destPathMirror, true, ref currentIndex);
                 #endregion
 
                 try
@@ -565,7 +565,7 @@ namespace Aldaro
 
                         if (cur.dataToRunProcess.CancelRunning)
                         {
-                            SetTaskStatus_Cancelled(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString());
+                            saveLogFile_Error(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString());
                         }
                         #endregion
                     }
@@ -577,7 +577,7 @@ namespace Aldaro
                     if (isEncrpytCopy == false)
                         cur.dataForResultTable.TotalFilesCopied = 0;
 
-                    SetTaskStatus_Cancelled(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message13"].ToString() + " " + ex.Message);
+                    saveLogFile_Error(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message13"].ToString() + " " + ex.Message);
                 }
 
                 // Source files are deleted only after a clean run: not cancelled, every collected
@@ -593,13 +593,13 @@ namespace Aldaro
                         cur.dataForResultTable.CurrentShortStatus = cur.dataForResultTable.CurrentShortStatus.Replace("%step%", singleStep.ToString());
                         cur.dataForResultTable.CurrentShortStatus = cur.dataForResultTable.CurrentShortStatus.Replace("%steps%", steps.ToString());
 
-                        SetTaskStatus_ReportScanningProgress(cur.Id, cur.dataForResultTable.CurrentShortStatus);
+                        saveLogFile_Progress(cur.Id, cur.dataForResultTable.CurrentShortStatus);
                     }
                     if (cur.DeleteIfCopyIsSuccesful)
                     {
                         cur.dataForResultTable.CurrentStatus = dataSet.Tables[messageTableName].Rows[0]["CRL_Message7"].ToString();
 
-                        SetTaskStatus_ReportScanningProgress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message7"].ToString());
+                        saveLogFile_Progress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message7"].ToString());
 
                         //Delete the source files
                         cur.dataForResultTable.ProgressbarMaximum = testMirr.Count;
@@ -626,13 +626,13 @@ namespace Aldaro
                                     catch
                                     {
                                         cur.dataToRunProcess.IsWarning = true;
-                                        SetTaskStatus_Warning(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message8"].ToString().Replace("%filename%", newFileName));
+                                        saveLogFile_Warning(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message8"].ToString().Replace("%filename%", newFileName));
                                     }
                                 }
                             }
                             else
                             {
-                                SetTaskStatus_Cancelled(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString());
+                                saveLogFile_Error(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString());
                                 break;
                             }
                             cur.dataForResultTable.ProgressbarValue += 1;
@@ -647,9 +647,9 @@ namespace Aldaro
                             // folder removal than the folder run.
                             cur.dataForResultTable.CurrentStatus = dataSet.Tables[messageTableName].Rows[0]["CRL_Message14"].ToString();
 
-                            SetTaskStatus_ReportScanningProgress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message14"].ToString());
+                            saveLogFile_Progress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message14"].ToString());
                             currentIndex = 0;
-                            DeleteEmptyFolders(cur.dataToRunProcess.CurrentSourcePath, ref cur, true, ref currentIndex);
+                            getFileAndFolderList_CheckForEmptyFolders(cur.dataToRunProcess.CurrentSourcePath, ref cur, true, ref currentIndex);
                         }
                     }
                     // These lines run only when the delete condition holds. A run that skips
@@ -662,7 +662,7 @@ namespace Aldaro
             {
 
 
-                SetTaskStatus_SearchingForChanges(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message11"].ToString());
+                saveLogFile_Start(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message11"].ToString());
 
 
 
@@ -673,7 +673,7 @@ namespace Aldaro
 
                 if (!cur.dataToRunProcess.CancelRunning)
                 {
-                    SetTaskStatus_Result(cur.Id, resultText);
+                    saveLogFile_Info(cur.Id, resultText);
                 }
 
 
@@ -737,7 +737,7 @@ namespace Aldaro
                 if (cur.EmailSucceed || cur.EmailWarning || cur.EmailPartly || cur.EmailFailed)
                     SendStatusEmail(cur, cur.dataForResultTable.TotalFilesToCopy.ToString(), cur.dataForResultTable.TotalFilesCopied.ToString());
 
-                if (cur.SmsSucceed || cur.SmsWarning || cur.SoundPartly || cur.SoundFailed)
+                if (cur.SmsSucceed || cur.SmsWarning || cur.SmsPartly || cur.SmsFailed)
                     SendStatusSms(cur, cur.dataForResultTable.TotalFilesToCopy.ToString(), cur.dataForResultTable.TotalFilesCopied.ToString());
                 #region Alert Message
                 if (cur.TraySucceed || cur.TrayWarning || cur.TrayPartly || cur.TrayFailed)
@@ -748,7 +748,7 @@ namespace Aldaro
                     PlayAlarmSound(cur, cur.dataForResultTable.TotalFilesToCopy.ToString(), cur.dataForResultTable.TotalFilesCopied.ToString());
                 #endregion
 
-                SaveTaskToDatabase(cur, false);
+                TaskResult(cur, false);
                 SaveTaskStatus(cur);
 
                 cur.dataToRunProcess.IsProcessRunning = false;
@@ -800,7 +800,7 @@ namespace Aldaro
 
             int currentIndex = 0;
             #region Prepare files to copy
-            SetTaskStatus_SearchingForChanges(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message1"].ToString());
+            saveLogFile_Start(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message1"].ToString());
             singleStep = singleStep + 1;
 
             cur.dataForResultTable.CurrentShortStatus = dataSet.Tables[messageTableName].Rows[0]["CRL_Message3"].ToString();
@@ -809,16 +809,16 @@ namespace Aldaro
 
 
 
-            SetTaskStatus_ReportScanningProgress(cur.Id, cur.dataForResultTable.CurrentShortStatus);
+            saveLogFile_Progress(cur.Id, cur.dataForResultTable.CurrentShortStatus);
             cur.dataForResultTable.CurrentStatus = dataSet.Tables[messageTableName].Rows[0]["CRL_Message5"].ToString();
-            SetTaskStatus_ReportScanningProgress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message5"].ToString());
+            saveLogFile_Progress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message5"].ToString());
 
             testMirr.Clear();
             destPathMirror.Clear();
 
             // Only source files are gathered. The remote path is taken from CurrentDestinationPath
             // by the upload step.
-            CalculateMirrorSourceFiles_v3(cur.dataToRunProcess.CurrentSourcePath, "", ref cur, ref testMirr, ref destPathMirror, true, ref currentIndex);
+            getFileAndFolderList(cur.dataToRunProcess.CurrentSourcePath, "", ref cur, ref testMirr, ref destPathMirror, true, ref currentIndex);
 
             #endregion
 
@@ -841,7 +841,7 @@ namespace Aldaro
 
                     if (cur.dataToRunProcess.CancelRunning)
                     {
-                        SetTaskStatus_Cancelled(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString());
+                        saveLogFile_Error(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString());
                     }
                 }
 
@@ -853,7 +853,7 @@ namespace Aldaro
                 if (isCopyComplited == 0)
                     cur.dataForResultTable.TotalFilesCopied = 0;
 
-                SetTaskStatus_Cancelled(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message13"].ToString() + " " + ex.Message);
+                saveLogFile_Error(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message13"].ToString() + " " + ex.Message);
             }
 
             // Unlike the folder and zip runs, source files are deleted only when the upload
@@ -869,13 +869,13 @@ namespace Aldaro
                     cur.dataForResultTable.CurrentShortStatus = cur.dataForResultTable.CurrentShortStatus.Replace("%step%", singleStep.ToString());
                     cur.dataForResultTable.CurrentShortStatus = cur.dataForResultTable.CurrentShortStatus.Replace("%steps%", steps.ToString());
 
-                    SetTaskStatus_ReportScanningProgress(cur.Id, cur.dataForResultTable.CurrentShortStatus);
+                    saveLogFile_Progress(cur.Id, cur.dataForResultTable.CurrentShortStatus);
                 }
                 if (cur.DeleteIfCopyIsSuccesful)
                 {
                     cur.dataForResultTable.CurrentStatus = dataSet.Tables[messageTableName].Rows[0]["CRL_Message7"].ToString();
 
-                    SetTaskStatus_ReportScanningProgress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message7"].ToString());
+                    saveLogFile_Progress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message7"].ToString());
 
                     //Delete the source files
                     cur.dataForResultTable.ProgressbarMaximum = testMirr.Count;
@@ -903,13 +903,13 @@ namespace Aldaro
                                 catch
                                 {
                                     cur.dataToRunProcess.IsWarning = true;
-                                    SetTaskStatus_Warning(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message8"].ToString().Replace("%filename%", newFileName));
+                                    saveLogFile_Warning(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message8"].ToString().Replace("%filename%", newFileName));
                                 }
                             }
                         }
                         else
                         {
-                            SetTaskStatus_Cancelled(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString());
+                            saveLogFile_Error(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString());
                             break;
                         }
                         cur.dataForResultTable.ProgressbarValue += 1;
@@ -922,9 +922,9 @@ namespace Aldaro
                     {
                         cur.dataForResultTable.CurrentStatus = dataSet.Tables[messageTableName].Rows[0]["CRL_Message14"].ToString();
 
-                        SetTaskStatus_ReportScanningProgress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message14"].ToString());
+                        saveLogFile_Progress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message14"].ToString());
                         currentIndex = 0;
-                        DeleteEmptyFolders(cur.dataToRunProcess.CurrentSourcePath, ref cur, true, ref currentIndex);
+                        getFileAndFolderList_CheckForEmptyFolders(cur.dataToRunProcess.CurrentSourcePath, ref cur, true, ref currentIndex);
                     }
                 }
                 // The bar is set to full only when the upload fully succeeded.
@@ -935,7 +935,7 @@ namespace Aldaro
 
             {
 
-                SetTaskStatus_SearchingForChanges(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message11"].ToString());
+                saveLogFile_Start(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message11"].ToString());
 
 
 
@@ -946,7 +946,7 @@ namespace Aldaro
 
                 if (!cur.dataToRunProcess.CancelRunning)
                 {
-                    SetTaskStatus_Result(cur.Id, resultText);
+                    saveLogFile_Info(cur.Id, resultText);
                 }
 
 
@@ -1004,7 +1004,7 @@ namespace Aldaro
                 if (cur.EmailSucceed || cur.EmailWarning || cur.EmailPartly || cur.EmailFailed)
                     SendStatusEmail(cur, cur.dataForResultTable.TotalFilesToCopy.ToString(), cur.dataForResultTable.TotalFilesCopied.ToString());
 
-                if (cur.SmsSucceed || cur.SmsWarning || cur.SoundPartly || cur.SoundFailed)
+                if (cur.SmsSucceed || cur.SmsWarning || cur.SmsPartly || cur.SmsFailed)
                     SendStatusSms(cur, cur.dataForResultTable.TotalFilesToCopy.ToString(), cur.dataForResultTable.TotalFilesCopied.ToString());
                 #region Alert Message
                 if (cur.TraySucceed || cur.TrayWarning || cur.TrayPartly || cur.TrayFailed)
@@ -1015,7 +1015,7 @@ namespace Aldaro
                     PlayAlarmSound(cur, cur.dataForResultTable.TotalFilesToCopy.ToString(), cur.dataForResultTable.TotalFilesCopied.ToString());
                 #endregion
 
-                SaveTaskToDatabase(cur, false);
+                TaskResult(cur, false);
                 SaveTaskStatus(cur);
 
                 cur.dataToRunProcess.IsProcessRunning = false;

@@ -53,7 +53,7 @@ namespace Aldaro
             taskInObject.dataToRunProcess.LastRunTime = taskInObject.dataToRunProcess.NextRunTime;
             // ExecuteDuration and CurrentStatus are cleared before ResetToDefault. Everything
             // below assumes the counters start from their defaults, because CollectFiles and
-            // getFilesList only add to them.
+            // getFileAndFolderList only add to them.
             taskInObject.dataForResultTable.ExecuteDuration = "";
             taskInObject.dataForResultTable.CurrentStatus = "";
             taskInObject.dataForResultTable.ResetToDefault();
@@ -63,7 +63,7 @@ namespace Aldaro
             List<String> FinishNames = new List<String>();
 
             //-------- Orginize -----------------------
-            AddNewContentToToolTipLog(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message1"].ToString());
+            saveLogFile_Start(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message1"].ToString());
             Step = Step + 1;
 
 
@@ -72,15 +72,15 @@ namespace Aldaro
             taskInObject.dataForResultTable.CurrentShortStatus = taskInObject.dataForResultTable.CurrentShortStatus.Replace("%steps%", NumOfSteps.ToString());
             
 
-            WriteLog_Small(taskInObject.Id, taskInObject.dataForResultTable.CurrentShortStatus);
+            saveLogFile_Progress(taskInObject.Id, taskInObject.dataForResultTable.CurrentShortStatus);
             taskInObject.dataForResultTable.CurrentStatus = dataSet.Tables[messageTableName].Rows[0]["CRL_Message5"].ToString();
-            WriteLog_Small(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message5"].ToString());
+            saveLogFile_Progress(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message5"].ToString());
 
             StartNames.Clear();
             FinishNames.Clear();
             // The first pass works at the root, with level starting at 0, so the SubFolderLevel
             // depth limit counts from the source folder.
-            getFilesList(taskInObject.dataToRunProcess.CurrentSourcePath, "", ref taskInObject, ref StartNames, ref FinishNames, true, ref level);
+            getFileAndFolderList(taskInObject.dataToRunProcess.CurrentSourcePath, "", ref taskInObject, ref StartNames, ref FinishNames, true, ref level);
 
             bool CopyToFolderIsSuccess = false;
             try
@@ -93,13 +93,13 @@ namespace Aldaro
                     // and steers the final status away from Success.
                     if (CopyToFolderIsSuccess == false) { taskInObject.dataForResultTable.TotalFilesCopied = 0; }
 
-                    if (taskInObject.dataToRunProcess.CancelRunning == true) { WriteLog(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString()); }
+                    if (taskInObject.dataToRunProcess.CancelRunning == true) { saveLogFile_Error(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString()); }
                 }
             }
             catch (Exception ex) 
             {
                 if (CopyToFolderIsSuccess == false) { taskInObject.dataForResultTable.TotalFilesCopied = 0; } 
-                WriteLog(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message13"].ToString() + " " + ex.Message); 
+                saveLogFile_Error(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message13"].ToString() + " " + ex.Message); 
             }
 
 
@@ -120,13 +120,13 @@ namespace Aldaro
                         ZipIsSuccess = taskInObject.StartCopyringFilesToFtp_AsBackup_Zip(server, false, NumOfSteps, ref Step, dataSet, messageTableName);
                         if (ZipIsSuccess == 0) { taskInObject.dataForResultTable.TotalFilesCopied = 0; } 
 
-                        if (taskInObject.dataToRunProcess.CancelRunning == true) { WriteLog(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString()); }
+                        if (taskInObject.dataToRunProcess.CancelRunning == true) { saveLogFile_Error(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString()); }
                     }
                 }
                 catch (Exception ex) 
                 {
                     if (ZipIsSuccess == 0) { taskInObject.dataForResultTable.TotalFilesCopied = 0; }
-                    WriteLog(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message13"].ToString() + " " + ex.Message); 
+                    saveLogFile_Error(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message13"].ToString() + " " + ex.Message); 
                 }
                 // The staging zip is removed after the upload whether it succeeded, failed or
                 // threw. Errors are ignored so a missing file does not stop the run.
@@ -149,14 +149,14 @@ namespace Aldaro
                         taskInObject.dataForResultTable.CurrentShortStatus = taskInObject.dataForResultTable.CurrentShortStatus.Replace("%step%", Step.ToString());
                         taskInObject.dataForResultTable.CurrentShortStatus = taskInObject.dataForResultTable.CurrentShortStatus.Replace("%steps%", NumOfSteps.ToString());
 
-                        WriteLog_Small(taskInObject.Id, taskInObject.dataForResultTable.CurrentShortStatus);
+                        saveLogFile_Progress(taskInObject.Id, taskInObject.dataForResultTable.CurrentShortStatus);
                     }
 
 
                     if (taskInObject.DeleteIfCopyIsSuccesful == true)
                     {
                         taskInObject.dataForResultTable.CurrentStatus = dataSet.Tables[messageTableName].Rows[0]["CRL_Message7"].ToString();
-                        WriteLog_Small(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message7"].ToString());
+                        saveLogFile_Progress(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message7"].ToString());
                         // Progress counts one tick per listed source file, including files that no
                         // longer exist or fail to delete.
                         taskInObject.dataForResultTable.ProgressbarMaximum = StartNames.Count;
@@ -173,14 +173,14 @@ namespace Aldaro
                                     // FileInfo.Delete throws on a read-only file. A failure is
                                     // only a warning, and the loop continues with the next file.
                                     try { f_.IsReadOnly = false; f_.Attributes = FileAttributes.Normal; f_.Delete(); }
-                                    catch { taskInObject.dataToRunProcess.IsWarning = true; WriteWarning(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message8"].ToString().Replace("%filename%", FilePathAndName)); }
+                                    catch { taskInObject.dataToRunProcess.IsWarning = true; saveLogFile_Warning(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message8"].ToString().Replace("%filename%", FilePathAndName)); }
                                 }
                             }
                             else
                             {
                                 // Cancelling stops the deletion at the current file. Files already
                                 // deleted stay deleted.
-                                WriteLog(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString());
+                                saveLogFile_Error(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString());
                                 break;
                             }
                             taskInObject.dataForResultTable.ProgressbarValue += 1;
@@ -191,12 +191,12 @@ namespace Aldaro
                         if ((taskInObject.dataToRunProcess.CancelRunning == false) && (taskInObject.DeleteEmptyFoldersFromSource == true))
                         {
                             taskInObject.dataForResultTable.CurrentStatus = dataSet.Tables[messageTableName].Rows[0]["CRL_Message14"].ToString();
-                            WriteLog_Small(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message14"].ToString());
-                            // level is reset because DeleteEmptyFolder walks the tree again from
+                            saveLogFile_Progress(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message14"].ToString());
+                            // level is reset because getFileAndFolderList_CheckForEmptyFolders walks the tree again from
                             // the root, using the same depth counting as the collection pass.
                             level = 0;
 
-                            DeleteEmptyFolder(taskInObject.dataToRunProcess.CurrentSourcePath, ref taskInObject, true, ref level);
+                            getFileAndFolderList_CheckForEmptyFolders(taskInObject.dataToRunProcess.CurrentSourcePath, ref taskInObject, true, ref level);
                         }
                     }
                     // The progress bar is forced to full whether or not anything was deleted, so
@@ -207,11 +207,11 @@ namespace Aldaro
 
             }
             //-------- Finish ------------------------
-            AddNewContentToToolTipLog(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message11"].ToString());
+            saveLogFile_Start(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message11"].ToString());
             {
                 String MessageStr = dataSet.Tables[messageTableName].Rows[0]["CRL_Message12"].ToString();
                 MessageStr = MessageStr.Replace("%numfiles%", taskInObject.dataForResultTable.TotalFilesToCopy.ToString()); MessageStr = MessageStr.Replace("%totalfiles%", taskInObject.dataForResultTable.TotalFilesCopied.ToString());
-                if (taskInObject.dataToRunProcess.CancelRunning == false) { AddFinishPerformToLog(taskInObject.Id, MessageStr); };
+                if (taskInObject.dataToRunProcess.CancelRunning == false) { saveLogFile_Info(taskInObject.Id, MessageStr); };
 
                 // SchedulerType 4 gets no next run and NextRunTime is set to DateTime.MinValue.
                 // Every other type is scheduled again relative to the moment this run finished.
@@ -238,7 +238,7 @@ namespace Aldaro
                 if ((taskInObject.EmailSucceed == true) || (taskInObject.EmailWarning == true) || (taskInObject.EmailPartly == true) || (taskInObject.EmailFailed == true))
                 { SendStatusEmail(taskInObject, taskInObject.dataForResultTable.TotalFilesToCopy.ToString(), taskInObject.dataForResultTable.TotalFilesCopied.ToString()); }
 
-                if ((taskInObject.SmsSucceed == true) || (taskInObject.SmsWarning == true) || (taskInObject.SoundPartly == true) || (taskInObject.SoundFailed == true))
+                if ((taskInObject.SmsSucceed == true) || (taskInObject.SmsWarning == true) || (taskInObject.SmsPartly == true) || (taskInObject.SmsFailed == true))
                 { SendStatusSms(taskInObject, taskInObject.dataForResultTable.TotalFilesToCopy.ToString(), taskInObject.dataForResultTable.TotalFilesCopied.ToString()); }
 
 
@@ -251,7 +251,7 @@ namespace Aldaro
 
                 // The log file is written before the task status is saved. The false argument
                 // marks this as a backup, where the restore paths pass true.
-                WriteLogToFile(taskInObject, false); SaveTaskStatus(taskInObject);
+                TaskResult(taskInObject, false); SaveTaskStatus(taskInObject);
 
                 taskInObject.dataToRunProcess.IsProcessRunning = false;
 
@@ -268,7 +268,7 @@ namespace Aldaro
         {
             TaskClass taskInObject = (TaskClass)_taskInObject;
             SetRunningState(taskInObject, 2);
-            AddNewContentToToolTipLog(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message1"].ToString());
+            saveLogFile_Start(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message1"].ToString());
 
 
 
@@ -334,7 +334,7 @@ namespace Aldaro
                         taskInObject.dataForResultTable.CurrentShortStatus = dataSet.Tables[messageTableName].Rows[0]["CRL_Message17"].ToString();
                         taskInObject.dataForResultTable.CurrentShortStatus = taskInObject.dataForResultTable.CurrentShortStatus.Replace("%step%", Step.ToString());
                         taskInObject.dataForResultTable.CurrentShortStatus = taskInObject.dataForResultTable.CurrentShortStatus.Replace("%steps%", NumOfSteps.ToString());
-                        WriteLog_Small(taskInObject.Id, taskInObject.dataForResultTable.CurrentShortStatus);
+                        saveLogFile_Progress(taskInObject.Id, taskInObject.dataForResultTable.CurrentShortStatus);
 
 
 
@@ -344,7 +344,7 @@ namespace Aldaro
 
 
                         taskInObject.dataForResultTable.CurrentStatus = dataSet.Tables[messageTableName].Rows[0]["CRL_Message15"].ToString();
-                        WriteLog_Small(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message15"].ToString());
+                        saveLogFile_Progress(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message15"].ToString());
                         StartNames.Clear();
                         FinishNames.Clear();
 
@@ -358,7 +358,7 @@ namespace Aldaro
                             if (taskInObject.dataToRunProcess.CancelRunning == false)
                             {
                                 taskInObject.dataForResultTable.CurrentStatus = dataSet.Tables[messageTableName].Rows[0]["CRL_Message6"].ToString();
-                                WriteLog_Small(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message6"].ToString());
+                                saveLogFile_Progress(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message6"].ToString());
 
                                 // A true result from the folder restore raises a warning. It does
                                 // not mark the restore as failed.
@@ -367,7 +367,7 @@ namespace Aldaro
                                     taskInObject.dataToRunProcess.IsWarning = true;
                                 }
 
-                                if (taskInObject.dataToRunProcess.CancelRunning == true) { WriteLog(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString()); }
+                                if (taskInObject.dataToRunProcess.CancelRunning == true) { saveLogFile_Error(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString()); }
                             }
                         }
                         catch (Exception) { }
@@ -379,11 +379,11 @@ namespace Aldaro
 
 
                     //-------- Finish ------------------------
-                    AddNewContentToToolTipLog(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message11"].ToString());
+                    saveLogFile_Start(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message11"].ToString());
                     {
                         String MessageStr = dataSet.Tables[messageTableName].Rows[0]["CRL_Message12"].ToString();
                         MessageStr = MessageStr.Replace("%numfiles%", taskInObject.dataForResultTable.TotalFilesToCopy.ToString()); MessageStr = MessageStr.Replace("%totalfiles%", taskInObject.dataForResultTable.TotalFilesCopied.ToString());
-                        if (taskInObject.dataToRunProcess.CancelRunning == false) { AddFinishPerformToLog(taskInObject.Id, MessageStr); };
+                        if (taskInObject.dataToRunProcess.CancelRunning == false) { saveLogFile_Info(taskInObject.Id, MessageStr); };
 
                         if (taskInObject.SchedulerType == 4) { taskInObject.dataToRunProcess.LastRunTimeToColculate = System.DateTime.Now; taskInObject.dataToRunProcess.NextRunTime = System.DateTime.MinValue; }
                         else { taskInObject.dataToRunProcess.LastRunTimeToColculate = System.DateTime.Now; taskInObject.dataToRunProcess.NextRunTime = CalculateNextRun(taskInObject, taskInObject.dataToRunProcess.LastRunTimeToColculate); }
@@ -400,7 +400,7 @@ namespace Aldaro
 
                         // The result is saved before the log file here, the reverse of the backup
                         // order.
-                        SaveRunResult(taskInObject); WriteLogToFile(taskInObject, true);
+                        SaveRunResult(taskInObject); TaskResult(taskInObject, true);
 
                         taskInObject.dataToRunProcess.IsProcessRunning = false;
 
@@ -439,14 +439,14 @@ namespace Aldaro
             List<String> FinishNames = new List<String>();
 
             //-------- Orginize -----------------------
-            AddNewContentToToolTipLog(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message1"].ToString());
+            saveLogFile_Start(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message1"].ToString());
             Step = Step + 1;
 
 
             taskInObject.dataForResultTable.CurrentShortStatus = dataSet.Tables[messageTableName].Rows[0]["CRL_Message17"].ToString();
             taskInObject.dataForResultTable.CurrentShortStatus = taskInObject.dataForResultTable.CurrentShortStatus.Replace("%step%", Step.ToString());
             taskInObject.dataForResultTable.CurrentShortStatus = taskInObject.dataForResultTable.CurrentShortStatus.Replace("%steps%", NumOfSteps.ToString());
-            WriteLog_Small(taskInObject.Id, taskInObject.dataForResultTable.CurrentShortStatus);
+            saveLogFile_Progress(taskInObject.Id, taskInObject.dataForResultTable.CurrentShortStatus);
 
 
             taskInObject.dataForResultTable.ResetToDefault();
@@ -463,21 +463,21 @@ namespace Aldaro
                     CopyToFolderIsSuccess = taskInObject.StartRestoreFilesFromFolder_Zip(StartNames, FinishNames, server, false, dataSet, messageTableName);
                     if (CopyToFolderIsSuccess == false) { taskInObject.dataForResultTable.TotalFilesCopied = 0; }
 
-                    if (taskInObject.dataToRunProcess.CancelRunning == true) { WriteLog(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString()); }
+                    if (taskInObject.dataToRunProcess.CancelRunning == true) { saveLogFile_Error(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString()); }
                 }
             }
-            catch (Exception ex) { WriteLog(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message13"].ToString() + " " + ex.Message); }
+            catch (Exception ex) { saveLogFile_Error(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message13"].ToString() + " " + ex.Message); }
 
 
 
 
 
             //-------- Finish ------------------------
-            AddNewContentToToolTipLog(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message11"].ToString());
+            saveLogFile_Start(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message11"].ToString());
             {
                 String MessageStr = dataSet.Tables[messageTableName].Rows[0]["CRL_Message12"].ToString();
                 MessageStr = MessageStr.Replace("%numfiles%", taskInObject.dataForResultTable.TotalFilesToCopy.ToString()); MessageStr = MessageStr.Replace("%totalfiles%", taskInObject.dataForResultTable.TotalFilesCopied.ToString());
-                if (taskInObject.dataToRunProcess.CancelRunning == false) { AddFinishPerformToLog(taskInObject.Id, MessageStr); };
+                if (taskInObject.dataToRunProcess.CancelRunning == false) { saveLogFile_Info(taskInObject.Id, MessageStr); };
 
                 if (taskInObject.SchedulerType == 4) { taskInObject.dataToRunProcess.LastRunTimeToColculate = System.DateTime.Now; taskInObject.dataToRunProcess.NextRunTime = System.DateTime.MinValue; }
                 else { taskInObject.dataToRunProcess.LastRunTimeToColculate = System.DateTime.Now; taskInObject.dataToRunProcess.NextRunTime = CalculateNextRun(taskInObject, taskInObject.dataToRunProcess.LastRunTimeToColculate); }
@@ -491,7 +491,7 @@ namespace Aldaro
                 else if ((taskInObject.dataForResultTable.TotalFilesToCopy > 0) && (taskInObject.dataForResultTable.TotalFilesCopied > 0)) taskInObject.dataForResultTable.LastRunStatus = (int)FinishStatus.RestorePartly;
 
 
-                SaveRunResult(taskInObject); WriteLogToFile(taskInObject, true);
+                SaveRunResult(taskInObject); TaskResult(taskInObject, true);
 
                 taskInObject.dataToRunProcess.IsProcessRunning = false;
 
@@ -533,7 +533,7 @@ namespace Aldaro
             List<String> FinishNames = new List<String>();
 
             //-------- Orginize -----------------------
-            AddNewContentToToolTipLog(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message1"].ToString());
+            saveLogFile_Start(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message1"].ToString());
             StartNames.Clear();
             FinishNames.Clear();
 
@@ -553,14 +553,14 @@ namespace Aldaro
                     ZipIsSuccess = taskInObject.StartRestoreFilesFromFtp_Zip(server, false, NumOfSteps, ref Step, dataSet, messageTableName);
                     if (ZipIsSuccess == 0) { taskInObject.dataForResultTable.TotalFilesCopied = 0; }
 
-                    if (taskInObject.dataToRunProcess.CancelRunning == true) { WriteLog(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString()); }
+                    if (taskInObject.dataToRunProcess.CancelRunning == true) { saveLogFile_Error(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString()); }
                 }
 
             }
             catch (Exception ex)
             {
                 if (ZipIsSuccess == 0) { taskInObject.dataForResultTable.TotalFilesCopied = 0; }
-                WriteLog(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message13"].ToString() + " " + ex.Message);
+                saveLogFile_Error(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message13"].ToString() + " " + ex.Message);
                 try { System.IO.File.Delete(server.Get_CommonAppDataPath() + "\\" + "Tmp" + "\\" + taskInObject.dataToRunProcess.CurrentDestinationZipName); }
                 catch { }
             }
@@ -577,7 +577,7 @@ namespace Aldaro
                 taskInObject.dataForResultTable.CurrentShortStatus = dataSet.Tables[messageTableName].Rows[0]["CRL_Message17"].ToString();
                 taskInObject.dataForResultTable.CurrentShortStatus = taskInObject.dataForResultTable.CurrentShortStatus.Replace("%step%", Step.ToString());
                 taskInObject.dataForResultTable.CurrentShortStatus = taskInObject.dataForResultTable.CurrentShortStatus.Replace("%steps%", NumOfSteps.ToString());
-                WriteLog_Small(taskInObject.Id, taskInObject.dataForResultTable.CurrentShortStatus);
+                saveLogFile_Progress(taskInObject.Id, taskInObject.dataForResultTable.CurrentShortStatus);
 
 
 
@@ -594,13 +594,13 @@ namespace Aldaro
                         RestoreIsSuccess = taskInObject.StartRestoreFilesFromFolder_Zip(StartNames, FinishNames, server, true, dataSet, messageTableName);
                         if (RestoreIsSuccess == false) { taskInObject.dataForResultTable.TotalFilesCopied = 0; }
 
-                        if (taskInObject.dataToRunProcess.CancelRunning == true) { WriteLog(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString()); }
+                        if (taskInObject.dataToRunProcess.CancelRunning == true) { saveLogFile_Error(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString()); }
                     }
                 }
                 catch (Exception ex)
                 {
                     if (RestoreIsSuccess == false) { taskInObject.dataForResultTable.TotalFilesCopied = 0; }
-                    WriteLog(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message13"].ToString() + " " + ex.Message);
+                    saveLogFile_Error(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message13"].ToString() + " " + ex.Message);
                 }
 
 
@@ -611,11 +611,11 @@ namespace Aldaro
             catch { }
 
             //-------- Finish ------------------------
-            AddNewContentToToolTipLog(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message11"].ToString());
+            saveLogFile_Start(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message11"].ToString());
             {
                 String MessageStr = dataSet.Tables[messageTableName].Rows[0]["CRL_Message12"].ToString();
                 MessageStr = MessageStr.Replace("%numfiles%", taskInObject.dataForResultTable.TotalFilesToCopy.ToString()); MessageStr = MessageStr.Replace("%totalfiles%", taskInObject.dataForResultTable.TotalFilesCopied.ToString());
-                if (taskInObject.dataToRunProcess.CancelRunning == false) { AddFinishPerformToLog(taskInObject.Id, MessageStr); };
+                if (taskInObject.dataToRunProcess.CancelRunning == false) { saveLogFile_Info(taskInObject.Id, MessageStr); };
 
                 if (taskInObject.SchedulerType == 4) { taskInObject.dataToRunProcess.LastRunTimeToColculate = System.DateTime.Now; taskInObject.dataToRunProcess.NextRunTime = System.DateTime.MinValue; }
                 else { taskInObject.dataToRunProcess.LastRunTimeToColculate = System.DateTime.Now; taskInObject.dataToRunProcess.NextRunTime = CalculateNextRun(taskInObject, taskInObject.dataToRunProcess.LastRunTimeToColculate); }
@@ -629,7 +629,7 @@ namespace Aldaro
                 else if ((taskInObject.dataForResultTable.TotalFilesToCopy > 0) && (taskInObject.dataForResultTable.TotalFilesCopied > 0)) taskInObject.dataForResultTable.LastRunStatus = (int)FinishStatus.RestorePartly;
 
 
-                SaveRunResult(taskInObject); WriteLogToFile(taskInObject, true);
+                SaveRunResult(taskInObject); TaskResult(taskInObject, true);
 
                 taskInObject.dataToRunProcess.IsProcessRunning = false;
 
@@ -666,14 +666,14 @@ namespace Aldaro
             List<String> FinishNames = new List<String>();
 
             //-------- Orginize -----------------------
-            AddNewContentToToolTipLog(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message1"].ToString());
+            saveLogFile_Start(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message1"].ToString());
             Step = Step + 1;
 
 
             taskInObject.dataForResultTable.CurrentShortStatus = dataSet.Tables[messageTableName].Rows[0]["CRL_Message17"].ToString();
             taskInObject.dataForResultTable.CurrentShortStatus = taskInObject.dataForResultTable.CurrentShortStatus.Replace("%step%", Step.ToString());
             taskInObject.dataForResultTable.CurrentShortStatus = taskInObject.dataForResultTable.CurrentShortStatus.Replace("%steps%", NumOfSteps.ToString());
-            WriteLog_Small(taskInObject.Id, taskInObject.dataForResultTable.CurrentShortStatus);
+            saveLogFile_Progress(taskInObject.Id, taskInObject.dataForResultTable.CurrentShortStatus);
 
 
 
@@ -688,23 +688,23 @@ namespace Aldaro
                     RestoreIsSuccess = taskInObject.StartRestoreFilesFromFtp(StartNames, FinishNames, server, false, NumOfSteps, ref Step, dataSet, messageTableName);
                     if (RestoreIsSuccess == 0) { taskInObject.dataForResultTable.TotalFilesCopied = 0; }
 
-                    if (taskInObject.dataToRunProcess.CancelRunning == true) { WriteLog(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString()); }
+                    if (taskInObject.dataToRunProcess.CancelRunning == true) { saveLogFile_Error(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString()); }
                 }
 
             }
             catch (Exception ex)
             {
                 if (RestoreIsSuccess == 0) { taskInObject.dataForResultTable.TotalFilesCopied = 0; }
-                WriteLog(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message13"].ToString() + " " + ex.Message);
+                saveLogFile_Error(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message13"].ToString() + " " + ex.Message);
             }
 
 
             //-------- Finish ------------------------
-            AddNewContentToToolTipLog(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message11"].ToString());
+            saveLogFile_Start(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message11"].ToString());
             {
                 String MessageStr = dataSet.Tables[messageTableName].Rows[0]["CRL_Message12"].ToString();
                 MessageStr = MessageStr.Replace("%numfiles%", taskInObject.dataForResultTable.TotalFilesToCopy.ToString()); MessageStr = MessageStr.Replace("%totalfiles%", taskInObject.dataForResultTable.TotalFilesCopied.ToString());
-                if (taskInObject.dataToRunProcess.CancelRunning == false) { AddFinishPerformToLog(taskInObject.Id, MessageStr); };
+                if (taskInObject.dataToRunProcess.CancelRunning == false) { saveLogFile_Info(taskInObject.Id, MessageStr); };
 
                 if (taskInObject.SchedulerType == 4) { taskInObject.dataToRunProcess.LastRunTimeToColculate = System.DateTime.Now; taskInObject.dataToRunProcess.NextRunTime = System.DateTime.MinValue; }
                 else { taskInObject.dataToRunProcess.LastRunTimeToColculate = System.DateTime.Now; taskInObject.dataToRunProcess.NextRunTime = CalculateNextRun(taskInObject, taskInObject.dataToRunProcess.LastRunTimeToColculate); }
@@ -720,7 +720,7 @@ namespace Aldaro
 
 
 
-                SaveRunResult(taskInObject); WriteLogToFile(taskInObject, true);
+                SaveRunResult(taskInObject); TaskResult(taskInObject, true);
 
                 taskInObject.dataToRunProcess.IsProcessRunning = false;
 
@@ -896,7 +896,7 @@ namespace Aldaro
 
 
             }
-            catch (Exception ex) { taskInObject.dataToRunProcess.IsWarning = true; WriteWarning(taskInObject.Id, ex.Message); }
+            catch (Exception ex) { taskInObject.dataToRunProcess.IsWarning = true; saveLogFile_Warning(taskInObject.Id, ex.Message); }
         }
 
     }

@@ -397,16 +397,19 @@ namespace Aldaro
                 server.Save_DS_log(task.Id, DateTime.Now.ToString(),
                                    dataSet.Tables[messageTableName].Rows[0]["CRL_Message16"].ToString(), "info");
 
-                // For SyncDirection 2 the lists are filled in two passes, source to destination
-                // and then destination to source, so both sides end up in the same pair of lists.
-                // Each pass starts with level back at 0 so depth limits apply to each side
-                // separately.
-                if (task.SyncDirection == 2)
+                // The lists are filled in up to two passes: source to destination unless
+                // SyncDirection is 1, and destination to source unless it is 0. For SyncDirection 2
+                // both sides end up in the same pair of lists. Each pass starts with level back at 0
+                // so depth limits apply to each side separately.
+                var level = 0;
+                if (task.SyncDirection != 1)
                 {
                     sourcePath = task.dataToRunProcess.CurrentSourcePath;
                     destinationPath = task.dataToRunProcess.CurrentDestinationPath;
-                    var level = 0;
                     CollectFiles(sourcePath, destinationPath, ref task, ref startNames, ref finishNames, true, ref level);
+                }
+                if (task.SyncDirection != 0)
+                {
                     sourcePath = task.dataToRunProcess.CurrentDestinationPath;
                     destinationPath = task.dataToRunProcess.CurrentSourcePath;
                     level = 0;
@@ -485,9 +488,7 @@ namespace Aldaro
                 SendStatusEmail(task, task.dataForResultTable.TotalFilesToCopy.ToString(),
                                 task.dataForResultTable.TotalFilesCopied.ToString());
 
-            // The SMS call also fires on the SoundPartly and SoundFailed flags, since those are
-            // the names tested here.
-            if (task.SmsSucceed || task.SmsWarning || task.SoundPartly || task.SoundFailed)
+            if (task.SmsSucceed || task.SmsWarning || task.SmsPartly || task.SmsFailed)
                 SendStatusSms(task, task.dataForResultTable.TotalFilesToCopy.ToString(),
                               task.dataForResultTable.TotalFilesCopied.ToString());
 
@@ -630,7 +631,7 @@ namespace Aldaro
                 SendStatusEmail(task, task.dataForResultTable.TotalFilesToCopy.ToString(),
                                 task.dataForResultTable.TotalFilesCopied.ToString());
 
-            if (task.SmsSucceed || task.SmsWarning || task.SoundPartly || task.SoundFailed)
+            if (task.SmsSucceed || task.SmsWarning || task.SmsPartly || task.SmsFailed)
                 SendStatusSms(task, task.dataForResultTable.TotalFilesToCopy.ToString(),
                               task.dataForResultTable.TotalFilesCopied.ToString());
             if (task.TraySucceed || task.TrayWarning || task.TrayPartly || task.TrayFailed)

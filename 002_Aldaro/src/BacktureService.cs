@@ -69,6 +69,23 @@ namespace Aldaro
         }
     }
 
+    /// <summary>
+    /// LastRunStatus codes of a run, as the GUI draws them; restores use the tens.
+    /// </summary>
+    public enum FinishStatus
+    {
+        Abort = 1,
+        Success = 2,
+        Warning = 3,
+        Failed = 4,
+        Partly = 5,
+        RestoreAbort = 11,
+        RestoreSuccess = 21,
+        RestoreWarning = 31,
+        RestoreFailed = 41,
+        RestorePartly = 51
+    }
+
     static class Program
     {
         /// <summary>

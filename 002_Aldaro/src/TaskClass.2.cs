@@ -173,7 +173,7 @@ namespace Aldaro
                     {
                         try
                         {
-                            char[] spliter = { System.Convert.ToChar("\\") };
+                            char[] spliter = { System.Convert.ToChar("\\"), System.Convert.ToChar("/") };
                             String[] folder_array = SourcePaths[index].Split(spliter);
                             if (folder_array.Length > 0)
                             {
@@ -315,10 +315,10 @@ namespace Aldaro
                                 ZipEntry _ze = ZipFile[i];
                                 if (_ze != null)
                                 {
-                                    char[] spliter = { System.Convert.ToChar("\\") };
-                                    // Entry names are split on backslashes. Every segment, the
-                                    // file name included, is compared with the folder patterns
-                                    // below.
+                                    char[] spliter = { System.Convert.ToChar("/") };
+                                    // Entry names are split on "/", the separator DotNetZip
+                                    // writes. Every segment, the file name included, is
+                                    // compared with the folder patterns below.
                                     String[] destination_folder_file_array = _ze.FileName.Split(spliter);
                                     String[] folderPatternArray = null;
                                     // FolderFilter is a comma-separated list of names, compared
@@ -548,7 +548,7 @@ namespace Aldaro
                     {
                         try
                         {
-                            char[] spliter = { System.Convert.ToChar("\\") };
+                            char[] spliter = { System.Convert.ToChar("\\"), System.Convert.ToChar("/") };
                             String[] file_array = SourcePaths[i].Split(spliter);
                             if (file_array.Length > 0)
                             {
@@ -611,14 +611,14 @@ namespace Aldaro
                                     {
                                         // A folder entry is added only when it is absent, since
                                         // adding a name twice would throw.
-                                        if (ZipFile[file_array[file_array.Length - 2]] == null)
+                                        if (ZipFile[file_array[file_array.Length - 2] + "/"] == null)
                                         {
                                             ZipFile.AddDirectoryByName(file_array[file_array.Length - 2]);
                                         }
                                     }
                                     else
                                     {
-                                        if (ZipFile[DestinationPaths[i] + "\\" + file_array[file_array.Length - 2]] == null)
+                                        if (ZipFile[DestinationPaths[i] + "\\" + file_array[file_array.Length - 2] + "/"] == null)
                                         {
                                             ZipFile.AddDirectoryByName(DestinationPaths[i] + "\\" + file_array[file_array.Length - 2]);
                                         }
@@ -685,6 +685,7 @@ namespace Aldaro
             // Reset before the worker starts, so a stop left over from an earlier run does not end
             // this one at once.
             StopRequested = 0;
+            cancelFlag = false;
             Thread tmpStartCopyFileFromSourcetoDestinationThread = new Thread(CopyFilesWorker);
             Object tmpFileThreadInfo = (object)new Object[2] { DS_Service_Locale, currentLocale };
             tmpStartCopyFileFromSourcetoDestinationThread.Start(tmpFileThreadInfo);

@@ -147,8 +147,8 @@ namespace Aldaro
                         ZipEntry ddd = zip[iii];
                         if (ddd != null)
                         {
-                            char[] charSeparators = new char[] { Convert.ToChar(@"\") };
-                            string[] lineElements = ddd.FileName.Split(charSeparators);
+                            char[] charSeparators = new char[] { Convert.ToChar("/") };
+                            string[] lineElements = ddd.FileName.TrimEnd('/').Split(charSeparators);
                             char[] charSeparators1 = new char[] { Convert.ToChar(",") };
                             string[] lineElementsFolderFilter = null;
                             // An empty FolderFilter leaves the split array null, so no folder
@@ -314,7 +314,7 @@ namespace Aldaro
                                     {
                                         if (lineElementsFileFilter[i].Trim().ToLower().StartsWith("*."))
                                         {
-                                            if (lineElements[lineElements.Length - 1].ToLower() == lineElementsFileFilter[i].Trim().ToLower().Substring(1))
+                                            if (lineElements[lineElements.Length - 1].ToLower().EndsWith(lineElementsFileFilter[i].Trim().ToLower().Substring(1)))
                                             {
                                                 continue1 = FileFilterIsInclude;
                                                 break;

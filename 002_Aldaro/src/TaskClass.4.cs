@@ -182,6 +182,8 @@ namespace Aldaro
                             // empty.
                             char[] delimiter = new char[] { Convert.ToChar("/") };
                             string[] directories = dataToRunProcess.CurrentDestinationPath.Split(delimiter);
+                            // An empty first part means an absolute path, which is built from the server root.
+                            if (directories[0].Length == 0) mySFTP.CurrentDirectory = "/";
 
                             foreach (string directory in directories)
                             {
@@ -219,6 +221,8 @@ namespace Aldaro
                     {//tries to create the directory
                         char[] delimiter = new char[] { Convert.ToChar("/") };
                         string[] directories = dataToRunProcess.CurrentDestinationPath.Split(delimiter);
+                        // An empty first part means an absolute path, which is built from the server root.
+                        if (directories[0].Length == 0) myFTP.CurrentDirectory = "/";
 
                         foreach (string directory in directories)
                         {
@@ -591,10 +595,9 @@ namespace Aldaro
                     else
                     {
                         string currentDestPath = "";
-                        currentDestPath = dataToRunProcess.CurrentDestinationPath;
+                        currentDestPath = dataToRunProcess.CurrentDestinationPath + "/";
                         // Each FinishNames part is followed by "/", so currentDestPath ends with a
-                        // slash. Example: root "/bk" with parts "a","b" gives "/bka/b/", because
-                        // no slash is placed after the root.
+                        // slash. Example: root "/bk" with parts "a","b" gives "/bk/a/b/".
                         for (int someVariableCounter = 0; someVariableCounter < words1.Length; someVariableCounter++)
                         {
                             currentDestPath = currentDestPath + words1[someVariableCounter] + "/";

@@ -640,7 +640,7 @@ namespace Aldaro
                             // with currentFtpDir to decide whether any directory navigation is
                             // needed.
                             string cur_dir = "";
-                            cur_dir = dataToRunProcess.CurrentDestinationPath;
+                            cur_dir = dataToRunProcess.CurrentDestinationPath + "/";
                             for (int j = 0; j < parts2.Length; j++)
                             {
                                 cur_dir += parts2[j] + "/";
@@ -1120,10 +1120,10 @@ namespace Aldaro
         private static bool IsInsideLocalFolder(string path, string baseFolder)
         {
             string fullBase = Path.GetFullPath(string.IsNullOrEmpty(baseFolder) ? "." : baseFolder);
-            // Both separator kinds are trimmed before exactly one backslash is appended, so
+            // Both separator kinds are trimmed before exactly one separator is appended, so
             // "C:\Data", "C:\Data\" and "C:\Data/" all end up as the same prefix.
-            fullBase = fullBase.TrimEnd('\\', '/') + "\\";
-            string fullPath = Path.GetFullPath(string.IsNullOrEmpty(path) ? "." : path).TrimEnd('\\', '/') + "\\";
+            fullBase = fullBase.TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
+            string fullPath = Path.GetFullPath(string.IsNullOrEmpty(path) ? "." : path).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
             return fullPath.StartsWith(fullBase, StringComparison.OrdinalIgnoreCase);
         }
     }

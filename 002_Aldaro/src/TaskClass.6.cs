@@ -190,6 +190,8 @@ namespace Aldaro
                         if (!sftp.DirectoryExists(dataToRunProcess.CurrentDestinationPath))
                         {
                             string[] pathParts = dataToRunProcess.CurrentDestinationPath.Split(System.Convert.ToChar("/"));
+                            // An empty first part means an absolute path, which is built from the server root.
+                            if (pathParts[0].Length == 0) sftp.CurrentDirectory = "/";
                             foreach (string s in pathParts)
                             {
                                 sftp.CreateDirectory(s);
@@ -219,6 +221,8 @@ namespace Aldaro
                     if (!ftp.DirectoryExists(dataToRunProcess.CurrentDestinationPath))
                     {
                         string[] pathParts = dataToRunProcess.CurrentDestinationPath.Split(System.Convert.ToChar("/"));
+                        // An empty first part means an absolute path, which is built from the server root.
+                        if (pathParts[0].Length == 0) ftp.CurrentDirectory = "/";
                         foreach (string s in pathParts)
                         {
                             ftp.CreateDirectory(s);

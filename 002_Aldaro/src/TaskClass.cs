@@ -122,7 +122,7 @@ namespace Aldaro
         #region "CopyFileCallBackFunctionDLLImport"
         [DllImport("KERNEL32.DLL", EntryPoint = "CopyFileExW", ExactSpelling = true, CharSet = CharSet.Unicode, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
         private static extern bool CopyFileEx([MarshalAs(UnmanagedType.LPWStr)]string src, [MarshalAs(UnmanagedType.LPWStr)]string dst,
-           CopyProgressCallback lpProgressRoutine, object lpData, ref bool bCancel, uint dwCopyFlags);
+           CopyProgressCallback lpProgressRoutine, int lpData, ref bool bCancel, uint dwCopyFlags);
 
         [DllImport("kernel32.dll")]
         public static extern int GetLastError();
@@ -362,6 +362,7 @@ namespace Aldaro
             // Must be reset before the thread starts. Otherwise a cancel from an earlier run would
             // return 1 from the first callback and skip every file.
             StopRequested = 0;
+            cancelFlag = false;
             // The locale table and locale name go to the thread as one object array, because
             // ParameterizedThreadStart takes a single object.
             Thread _thread = new Thread(RunBackupCopy);
@@ -552,6 +553,7 @@ namespace Aldaro
             // Must be reset before the thread starts. Otherwise a cancel from an earlier run would
             // return 1 from the first callback and skip every file.
             StopRequested = 0;
+            cancelFlag = false;
             // The locale table and locale name go to the thread as one object array, because
             // ParameterizedThreadStart takes a single object.
             Thread _thread = new Thread(RunSyncCopy);

@@ -381,7 +381,7 @@ namespace Aldaro
 
                   // The delivery failure is reported through the task's own status channel instead
                   // of being thrown.
-                  SendStatusRunTaskEmailSmsAndTrayText(inObject.Id, "" + emailStatusMessage1);
+                  saveLogFile_Error(inObject.Id, "" + emailStatusMessage1);
                 }
               }
             }
@@ -489,17 +489,17 @@ namespace Aldaro
                     smsStatusMessage1 = smsStatusMessage1.Replace("%recepient%", recepient);
                     smsStatusMessage1 = smsStatusMessage1.Replace("%text%", strResult);
 
-                    SendStatusRunTaskEmailSmsAndTrayText(inObject.Id, "" + smsStatusMessage1);
+                    saveLogFile_Error(inObject.Id, "" + smsStatusMessage1);
                   }
                 }
                 catch (Exception ex)
                 {
                   // An exception is reported without the recipient, because this message template
                   // gets only %text%.
-                  String smsStatusMessage1 = dataSet.Tables[messageTableName].Rows[0]["SMS_Message1"].ToString();
+                  String smsStatusMessage1 = dataSet.Tables[messageTableName].Rows[0]["SMS_Message2"].ToString();
                   smsStatusMessage1 = smsStatusMessage1.Replace("%text%", ex.Message);
 
-                  SendStatusRunTaskEmailSmsAndTrayText(inObject.Id, "" + smsStatusMessage1);
+                  saveLogFile_Error(inObject.Id, "" + smsStatusMessage1);
                 }
               }
 
