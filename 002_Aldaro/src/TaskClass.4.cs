@@ -276,6 +276,12 @@ namespace Aldaro
 
                     foreach (string destination_Location in filesToDelete)
                     {
+                        // Marker entries stand for empty remote folders, not files; the folder
+                        // pass below removes those.
+                        if (destination_Location.EndsWith("34_dr_jjj_<s>545"))
+                        {
+                            continue;
+                        }
                         // This if has no braces, so it wraps only the inner if/else. When neither
                         // client is connected, the rest of the list is passed over without
                         // deleting anything and without stopping the loop.
@@ -644,11 +650,11 @@ namespace Aldaro
                                         DateTime ftpDate;
                                         if (ConnectionMode == 3)
                                         {
-                                            ftpDate = mySFTP.GetFileDate(dataToRunProcess.CurrentDestinationPath + "/" + FinishNames[someCounter2] + "/" + words[words.Length - 1]);
+                                            ftpDate = mySFTP.GetFileDate(currentDestParentPath + "/" + words[words.Length - 1]);
                                         }
                                         else
                                         {
-                                            ftpDate = myFTP.GetFileDate(dataToRunProcess.CurrentDestinationPath + "/" + FinishNames[someCounter2] + "/" + words[words.Length - 1]);
+                                            ftpDate = myFTP.GetFileDate(currentDestParentPath + "/" + words[words.Length - 1]);
                                         }
 
 

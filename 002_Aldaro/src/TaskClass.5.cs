@@ -690,9 +690,9 @@ namespace Aldaro
                                             DateTime dt_ftp;
 
                                             if (ConnectionMode == 3)
-                                                dt_ftp = _sftp.GetFileDate(dataToRunProcess.CurrentDestinationPath + "/" + FinishNames[w] + "/" + parts1[parts1.Length - 1]);
+                                                dt_ftp = _sftp.GetFileDate(currentFtpDir + "/" + parts1[parts1.Length - 1]);
                                             else
-                                                dt_ftp = _ftp.GetFileDate(dataToRunProcess.CurrentDestinationPath + "/" + FinishNames[w] + "/" + parts1[parts1.Length - 1]);
+                                                dt_ftp = _ftp.GetFileDate(currentFtpDir + "/" + parts1[parts1.Length - 1]);
 
                                             // This branch and the one after it shift the remote
                                             // date by ftpDestTimeZone. The root branch above used
@@ -726,9 +726,9 @@ namespace Aldaro
                                             DateTime dt_ftp;
 
                                             if (ConnectionMode == 3)
-                                                dt_ftp = _sftp.GetFileDate(dataToRunProcess.CurrentDestinationPath + "/" + FinishNames[w] + "/" + parts1[parts1.Length - 1]);
+                                                dt_ftp = _sftp.GetFileDate(currentFtpDir + "/" + parts1[parts1.Length - 1]);
                                             else
-                                                dt_ftp = _ftp.GetFileDate(dataToRunProcess.CurrentDestinationPath + "/" + FinishNames[w] + "/" + parts1[parts1.Length - 1]);
+                                                dt_ftp = _ftp.GetFileDate(currentFtpDir + "/" + parts1[parts1.Length - 1]);
 
                                             if (dt_ftp.AddHours(ftpDestTimeZone) <= dt)
                                             {

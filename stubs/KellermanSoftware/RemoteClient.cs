@@ -40,7 +40,11 @@ namespace KellermanSoftware
 
         public string ParentDirectory
         {
-            get { return Resolve(CurrentDirectory + "..") == "/" ? "/" : Resolve(CurrentDirectory + "..") + "/"; }
+            get
+            {
+                string parent = Resolve("..");
+                return parent == "/" ? "/" : parent + "/";
+            }
         }
 
         public double KiloBytePerSecond

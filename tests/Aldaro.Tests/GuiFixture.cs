@@ -87,7 +87,7 @@ namespace Aldaro.Tests
         {
             string target = Path.Combine(Application.StartupPath, "Images");
             Directory.CreateDirectory(target);
-            foreach (string png in Directory.GetFiles(Path.Combine(Path.GetDirectoryName(typeof(GuiFixture).Assembly.Location), "Images")))
+            foreach (string png in Directory.GetFiles(Path.Combine(Path.GetDirectoryName(new Uri(typeof(GuiFixture).Assembly.CodeBase).LocalPath), "Images")))
                 File.Copy(png, Path.Combine(target, Path.GetFileName(png)), true);
         }
 
@@ -145,7 +145,8 @@ namespace Aldaro.Tests
                     Main = (MainForm)f;
                     continue;
                 }
-                if (!f.Visible || !f.IsHandleCreated)
+                // Tray balloons come and go on their own.
+                if (!f.Visible || !f.IsHandleCreated || f.GetType().Name == "BalloonWindow")
                     continue;
                 if (f is ConnectForm)
                 {

@@ -124,9 +124,8 @@ namespace Aldaro.Tests
             seen = gui.Seen.Count;
             gui.Click("toolStripButton1");
             gui.Click("toolStripButton4");
-            Assert.Equal(new[] { "The computer will shut down after the current tasks. No task can be started now." }.Concat(new[] { "" }).Take(1),
-                gui.SeenSince(seen).Select(s => s.Substring("MessageBoxForm: ".Length)).Distinct());
-            Assert.Equal(2, gui.SeenSince(seen).Count);
+            string refused = "MessageBoxForm: The computer will shut down after the current tasks. No task can be started now.";
+            Assert.Equal(new[] { refused, refused }, gui.SeenSince(seen));
             Assert.Empty(server._Get_ManualStartList());
         }
 

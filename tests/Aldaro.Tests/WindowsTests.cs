@@ -127,6 +127,7 @@ namespace Aldaro.Tests
         /// </summary>
         public static void WithMainForm(Script script, Action<MainForm> commands)
         {
+            GuiFixture.CopyImagesToStartupPath();
             Run(() =>
             {
                 Script connect = new Script().Then<ConnectForm>(f => Click(f, "Connect")).Start();

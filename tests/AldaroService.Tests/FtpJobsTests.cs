@@ -42,7 +42,11 @@ namespace AldaroService.Tests
         {
             string source = Files(Work + "/sftp-backup", "a.txt", "sub/b.txt", "gone/c.txt");
             string root = servers.NewSftpFolder("bk2");
-            string id = FtpTask("SFTP backup", source, 3, root, row => row["deleteIfNotExistsInSource"] = true);
+            string id = FtpTask("SFTP backup", source, 3, root, row =>
+            {
+                row["deleteIfNotExistsInSource"] = true;
+                row["deleteEmptyFoldersFromDestination"] = true;
+            });
             Run(id, FinishStatus.Success);
             Assert.Equal("sub/b.txt", File.ReadAllText(root + "/sub/b.txt"));
             Assert.True(File.Exists(root + "/gone/c.txt"));
@@ -54,24 +58,24 @@ namespace AldaroService.Tests
         }
 
         /// <summary>
-        /// Two files in one remote subfolder: x.txt there has the source's size and a later date,
-        /// y.txt another size and an older date.
+        /// After a first run, the copies of two files in one subfolder are changed on the server:
+        /// x.txt keeps the source's size and gets a later date, y.txt another size and an older date.
         /// </summary>
         [Theory]
         [InlineData(0, true, true)]
         [InlineData(1, false, false)]
         [InlineData(2, true, false)]
         [InlineData(3, true, false)]
-        public void BackupToFtpAppliesTheExistsAction(byte action, bool keepsX, bool keepsY)
+        public void BackupToSftpAppliesTheExistsAction(byte action, bool keepsX, bool keepsY)
         {
-            string source = Files(Work + "/ftp-exists", "sub/deep/x.txt", "sub/deep/y.txt");
-            string root = FtpServers.FtpRoot + "/bk3-" + action;
-            Directory.CreateDirectory(root + "/sub/deep");
+            string source = Files(Work + "/sftp-exists", "sub/deep/x.txt", "sub/deep/y.txt");
+            string root = servers.NewSftpFolder("bk3-" + action);
+            string id = FtpTask("SFTP exists " + action, source, 3, root, row => row["ActionIfDestinationFileExists"] = action);
+            Run(id, FinishStatus.Success);
             File.WriteAllText(root + "/sub/deep/x.txt", "XXXXXXXXXXXXXX");
             File.SetLastWriteTime(root + "/sub/deep/x.txt", DateTime.Now.AddDays(1));
             File.WriteAllText(root + "/sub/deep/y.txt", "old");
             File.SetLastWriteTime(root + "/sub/deep/y.txt", new DateTime(2000, 1, 1));
-            string id = FtpTask("FTP exists " + action, source, 0, "/bk3-" + action, row => row["ActionIfDestinationFileExists"] = action);
 
             Run(id, FinishStatus.Success);
             Assert.Equal(keepsX ? "XXXXXXXXXXXXXX" : "sub/deep/x.txt", File.ReadAllText(root + "/sub/deep/x.txt"));
@@ -88,7 +92,7 @@ namespace AldaroService.Tests
             using (var zip = Ionic.Zip.ZipFile.Read(root + "/sftp-zip.zip"))
                 Assert.NotNull(zip["sub/b.txt"]);
 
-            Directory.Delete(source, true);
+            Files(source);
             Run(id, FinishStatus.RestoreSuccess, true);
             Assert.Equal("sub/b.txt", File.ReadAllText(source + "/sub/b.txt"));
         }
@@ -101,7 +105,7 @@ namespace AldaroService.Tests
             string id = FtpTask("FTP restore", source, 0, "/bk5");
             Run(id, FinishStatus.Success);
 
-            Directory.Delete(source, true);
+            Files(source);
             Run(id, FinishStatus.RestoreSuccess, true);
             Assert.Equal("a.txt", File.ReadAllText(source + "/a.txt"));
             Assert.Equal("sub/b.txt", File.ReadAllText(source + "/sub/b.txt"));

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -102,16 +101,21 @@ namespace AldaroService.Tests
         [Fact]
         public void RestoreFromAZipExtractsTheArchiveIntoTheSource()
         {
-            string source = Tree("unzip-src", "a.txt", "sub/b.txt");
+            string source = Tree("unzip-src", "a.txt", "sub/b.txt", "empty/");
             string destination = Fresh("unzip-dst");
-            string id = Task("Zip restore", source, destination, row => row["zipCompression"] = true);
+            string id = Task("Zip restore", source, destination, row =>
+            {
+                row["zipCompression"] = true;
+                row["archiveFolder"] = "archive-*Y4";
+            });
             Assert.Equal((byte)Status.Success, service.RunAndWait(id));
             Directory.Delete(source, true);
 
             Assert.Equal((byte)Status.RestoreSuccess, service.RunAndWait(id, restore: true));
             Assert.Equal(new[] { "a.txt", "sub/b.txt" }, Files(source));
             Assert.Equal("sub/b.txt", File.ReadAllText(source + "/sub/b.txt"));
-            Assert.EndsWith("unzip-src.zip", (string)LastHistory(id)["Source"]);
+            Assert.True(Directory.Exists(source + "/empty"));
+            Assert.EndsWith("archive-" + DateTime.Now.Year + ".zip", (string)LastHistory(id)["Source"]);
         }
 
         [Fact]
@@ -145,7 +149,7 @@ namespace AldaroService.Tests
             string source = Tree("cancel-src");
             for (int i = 0; i < 4; i++)
                 using (FileStream big = File.Create(source + "/big" + i + ".bin"))
-                    big.SetLength(400L << 20);
+                    big.SetLength(512L << 20);
             string destination = Fresh("cancel-dst");
             string id = Task("Cancel", source, destination);
             Assert.True(ServiceFixture.WaitUntil(() => service.Status(id) != null, TimeSpan.FromSeconds(30)));
@@ -156,7 +160,7 @@ namespace AldaroService.Tests
             service.Client.Save_CancelList(id);
             Assert.True(ServiceFixture.WaitUntil(() => Idle(id, before + 1), TimeSpan.FromSeconds(60)));
             Assert.Equal((byte)Status.Abort, service.Status(id)["LastRunStatus"]);
-            Assert.True(Directory.GetFiles(destination).Count(f => new FileInfo(f).Length == 400L << 20) < 4);
+            Assert.True(Directory.GetFiles(destination).Count(f => new FileInfo(f).Length == 512L << 20) < 4);
 
             Directory.Delete(source, true);
             Tree("cancel-src", "a.txt");
@@ -209,19 +213,24 @@ namespace AldaroService.Tests
         }
 
         [Fact]
-        public void StartupTaskRunsWhenTheServiceStarts()
+        public void StartupTaskRunsWhenTheServiceStartsAndAManualTaskCanStillBeRestored()
         {
             string source = Tree("startup-src", "a.txt");
             string destination = Fresh("startup-dst");
             string id = Task("Startup", source, destination, row => row["SchedulerStartup"] = true);
-            string manual = Task("Manual", source, Fresh("startup-manual-dst"));
-            Assert.True(ServiceFixture.WaitUntil(() => service.Status(manual) != null, TimeSpan.FromSeconds(30)));
+            string manualSource = Tree("startup-manual-src", "m.txt");
+            string manual = Task("Manual", manualSource, Fresh("startup-manual-dst"));
+            Assert.Equal((byte)Status.Success, service.RunAndWait(manual));
 
             service.Restart(keepData: true);
 
             Assert.True(ServiceFixture.WaitUntil(() => Idle(id, 1), TimeSpan.FromSeconds(30)), "the startup task did not run:\n" + service.Output);
             Assert.True(File.Exists(destination + "/a.txt"));
-            Assert.Equal(0, History(manual).Rows.Count);
+            Assert.Equal(1, History(manual).Rows.Count);
+            // The restarted service reads back where the manual task's last backup went.
+            File.Delete(manualSource + "/m.txt");
+            Assert.Equal((byte)Status.RestoreSuccess, service.RunAndWait(manual, restore: true));
+            Assert.True(File.Exists(manualSource + "/m.txt"));
         }
 
         [Fact]

@@ -94,6 +94,7 @@ namespace KellermanSoftware.NetFtpLibrary
         public override void Dispose()
         {
             if (client != null) client.Dispose();
+            client = null;
         }
 
         public bool DirectoryExists(string path)

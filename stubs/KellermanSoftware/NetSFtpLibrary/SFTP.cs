@@ -79,6 +79,7 @@ namespace KellermanSoftware.NetSFtpLibrary
         public override void Dispose()
         {
             if (client != null) client.Dispose();
+            client = null;
         }
 
         public bool DirectoryExists(string path)
