@@ -202,5 +202,20 @@ namespace Aldaro.Tests
             Assert.StartsWith("AboutForm: Aldaro 1.0.0", gui.SeenSince(seen).Single());
             Assert.Contains("| Trial version", gui.SeenSince(seen).Single());
         }
+
+        [Fact]
+        public void ProgressBarsFollowTheirCellWhenAColumnIsResized()
+        {
+            Func<bool> onCell = () => gui.Ui(() =>
+            {
+                Control bar = gui.List.GetEmbeddedControl(3, 1);
+                return bar.Left == gui.List.Items[1].SubItems[3].Bounds.Left + 1 && bar.Width == gui.List.Columns[3].Width - 2;
+            });
+            GuiFixture.Until(onCell);
+            int left = gui.Ui(() => gui.List.GetEmbeddedControl(3, 1).Left);
+            gui.Ui(() => gui.List.Columns[2].Width += 40);
+            GuiFixture.Until(onCell);
+            Assert.Equal(left + 40, gui.Ui(() => gui.List.GetEmbeddedControl(3, 1).Left));
+        }
     }
 }
