@@ -107,7 +107,7 @@ namespace Aldaro
             dr["SchedulerType0_ExecuteEvery"] = oneHour;
             dr["SchedulerType2_ExecuteEvery"] = oneHour;
             dr["SchedulerType3_ExecuteEvery"] = oneHour;
-            dr["TrayText"] = "%task%: %status%";
+            dr["TrayText"] = "%task name%: %status%";
 
             string baseName = isSync ? "New sync task" : "New backup task";
             string name = baseName;
@@ -261,6 +261,8 @@ namespace Aldaro
             AddCheck("SchedulerShutdown", "Also run at shutdown");
 
             AddPage("Alerts");
+            AddLabel("In the texts: %task name%, %status%, %date%, %time%, %files%, %total files%");
+            y += 27;
             AddText("EmailRecepients", "E-mail to (a, b):", false);
             AddText("EmailSubject", "E-mail subject:", false);
             AddText("EmailText", "E-mail text:", false);
@@ -465,6 +467,8 @@ namespace Aldaro
                     value = ((NumericUpDown)f.Value).Value;
                 else if (f.Value is DateTimePicker)
                     value = ((DateTimePicker)f.Value).Value.TimeOfDay.Ticks;
+                else if (((TextBox)f.Value).UseSystemPasswordChar)
+                    value = f.Value.Text;
                 else
                     value = f.Value.Text.Trim();
                 row[f.Key] = Convert.ChangeType(value, row.Table.Columns[f.Key].DataType);
