@@ -2257,7 +2257,7 @@ namespace Aldaro
 
         private void runToolStripMenuItem1_Click(object sender, EventArgs e)
         {
-          
+            runToolStripMenuItem_Click(sender, e);
         }
 
         private void clearToolStripMenuItem_Click(object sender, EventArgs e)

@@ -88,6 +88,9 @@ namespace Aldaro.Tests
             gui.Select(gui.MirrorId);
             gui.Click("toolStripButton4");
             Assert.Equal(new[] { gui.MirrorId }, server._Get_ManualStartList());
+            // The tray menu's Run does the same.
+            gui.Click("runToolStripMenuItem1");
+            Assert.Equal(new[] { gui.MirrorId }, server._Get_ManualStartList());
         }
 
         [Fact]
