@@ -732,14 +732,14 @@ namespace Aldaro
                                 }
                                 else
                                 {
-                                    nextTime = new DateTime(_lastRunTime.Date.Year, _lastRunTime.Date.Month, Convert.ToInt32(_task.SchedulerType3_Day + 1));
+                                    nextTime = new DateTime(_lastRunTime.Date.Year, _lastRunTime.Date.Month, Math.Min(Convert.ToInt32(_task.SchedulerType3_Day + 1), DateTime.DaysInMonth(_lastRunTime.Year, _lastRunTime.Month)));
                                     nextTime = nextTime.AddMonths(1);
                                     nextTime = nextTime + new TimeSpan(dtTest.Hour, dtTest.Minute, dtTest.Second);
                                 }
                             }
                             else
                             {
-                                nextTime = new DateTime(_lastRunTime.Date.Year, _lastRunTime.Date.Month, Convert.ToInt32(_task.SchedulerType3_Day + 1));
+                                nextTime = new DateTime(_lastRunTime.Date.Year, _lastRunTime.Date.Month, Math.Min(Convert.ToInt32(_task.SchedulerType3_Day + 1), DateTime.DaysInMonth(_lastRunTime.Year, _lastRunTime.Month)));
                                 nextTime = nextTime.AddMonths(1);
                                 nextTime = nextTime + new TimeSpan(dtTest.Hour, dtTest.Minute, dtTest.Second);
                             }
@@ -764,14 +764,14 @@ namespace Aldaro
                     if (_lastRunTime.Date.Day > Convert.ToInt32(_task.SchedulerType3_Day + 1) && _task.SchedulerType3_Day < 31)
                     {
                         DateTime dtTest = new DateTime(_task.SchedulerType3_ExecuteAt);
-                        nextTime = new DateTime(_lastRunTime.Date.Year, _lastRunTime.Date.Month, Convert.ToInt32(_task.SchedulerType3_Day + 1));
+                        nextTime = new DateTime(_lastRunTime.Date.Year, _lastRunTime.Date.Month, Math.Min(Convert.ToInt32(_task.SchedulerType3_Day + 1), DateTime.DaysInMonth(_lastRunTime.Year, _lastRunTime.Month)));
                         nextTime = nextTime.AddMonths(1);
                         nextTime = nextTime + new TimeSpan(dtTest.Hour, dtTest.Minute, dtTest.Second);
                     }
                     else if (_lastRunTime.Date.Day < Convert.ToInt32(_task.SchedulerType3_Day + 1) && _task.SchedulerType3_Day < 31)
                     {
                         DateTime dtTest = new DateTime(_task.SchedulerType3_ExecuteAt);
-                        nextTime = new DateTime(_lastRunTime.Date.Year, _lastRunTime.Date.Month, Convert.ToInt32(_task.SchedulerType3_Day + 1));
+                        nextTime = new DateTime(_lastRunTime.Date.Year, _lastRunTime.Date.Month, Math.Min(Convert.ToInt32(_task.SchedulerType3_Day + 1), DateTime.DaysInMonth(_lastRunTime.Year, _lastRunTime.Month)));
                         nextTime = nextTime + new TimeSpan(dtTest.Hour, dtTest.Minute, dtTest.Second);
                     }
                     else if (_lastRunTime.Date.Day == Convert.ToInt32(_task.SchedulerType3_Day + 1))
@@ -792,14 +792,14 @@ namespace Aldaro
                                 }
                                 else
                                 {
-                                    nextTime = new DateTime(_lastRunTime.Date.Year, _lastRunTime.Date.Month, Convert.ToInt32(_task.SchedulerType3_Day + 1));
+                                    nextTime = new DateTime(_lastRunTime.Date.Year, _lastRunTime.Date.Month, Math.Min(Convert.ToInt32(_task.SchedulerType3_Day + 1), DateTime.DaysInMonth(_lastRunTime.Year, _lastRunTime.Month)));
                                     nextTime = nextTime.AddMonths(1);
                                     nextTime = nextTime + new TimeSpan(dtTest.Hour, dtTest.Minute, dtTest.Second);
                                 }
                             }
                             else
                             {
-                                nextTime = new DateTime(_lastRunTime.Date.Year, _lastRunTime.Date.Month, Convert.ToInt32(_task.SchedulerType3_Day + 1));
+                                nextTime = new DateTime(_lastRunTime.Date.Year, _lastRunTime.Date.Month, Math.Min(Convert.ToInt32(_task.SchedulerType3_Day + 1), DateTime.DaysInMonth(_lastRunTime.Year, _lastRunTime.Month)));
                                 nextTime = nextTime.AddMonths(1);
                                 nextTime = nextTime + new TimeSpan(dtTest.Hour, dtTest.Minute, dtTest.Second);
                             }

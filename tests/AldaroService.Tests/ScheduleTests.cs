@@ -84,6 +84,11 @@ namespace AldaroService.Tests
             var last = new TaskClass { SchedulerType = 3, SchedulerType3_Day = 31, SchedulerType3_ExecuteAt = new TimeSpan(10, 0, 0).Ticks };
             Assert.Equal(new DateTime(2026, 11, 30, 10, 0, 0), Next(last, new DateTime(2026, 11, 10)));
             Assert.Equal(new DateTime(2026, 12, 31, 10, 0, 0), Next(last, new DateTime(2026, 12, 31, 9, 0, 0)));
+            Assert.Equal(new DateTime(2027, 1, 31, 10, 0, 0), Next(last, new DateTime(2026, 12, 31, 11, 0, 0)));
+
+            // A day the month lacks gives that month's last day.
+            var thirtieth = new TaskClass { SchedulerType = 3, SchedulerType3_Day = 29, SchedulerType3_ExecuteAt = new TimeSpan(10, 0, 0).Ticks };
+            Assert.Equal(new DateTime(2027, 2, 28, 10, 0, 0), Next(thirtieth, new DateTime(2027, 2, 10)));
         }
 
         private DateTime Next(TaskClass task, DateTime from)
