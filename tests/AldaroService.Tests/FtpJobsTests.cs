@@ -27,7 +27,7 @@ namespace AldaroService.Tests
         [Fact]
         public void BackupToFtpCopiesTheTreeWithEmptyFolders()
         {
-            string source = Files(Work + "/ftp-backup", "a.txt", "sub/b.txt", "sub/deep/c.txt", "empty/");
+            string source = ServiceFixture.Files(Work + "/ftp-backup", "a.txt", "sub/b.txt", "sub/deep/c.txt", "empty/");
             string id = FtpTask("FTP backup", source, 0, "/bk1");
 
             Run(id, FinishStatus.Success);
@@ -40,7 +40,7 @@ namespace AldaroService.Tests
         [Fact]
         public void BackupToSftpCreatesTheRootAndMirrorDeletes()
         {
-            string source = Files(Work + "/sftp-backup", "a.txt", "sub/b.txt", "gone/c.txt");
+            string source = ServiceFixture.Files(Work + "/sftp-backup", "a.txt", "sub/b.txt", "gone/c.txt");
             string root = servers.NewSftpFolder("bk2");
             string id = FtpTask("SFTP backup", source, 3, root, row =>
             {
@@ -68,7 +68,7 @@ namespace AldaroService.Tests
         [InlineData(3, true, false)]
         public void BackupToSftpAppliesTheExistsAction(byte action, bool keepsX, bool keepsY)
         {
-            string source = Files(Work + "/sftp-exists", "sub/deep/x.txt", "sub/deep/y.txt");
+            string source = ServiceFixture.Files(Work + "/sftp-exists", "sub/deep/x.txt", "sub/deep/y.txt");
             string root = servers.NewSftpFolder("bk3-" + action);
             string id = FtpTask("SFTP exists " + action, source, 3, root, row => row["ActionIfDestinationFileExists"] = action);
             Run(id, FinishStatus.Success);
@@ -85,14 +85,14 @@ namespace AldaroService.Tests
         [Fact]
         public void ZipOnSftpIsBackedUpAndRestored()
         {
-            string source = Files(Work + "/sftp-zip", "a.txt", "sub/b.txt");
+            string source = ServiceFixture.Files(Work + "/sftp-zip", "a.txt", "sub/b.txt");
             string root = servers.NewSftpFolder("bk4");
             string id = FtpTask("SFTP zip", source, 3, root, row => row["zipCompression"] = true);
             Run(id, FinishStatus.Success);
             using (var zip = Ionic.Zip.ZipFile.Read(root + "/sftp-zip.zip"))
                 Assert.NotNull(zip["sub/b.txt"]);
 
-            Files(source);
+            ServiceFixture.Files(source);
             Run(id, FinishStatus.RestoreSuccess, true);
             Assert.Equal("sub/b.txt", File.ReadAllText(source + "/sub/b.txt"));
         }
@@ -101,11 +101,11 @@ namespace AldaroService.Tests
         [Fact]
         public void RestoreFromFtpBringsTheFilesBack()
         {
-            string source = Files(Work + "/ftp-restore", "a.txt", "sub/b.txt", "empty/");
+            string source = ServiceFixture.Files(Work + "/ftp-restore", "a.txt", "sub/b.txt", "empty/");
             string id = FtpTask("FTP restore", source, 0, "/bk5");
             Run(id, FinishStatus.Success);
 
-            Files(source);
+            ServiceFixture.Files(source);
             Run(id, FinishStatus.RestoreSuccess, true);
             Assert.Equal("a.txt", File.ReadAllText(source + "/a.txt"));
             Assert.Equal("sub/b.txt", File.ReadAllText(source + "/sub/b.txt"));
@@ -115,8 +115,8 @@ namespace AldaroService.Tests
         [Fact]
         public void SyncOverFtpFillsBothSides()
         {
-            string local = Files(Work + "/ftp-sync", "local.txt", "sub/local2.txt");
-            Files(FtpServers.FtpRoot + "/sync6", "remote.txt", "sub/remote2.txt");
+            string local = ServiceFixture.Files(Work + "/ftp-sync", "local.txt", "sub/local2.txt");
+            ServiceFixture.Files(FtpServers.FtpRoot + "/sync6", "remote.txt", "sub/remote2.txt");
             string id = FtpTask("FTP sync", local, 0, "/sync6", row =>
             {
                 row["TaskType"] = 100;
@@ -131,7 +131,7 @@ namespace AldaroService.Tests
         [Fact]
         public void CancelStopsAnFtpUploadInFlight()
         {
-            string source = Files(Work + "/ftp-cancel");
+            string source = ServiceFixture.Files(Work + "/ftp-cancel");
             using (var big = File.Create(source + "/big.bin"))
                 big.SetLength(1L << 30);
             string remote = FtpServers.FtpRoot + "/bk7/big.bin";
@@ -151,7 +151,7 @@ namespace AldaroService.Tests
         [Fact]
         public void AWrongPasswordOrAClosedPortFailsTheTask()
         {
-            string source = Files(Work + "/ftp-fail", "a.txt");
+            string source = ServiceFixture.Files(Work + "/ftp-fail", "a.txt");
             string badLogin = FtpTask("SFTP bad login", source, 3, servers.NewSftpFolder("bk8"), row => row["ftp_Dest_UserPassword"] = "wrong");
             string closed = FtpTask("FTP closed port", source, 0, "/bk8", row => row["ftp_Dest_HostPort"] = 2199);
 
@@ -162,21 +162,6 @@ namespace AldaroService.Tests
         }
 
         /// <summary>A fresh local folder holding the given files (each file holds its own name) and folders ("x/").</summary>
-        private static string Files(string folder, params string[] entries)
-        {
-            if (Directory.Exists(folder))
-                Directory.Delete(folder, true);
-            Directory.CreateDirectory(folder);
-            foreach (string entry in entries)
-            {
-                string path = Path.Combine(folder, entry);
-                Directory.CreateDirectory(entry.EndsWith("/") ? path : Path.GetDirectoryName(path));
-                if (!entry.EndsWith("/"))
-                    File.WriteAllText(path, entry);
-            }
-            return folder;
-        }
-
         /// <summary>Saves a manual task to the FTP server (protocol 0 or 1) or to the SFTP server (protocol 3).</summary>
         private string FtpTask(string name, string source, byte protocol, string location, Action<DataRow> setup = null)
         {

@@ -42,7 +42,7 @@ namespace AldaroService.Tests
                 + "AllowUsers " + SftpUser + "\nSubsystem sftp internal-sftp\n");
             sshd = Start("/usr/sbin/sshd", "-D -e -f " + SshDir + "/sshd_config");
 
-            if (!ServiceFixture.WaitUntil(() => Answers(FtpPort) && Answers(SftpPort), TimeSpan.FromSeconds(20)))
+            if (!ServiceFixture.WaitUntil(() => ServiceFixture.PortAnswers(FtpPort) && ServiceFixture.PortAnswers(SftpPort), TimeSpan.FromSeconds(20)))
                 throw new InvalidOperationException("pyftpdlib or sshd did not start on " + FtpPort + "/" + SftpPort);
         }
 
@@ -69,22 +69,6 @@ namespace AldaroService.Tests
             {
                 process.WaitForExit();
                 return process.ExitCode;
-            }
-        }
-
-        private static bool Answers(int port)
-        {
-            try
-            {
-                using (var tcp = new TcpClient())
-                {
-                    tcp.Connect("127.0.0.1", port);
-                    return true;
-                }
-            }
-            catch (SocketException)
-            {
-                return false;
             }
         }
 

@@ -472,16 +472,7 @@ namespace AldaroService.Tests
         /// <summary>A fresh folder holding the given files (each holding its own name) and folders ("x/").</summary>
         private static string Tree(string name, params string[] entries)
         {
-            string folder = Fresh(name);
-            Directory.CreateDirectory(folder);
-            foreach (string entry in entries)
-            {
-                string path = Path.Combine(folder, entry);
-                Directory.CreateDirectory(entry.EndsWith("/") ? path : Path.GetDirectoryName(path));
-                if (!entry.EndsWith("/"))
-                    File.WriteAllText(path, entry);
-            }
-            return folder;
+            return ServiceFixture.Files(Path.Combine(Work, name), entries);
         }
 
         private static void Write(string path, string content, DateTime lastWrite)
