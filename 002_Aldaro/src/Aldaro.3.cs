@@ -569,8 +569,9 @@ namespace Aldaro {
                 }
                 taskStatusTable.Rows.Add(newRow);
                 // The whole status table is saved after each row is added, so the number of saves
-                // grows with the number of tasks.
-                server.Save_DT_Results(taskStatusTable);
+                // grows with the number of tasks. A copy is handed over, so a client reading it is
+                // not disturbed when the next tick clears the table.
+                server.Save_DT_Results(taskStatusTable.Copy());
                 #endregion
             }
             #endregion
