@@ -11,9 +11,7 @@ namespace ProgressODoom
 {
     public enum ProgressType
     {
-        Smooth,
-        MarqueeWrap,
-        MarqueeBounce
+        Smooth
     }
 
     public class ProgressBarEx : Control

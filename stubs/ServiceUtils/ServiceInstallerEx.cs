@@ -8,22 +8,19 @@ namespace Verifide.ServiceUtils
 {
     public enum RecoverAction
     {
-        None = 0,
-        Restart = 1,
-        Reboot = 2,
-        RunCommand = 3
+        Restart = 1
     }
 
     public class FailureAction
     {
+        private readonly RecoverAction type;
+        private readonly int delay;
+
         public FailureAction(RecoverAction type, int delay)
         {
-            Type = type;
-            Delay = delay;
+            this.type = type;
+            this.delay = delay;
         }
-
-        public RecoverAction Type { get; set; }
-        public int Delay { get; set; }
     }
 
     public class ServiceInstallerEx : ServiceInstaller

@@ -202,8 +202,7 @@ namespace Aldaro.Tests
             seen = gui.Seen.Count;
             gui.Answer = null;
             gui.Click("aboutToolStripMenuItem");
-            Assert.StartsWith("AboutForm: Aldaro 1.0.0", gui.SeenSince(seen).Single());
-            Assert.Contains("| Trial version", gui.SeenSince(seen).Single());
+            Assert.StartsWith("AboutForm: Aldaro 1.0.0 | Trial version", gui.SeenSince(seen).Single());
         }
 
         [Fact]
