@@ -533,6 +533,15 @@ namespace Aldaro
                 tbName.Focus();
                 return;
             }
+            // The service needs the source folder, and the destination folder of a local task.
+            TextBox emptyFolder = tbSource.Text.Trim() == "" ? tbSource : rbLocal.Checked && tbDestination.Text.Trim() == "" ? tbDestination : null;
+            if (emptyFolder != null)
+            {
+                MessageBox.Show("Choose the folders of the task.", "Aldaro", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                tabControl1.SelectedIndex = 0;
+                emptyFolder.Focus();
+                return;
+            }
             FillEmpty(row);
             SaveValues();
             if (isNewRow)

@@ -50,7 +50,12 @@ namespace Aldaro.Tests
         [Fact]
         public void EditedTaskChangesInPlaceAndRefusesATakenName()
         {
-            DataSet main = GuiService.SaveTasks(r => r["Name"] = "Docs", r => r["Name"] = "Reports");
+            DataSet main = GuiService.SaveTasks(r => r["Name"] = "Docs", r =>
+            {
+                r["Name"] = "Reports";
+                r["SourceFolder"] = "/home/reports";
+                r["DestinationFolder"] = "/mnt/reports";
+            });
             long id = (long)main.Tables[0].Rows[1]["Id"];
             Script script = new Script()
                 .Then<ProfileBackupForm>(f =>
@@ -72,6 +77,29 @@ namespace Aldaro.Tests
             DataRow row = GuiService.Saved("Docs 2");
             Assert.Equal(id, (long)row["Id"]);
             Assert.Equal("*.doc", row["FileFilter"]);
+        }
+
+        [Fact]
+        public void BackupTaskWithoutItsFoldersIsNotSaved()
+        {
+            Func<Form, bool> message = f => { if (!f.GetType().Name.Contains("MessageBox")) return false; Gui.Click(f, "OK"); return true; };
+            Script script = new Script()
+                .Then<ProfileBackupForm>(f => Gui.Click(f, "OK"))
+                .Then(message)
+                .Then<ProfileBackupForm>(f =>
+                {
+                    Gui.Set(f, "SourceFolder", "/home/docs");
+                    Gui.Click(f, "OK");
+                })
+                .Then(message)
+                .Then<ProfileBackupForm>(f =>
+                {
+                    Gui.Set(f, "DestinationFolder", "/mnt/backup");
+                    Gui.Click(f, "OK");
+                });
+            Gui.WithMainForm(script, m => Gui.Command(m, "backupToolStripMenuItem"));
+
+            Assert.Equal("/mnt/backup", GuiService.Saved("New backup task")["DestinationFolder"]);
         }
 
         [Fact]
