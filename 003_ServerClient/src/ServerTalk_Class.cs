@@ -325,6 +325,10 @@ namespace ServerClient
                 DS_Log.RejectChanges();
             }
             }
+            if (DS_History == null)
+            {
+                _Get_DS_History();
+            }
             lock(locker_DS_History)
             {
             try

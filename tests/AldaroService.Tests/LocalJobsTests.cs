@@ -234,6 +234,20 @@ namespace AldaroService.Tests
         }
 
         [Fact]
+        public void ATaskDeletedBeforeAnyRunLeavesTheOthersRunning()
+        {
+            // Freshly started, the service has not read the history yet.
+            service.Restart();
+            string kept = Task("Kept", Tree("delete-src", "a.txt"), Fresh("delete-dst"));
+            string deleted = Task("Deleted", Tree("delete-src2"), Fresh("delete-dst2"));
+            Assert.True(ServiceFixture.WaitUntil(() => service.Status(deleted) != null, TimeSpan.FromSeconds(30)));
+
+            Remove(deleted);
+            Assert.Equal((byte)Status.Success, service.RunAndWait(kept));
+            Assert.True(File.Exists(Work + "/delete-dst/a.txt"));
+        }
+
+        [Fact]
         public void AWarningRunDoesNotMarkTheNextRun()
         {
             string source = Fresh("warning-src");
