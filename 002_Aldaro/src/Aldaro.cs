@@ -732,15 +732,15 @@ namespace Aldaro
                                 }
                                 else
                                 {
-                                    nextTime = new DateTime(_lastRunTime.Date.Year, _lastRunTime.Date.Month, Math.Min(Convert.ToInt32(_task.SchedulerType3_Day + 1), DateTime.DaysInMonth(_lastRunTime.Year, _lastRunTime.Month)));
-                                    nextTime = nextTime.AddMonths(1);
+                                    nextTime = _lastRunTime.Date.AddDays(1);
+                                    nextTime = nextTime.AddMonths(1).AddDays(-1);
                                     nextTime = nextTime + new TimeSpan(dtTest.Hour, dtTest.Minute, dtTest.Second);
                                 }
                             }
                             else
                             {
-                                nextTime = new DateTime(_lastRunTime.Date.Year, _lastRunTime.Date.Month, Math.Min(Convert.ToInt32(_task.SchedulerType3_Day + 1), DateTime.DaysInMonth(_lastRunTime.Year, _lastRunTime.Month)));
-                                nextTime = nextTime.AddMonths(1);
+                                nextTime = _lastRunTime.Date.AddDays(1);
+                                nextTime = nextTime.AddMonths(1).AddDays(-1);
                                 nextTime = nextTime + new TimeSpan(dtTest.Hour, dtTest.Minute, dtTest.Second);
                             }
                         }
@@ -764,7 +764,7 @@ namespace Aldaro
                     if (_lastRunTime.Date.Day > Convert.ToInt32(_task.SchedulerType3_Day + 1) && _task.SchedulerType3_Day < 31)
                     {
                         DateTime dtTest = new DateTime(_task.SchedulerType3_ExecuteAt);
-                        nextTime = new DateTime(_lastRunTime.Date.Year, _lastRunTime.Date.Month, Math.Min(Convert.ToInt32(_task.SchedulerType3_Day + 1), DateTime.DaysInMonth(_lastRunTime.Year, _lastRunTime.Month)));
+                        nextTime = new DateTime(_lastRunTime.Date.Year, _lastRunTime.Date.Month, Convert.ToInt32(_task.SchedulerType3_Day + 1));
                         nextTime = nextTime.AddMonths(1);
                         nextTime = nextTime + new TimeSpan(dtTest.Hour, dtTest.Minute, dtTest.Second);
                     }
@@ -773,6 +773,10 @@ namespace Aldaro
                         DateTime dtTest = new DateTime(_task.SchedulerType3_ExecuteAt);
                         nextTime = new DateTime(_lastRunTime.Date.Year, _lastRunTime.Date.Month, Math.Min(Convert.ToInt32(_task.SchedulerType3_Day + 1), DateTime.DaysInMonth(_lastRunTime.Year, _lastRunTime.Month)));
                         nextTime = nextTime + new TimeSpan(dtTest.Hour, dtTest.Minute, dtTest.Second);
+                        // The month lacks the day and its last day's run is done: the chosen day of
+                        // the next month, which always has it.
+                        if (nextTime <= _lastRunTime)
+                            nextTime = new DateTime(_lastRunTime.Date.Year, _lastRunTime.Date.Month, 1).AddMonths(1).AddDays(_task.SchedulerType3_Day) + new TimeSpan(dtTest.Hour, dtTest.Minute, dtTest.Second);
                     }
                     else if (_lastRunTime.Date.Day == Convert.ToInt32(_task.SchedulerType3_Day + 1))
                     {
@@ -792,14 +796,14 @@ namespace Aldaro
                                 }
                                 else
                                 {
-                                    nextTime = new DateTime(_lastRunTime.Date.Year, _lastRunTime.Date.Month, Math.Min(Convert.ToInt32(_task.SchedulerType3_Day + 1), DateTime.DaysInMonth(_lastRunTime.Year, _lastRunTime.Month)));
+                                    nextTime = new DateTime(_lastRunTime.Date.Year, _lastRunTime.Date.Month, Convert.ToInt32(_task.SchedulerType3_Day + 1));
                                     nextTime = nextTime.AddMonths(1);
                                     nextTime = nextTime + new TimeSpan(dtTest.Hour, dtTest.Minute, dtTest.Second);
                                 }
                             }
                             else
                             {
-                                nextTime = new DateTime(_lastRunTime.Date.Year, _lastRunTime.Date.Month, Math.Min(Convert.ToInt32(_task.SchedulerType3_Day + 1), DateTime.DaysInMonth(_lastRunTime.Year, _lastRunTime.Month)));
+                                nextTime = new DateTime(_lastRunTime.Date.Year, _lastRunTime.Date.Month, Convert.ToInt32(_task.SchedulerType3_Day + 1));
                                 nextTime = nextTime.AddMonths(1);
                                 nextTime = nextTime + new TimeSpan(dtTest.Hour, dtTest.Minute, dtTest.Second);
                             }

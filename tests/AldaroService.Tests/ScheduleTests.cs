@@ -85,10 +85,15 @@ namespace AldaroService.Tests
             Assert.Equal(new DateTime(2026, 11, 30, 10, 0, 0), Next(last, new DateTime(2026, 11, 10)));
             Assert.Equal(new DateTime(2026, 12, 31, 10, 0, 0), Next(last, new DateTime(2026, 12, 31, 9, 0, 0)));
             Assert.Equal(new DateTime(2027, 1, 31, 10, 0, 0), Next(last, new DateTime(2026, 12, 31, 11, 0, 0)));
+            Assert.Equal(new DateTime(2026, 12, 31, 10, 0, 0), Next(last, new DateTime(2026, 11, 30, 10, 0, 1)));
+            Assert.Equal(new DateTime(2027, 3, 31, 10, 0, 0), Next(last, new DateTime(2027, 2, 28, 10, 0, 1)));
 
-            // A day the month lacks gives that month's last day.
+            // A day the month lacks gives that month's last day, once; then the chosen day again.
             var thirtieth = new TaskClass { SchedulerType = 3, SchedulerType3_Day = 29, SchedulerType3_ExecuteAt = new TimeSpan(10, 0, 0).Ticks };
             Assert.Equal(new DateTime(2027, 2, 28, 10, 0, 0), Next(thirtieth, new DateTime(2027, 2, 10)));
+            Assert.Equal(new DateTime(2027, 3, 30, 10, 0, 0), Next(thirtieth, new DateTime(2027, 2, 28, 10, 0, 1)));
+            var thirtyFirst = new TaskClass { SchedulerType = 3, SchedulerType3_Day = 30, SchedulerType3_ExecuteAt = new TimeSpan(10, 0, 0).Ticks };
+            Assert.Equal(new DateTime(2027, 5, 31, 10, 0, 0), Next(thirtyFirst, new DateTime(2027, 4, 30, 10, 0, 1)));
         }
 
         private DateTime Next(TaskClass task, DateTime from)
