@@ -562,7 +562,7 @@ namespace Aldaro
                 server.Save_DS_log(task.Id, DateTime.Now.ToString(), dataSet.Tables[messageTableName].Rows[0]["CRL_Message16"].ToString(),
                                    "info");
 
-                if (task.SyncDirection == 2)
+                if (task.SyncDirection != 1)
                 {
                     sourcePath = task.dataToRunProcess.CurrentSourcePath;
                     var level = 0;

@@ -17,6 +17,7 @@ namespace Aldaro
         /// so they must be the same length and in the same order. The return code is 0 when
         /// connecting or opening the destination path fails, 1 when IsThereWarning is set and 2
         /// otherwise. A failure on a single file is logged and the loop moves on to the next one.
+        /// SyncDirection 0 (source to destination only) skips the download phase.
         /// </summary>
         public byte StartCopyringFilesToFtp_AsSync(List<string> StartNames, List<string> FinishNames
             , Server _server, DataSet DS_Service_Locale, string currentLocale)
@@ -184,7 +185,7 @@ namespace Aldaro
 
             // Cancellation is checked before each phase and before each file, so a cancelled run
             // stops between files rather than in the middle of a transfer.
-            if (dataToRunProcess.CancelRunning == false)
+            if (dataToRunProcess.CancelRunning == false && SyncDirection != 0)
             {
                 
                 #region Scan all directories we got the list of replace or restore

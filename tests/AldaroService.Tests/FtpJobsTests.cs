@@ -113,19 +113,23 @@ namespace AldaroService.Tests
         }
 
         [Fact]
-        public void SyncOverFtpFillsBothSides()
+        public void SyncOverFtpCopiesInTheChosenDirections()
         {
-            string local = ServiceFixture.Files(Work + "/ftp-sync", "local.txt", "sub/local2.txt");
-            ServiceFixture.Files(FtpServers.FtpRoot + "/sync6", "remote.txt", "sub/remote2.txt");
-            string id = FtpTask("FTP sync", local, 0, "/sync6", row =>
+            for (int direction = 0; direction < 3; direction++)
             {
-                row["TaskType"] = 100;
-                row["syncDirection"] = 2;
-            });
+                string local = ServiceFixture.Files(Work + "/ftp-sync" + direction, "local.txt", "sub/local2.txt");
+                string remote = ServiceFixture.Files(FtpServers.FtpRoot + "/sync" + direction, "remote.txt", "sub/remote2.txt");
+                int d = direction;
+                string id = FtpTask("FTP sync " + direction, local, 0, "/sync" + direction, row =>
+                {
+                    row["TaskType"] = 100;
+                    row["syncDirection"] = d;
+                });
 
-            Run(id, FinishStatus.Success);
-            Assert.Equal("sub/remote2.txt", File.ReadAllText(local + "/sub/remote2.txt"));
-            Assert.Equal("sub/local2.txt", File.ReadAllText(FtpServers.FtpRoot + "/sync6/sub/local2.txt"));
+                Run(id, FinishStatus.Success);
+                Assert.Equal(direction != 0, File.Exists(local + "/sub/remote2.txt"));
+                Assert.Equal(direction != 1, File.Exists(remote + "/sub/local2.txt"));
+            }
         }
 
         [Fact]
@@ -161,7 +165,6 @@ namespace AldaroService.Tests
             Assert.NotNull(service.Client.Get_DS_Main());
         }
 
-        /// <summary>A fresh local folder holding the given files (each file holds its own name) and folders ("x/").</summary>
         /// <summary>Saves a manual task to the FTP server (protocol 0 or 1) or to the SFTP server (protocol 3).</summary>
         private string FtpTask(string name, string source, byte protocol, string location, Action<DataRow> setup = null)
         {
