@@ -131,10 +131,8 @@ namespace Aldaro
 
           DS_CurrentTaskStatus.Tables[0].Rows.Add(dr);
         }
+        server.Save_DS_CurrentTaskStatus(DS_CurrentTaskStatus);
       }
-      // Saving happens after the lock is released, so another thread may change the table while it
-      // is being saved.
-      server.Save_DS_CurrentTaskStatus(DS_CurrentTaskStatus);
     }
 
     //backup
@@ -181,8 +179,8 @@ namespace Aldaro
           DS_CurrentTaskStatus.Tables[0].Rows.Add(dr);
 
         }
+        server.Save_DS_CurrentTaskStatus(DS_CurrentTaskStatus);
       }
-      server.Save_DS_CurrentTaskStatus(DS_CurrentTaskStatus);
     }
 
     //restore and sync
@@ -223,8 +221,8 @@ namespace Aldaro
           DS_CurrentTaskStatus.Tables[0].Rows.Add(dr);
 
         }
+        server.Save_DS_CurrentTaskStatus(DS_CurrentTaskStatus);
       }
-      server.Save_DS_CurrentTaskStatus(DS_CurrentTaskStatus);
     }
 
     /// <summary>
@@ -459,9 +457,7 @@ namespace Aldaro
                 // The try is per recipient, so one failed number does not stop the others.
                 try
                 {
-                  // The text is sent as-is in a form body. Characters such as '&' or '=' in the
-                  // message are not escaped.
-                  String url = "format=json&api_key=" + smtpApiKey + "&phone=" + recepient.Trim() + "&sender=" + senderName.Trim() + "&text=" + newBody;
+                  String url = "format=json&api_key=" + Uri.EscapeDataString(smtpApiKey) + "&phone=" + Uri.EscapeDataString(recepient.Trim()) + "&sender=" + senderName.Trim() + "&text=" + Uri.EscapeDataString(newBody);
                   UTF8Encoding encoding = new UTF8Encoding();
                   byte[] data = encoding.GetBytes(url);
 
@@ -480,6 +476,8 @@ namespace Aldaro
                   HttpWebResponse myResponse = (HttpWebResponse)myRequest.GetResponse();
                   StreamReader reader = new StreamReader(myResponse.GetResponseStream(), Encoding.UTF8);
                   String strResult = reader.ReadToEnd().ToString();
+                  reader.Close();
+                  myResponse.Close();
 
                   // Any response containing "error" counts as a failure and is reported with the
                   // recipient and the raw response.

@@ -10,6 +10,7 @@ the log file, and answers with a result, or with an error when a field (such as 
 import argparse
 import json
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
+from urllib.parse import parse_qsl
 
 FIELDS = ["format", "api_key", "phone", "sender", "text"]
 
@@ -21,12 +22,7 @@ class Handler(BaseHTTPRequestHandler):
         body = self.rfile.read(int(self.headers.get("Content-Length", 0))).decode("utf-8")
         if not self.path.endswith("/en/api/sendSms"):
             return self.answer(404, {"error": "unknown method", "code": "unknown_method"})
-        # The service sends the fields in this order and does not escape them, so the text (the
-        # last field) may itself hold '&' or '='.
-        form = {}
-        for part in body.split("&", len(FIELDS) - 1):
-            key, _, value = part.partition("=")
-            form[key] = value
+        form = dict(parse_qsl(body, keep_blank_values=True))
         missing = [name for name in FIELDS if not form.get(name)]
         if missing:
             return self.answer(200, {"error": "empty or missing " + ", ".join(missing), "code": "invalid_arg"})

@@ -130,7 +130,7 @@ namespace AldaroService.Tests
                 row["DestinationFolder"] = Path.Combine(dir, "blocker", "dst");
                 row["SmsFailed"] = true;
                 row["SmsRecepients"] = "+100200300";
-                row["SmsText"] = "%task name%: %status%";
+                row["SmsText"] = "%task name%: %status% & 1+1=2";
             });
 
             Assert.Equal(4, service.RunAndWait(id));
@@ -140,7 +140,7 @@ namespace AldaroService.Tests
             Assert.Contains("\"api_key\": \"key-123\"", sms);
             Assert.Contains("\"phone\": \"+100200300\"", sms);
             Assert.Contains("\"sender\": \"Aldaro\"", sms);
-            Assert.Contains("\"text\": \"Sms task: Not done\"", sms);
+            Assert.Contains("\"text\": \"Sms task: Not done & 1+1=2\"", sms);
         }
 
         [Fact]
