@@ -64,13 +64,16 @@ namespace Aldaro
                     // For "D:\Backup\2024\Jan" this checks "D:", then "D:\Backup", then
                     // "D:\Backup\2024" and finally the full path.
                     String[] pathFolders = cur.dataToRunProcess.CurrentDestinationPath.Split(System.Convert.ToChar("\\"));
-                    String currentScanPath = "";
+                    String currentScanPath = null;
                     foreach (String folderName in pathFolders)
                     {
-                        if (currentScanPath.Length == 0)
+                        if (currentScanPath == null)
                             currentScanPath = folderName;
                         else
                             currentScanPath = currentScanPath + "\\" + folderName;
+                        // A leading separator or a share's server name is no folder to make.
+                        if (folderName.Length == 0 || currentScanPath == "\\\\" + folderName)
+                            continue;
 
                         DirectoryInfo dirowkh = new DirectoryInfo(currentScanPath);
 
@@ -482,13 +485,16 @@ namespace Aldaro
                 if (!dirDest.Exists)
                 {
                     String[] pathFolders = cur.dataToRunProcess.CurrentDestinationPath.Split(System.Convert.ToChar("\\"));
-                    String currentScanPath = "";
+                    String currentScanPath = null;
                     foreach (String folderName in pathFolders)
                     {
-                        if (currentScanPath.Length == 0)
+                        if (currentScanPath == null)
                             currentScanPath = folderName;
                         else
                             currentScanPath = currentScanPath + "\\" + folderName;
+                        // A leading separator or a share's server name is no folder to make.
+                        if (folderName.Length == 0 || currentScanPath == "\\\\" + folderName)
+                            continue;
 
                         DirectoryInfo dirowkh = new DirectoryInfo(currentScanPath);
 

@@ -43,6 +43,17 @@ namespace AldaroService.Tests
         }
 
         [Fact]
+        public void BackupMakesADestinationWrittenFromTheRootWithBackslashes()
+        {
+            string source = Tree("backslash-src", "a.txt");
+            string destination = Fresh("backslash-dst") + "/new";
+            string id = Task("Backslash backup", source, destination.Replace('/', '\\'));
+
+            Assert.Equal((byte)Status.Success, service.RunAndWait(id));
+            Assert.Equal(new[] { "a.txt" }, Files(destination));
+        }
+
+        [Fact]
         public void RestoreFromAFolderCopiesTheBackupBack()
         {
             string source = Tree("restore-src", "a.txt", "sub/b.txt");
