@@ -348,8 +348,9 @@ namespace Aldaro
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                saveLogFile_Error(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message13"].ToString() + " " + ex.Message);
             }
             #endregion
             {

@@ -370,7 +370,7 @@ namespace Aldaro
                                 if (taskInObject.dataToRunProcess.CancelRunning == true) { saveLogFile_Error(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString()); }
                             }
                         }
-                        catch (Exception) { }
+                        catch (Exception ex) { saveLogFile_Error(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message13"].ToString() + " " + ex.Message); }
                     }
 
 
@@ -849,11 +849,7 @@ namespace Aldaro
                         StartNames.Add(sourceFolder.FullName + "\\" + file.Name);
                         FinishNames.Add(destinationFolder.FullName + "\\" + file.Name);
                         taskInObject.dataForResultTable.TotalFilesToCopy += 1;
-                        // Convert.ToUInt32 throws OverflowException for a file of 4 GiB or more.
-                        // That lands in the catch below, which marks a warning and stops listing
-                        // the rest of this folder and its subfolders. Files already added stay in
-                        // the lists.
-                        taskInObject.dataToRunProcess.ALL_FILES_LENGTH += System.Convert.ToUInt32(file.Length);
+                        taskInObject.dataToRunProcess.ALL_FILES_LENGTH += System.Convert.ToUInt64(file.Length);
                     }
                 }
 

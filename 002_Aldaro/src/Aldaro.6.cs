@@ -433,8 +433,9 @@ namespace Aldaro
                                                dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString(), "error");
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    saveLogFile_Error(task.Id, ex.Message);
                 }
             }
 
