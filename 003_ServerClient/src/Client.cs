@@ -57,15 +57,20 @@ namespace ServerClient
                         props["name"] = UName;
                         BinaryServerFormatterSinkProvider serverProv = new BinaryServerFormatterSinkProvider();
                         serverProv.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Full;
-                        channel = new TcpChannel(port);
+                        channel = new TcpChannel(props, null, null);
 
                         ChannelServices.RegisterChannel(channel, false);
 
                         Done = true;
                     }
-                    catch
+                    catch (System.Net.Sockets.SocketException)
                     { 
                         ++port;
+                    }
+                    catch
+                    {
+                        if (channel != null) channel.StopListening(null);
+                        throw;
                     }
 
                 }
@@ -95,6 +100,7 @@ namespace ServerClient
             if (Comms_Inited)
             {
                 ChannelServices.UnregisterChannel(channel);
+                Comms_Inited = false;
             }
         }
     

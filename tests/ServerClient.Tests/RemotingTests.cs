@@ -2,6 +2,8 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Runtime.Remoting;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using ServerClient;
 using Xunit;
@@ -220,6 +222,19 @@ namespace ServerClient.Tests
             client.ShutDownWindows();
             Assert.True(server.GetStatusOfShutdownWindows());
             Assert.True(client.GetStatusOfShutdownWindows());
+        }
+
+        [Fact]
+        public void SecondClientInSameProcessConnectsAndTakenNameIsReported()
+        {
+            Task<Client> second = Task.Run(() => new Client("second"));
+            Assert.True(second.Wait(20000), "second client never connected");
+            Assert.Equal(97, second.Result.Get_DS_Main().Tables["Profile"].Columns.Count);
+            second.Result.Unregistration();
+
+            Task<Exception> taken = Task.Run(() => Record.Exception(() => new Client("tests")));
+            Assert.True(taken.Wait(20000), "client with a taken name never returned");
+            Assert.IsType<RemotingException>(taken.Result);
         }
 
         [Fact]
