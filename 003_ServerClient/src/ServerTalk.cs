@@ -260,10 +260,11 @@ namespace ServerClient
                 object[] ret = new object[2];
 
                 lock (ServerTalk.locker_DT_Results)
+                lock (ServerTalk.locker_DS_Log)
                 {
                     ret[0] = DT_Results;
-                    // This check runs inside locker_DT_Results, which _Get_DS_Log does not take;
-                    // only its own table setup runs under locker_DS_Log.
+                    // This check runs inside locker_DT_Results and locker_DS_Log; _Get_DS_Log takes
+                    // locker_DS_Log again, which the same thread may do.
                     if (DS_Log == null)
                     {
                         _Get_DS_Log();
@@ -316,6 +317,8 @@ namespace ServerClient
 
         public DataSet Get_DS_History(string _taskId)
         {
+            lock (ServerTalk.locker_DS_History)
+            {
             if (DS_History == null)
             {
                 _Get_DS_History();
@@ -335,10 +338,13 @@ namespace ServerClient
             }
             _DS_History.AcceptChanges();
             return _DS_History;
+            }
         }
 
         public DataSet Clear_DS_History(string _taskId)
         {
+            lock (ServerTalk.locker_DS_History)
+            {
             if (DS_History == null)
             {
                 _Get_DS_History();
@@ -369,6 +375,7 @@ namespace ServerClient
             }
             _DS_History.AcceptChanges();
             return _DS_History;
+            }
         }
 
 
@@ -428,9 +435,8 @@ namespace ServerClient
                 table2.Columns.Add("Status", typeof(string));
 
                 _DS_Log.Tables.Add(table2);
-            }
 
-            // Loading from file runs after the lock is released.
+            // Loading from file runs under the same lock.
             try
             {
                 DS_Log.ReadXml(Application.CommonAppDataPath + "\\Db\\log.xml");
@@ -440,6 +446,7 @@ namespace ServerClient
             }
             DS_Log.AcceptChanges();
             return DS_Log;
+            }
         }
 
         /// <summary>

@@ -115,7 +115,6 @@ namespace ServerClient
                 dataTable.Columns.Add("Source", typeof(string));
                 dataTable.Columns.Add("Destination", typeof(string));
                 _DS_History.Tables.Add(dataTable);
-            }
             // A missing or unreadable file is ignored and leaves an empty table. The first save
             // then creates the file.
             try
@@ -125,6 +124,7 @@ namespace ServerClient
             catch { }
 
             DS_History.AcceptChanges();
+            }
         }
         public static void _Save_DS_History(string _TaskId, DateTime _DateTime, byte _Status, string _Source, string _Destination)
         {
@@ -215,7 +215,6 @@ namespace ServerClient
                 dataTable.Columns.Add("whatIsRuning", typeof(byte));
                 dataTable.Columns.Add("IsBackuping", typeof(bool));
                 DS_CurrentTaskStatus.Tables.Add(dataTable);
-            }
             try
             {
                 DS_CurrentTaskStatus.ReadXml(Application.CommonAppDataPath +"\\Db\\status.xml");
@@ -224,6 +223,7 @@ namespace ServerClient
 
             DS_CurrentTaskStatus.AcceptChanges();
             return DS_CurrentTaskStatus;
+            }
         }
         public static void _Save_DS_CurrentTaskStatus(DataSet _DS_CurrentTaskStatus)
         {

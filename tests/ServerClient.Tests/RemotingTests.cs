@@ -163,6 +163,40 @@ namespace ServerClient.Tests
         }
 
         [Fact]
+        public void HistoryAndLogStayWholeWhileLoadedAndWrittenAtOnce()
+        {
+            SetSetting("HistoryNumberRows", "1000");
+            server.Get_DS_ServiceSettings();
+            const int n = 150;
+            bool done = false;
+            int nulls = 0;
+            Task reader = Task.Run(() =>
+            {
+                while (!System.Threading.Volatile.Read(ref done))
+                {
+                    server.Get_DS_History();
+                    client.Get_DS_History("1");
+                    server.Get_DS_Log();
+                    if (client.Get_DT_Results(new object[] { "1", 0 }) == null)
+                        nulls++;
+                }
+            });
+            for (int i = 0; i < n; i++)
+            {
+                server.Save_DS_History("1", DateTime.Now, 2, "/src", "/dst");
+                server.Save_DS_log("1", "10:00", "line " + i, "info");
+            }
+            System.Threading.Volatile.Write(ref done, true);
+            Assert.True(reader.Wait(30000));
+
+            Assert.Equal(0, nulls);
+            server.Get_DS_History();
+            Assert.Equal(n, client.Get_DS_History("1").Tables[0].Rows.Count);
+            server.Get_DS_Log();
+            Assert.Equal(n, ((DataSet)client.Get_DT_Results(new object[] { "1", 0 })[1]).Tables[0].Rows.Count);
+        }
+
+        [Fact]
         public void TaskStatusIsSavedAndReadBack()
         {
             DataSet status = server.Get_DS_CurrentTaskStatus();
