@@ -349,7 +349,8 @@ namespace Aldaro
 
         /// <summary>
         /// Loose files go first, then each selected folder recursively. An exception from any step
-        /// ends the run. Once this thread exits, the Shown handler closes the form.
+        /// ends the run and is shown, unless the run was cancelled. Once this thread exits, the
+        /// Shown handler closes the form.
         /// </summary>
         private void TheadDownloadFile()
         {
@@ -448,8 +449,16 @@ namespace Aldaro
                     }
                 }
             }
-            catch
+            catch (System.Exception ex)
             {
+                if (flagCancel == false)
+                {
+                    MessageBox.Show(
+                        ex.Message,
+                        "Aldaro",
+                        MessageBoxButtons.OK,
+                        MessageBoxIcon.Warning);
+                }
             }
         }
 
@@ -476,7 +485,7 @@ namespace Aldaro
             string _downloadPath = LocalPath + "\\" + _fullFolderPath;
 
             // If the local folder cannot be created, a warning is shown and the folder is
-            // abandoned.
+            // abandoned, after changing back to the parent remote directory.
             if (Directory.Exists(_downloadPath) == false)
             {
                 try
@@ -490,7 +499,14 @@ namespace Aldaro
                         "Aldaro",
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Warning);
-                    // Returns before listing or changing back to the parent remote directory.
+                    if (isSftp == true)
+                    {
+                        sftp.CurrentDirectory = sftp.ParentDirectory;
+                    }
+                    else
+                    {
+                        ftp.CurrentDirectory = ftp.ParentDirectory;
+                    }
                     return;
                 }
             }
@@ -905,7 +921,11 @@ namespace Aldaro
                                     }
                                 }
 
-                                if (flagOverwriteAll == false)
+                                if (_fileArray[_fileArray.Length - 1] == "r234dedfghygdswertfer")
+                                {
+                                    // the folder exists: nothing to upload
+                                }
+                                else if (flagOverwriteAll == false)
                                 {
                                     bool _isFile = false;
 
@@ -1044,8 +1064,16 @@ namespace Aldaro
                     } // foreach
                 }
             }
-            catch
+            catch (System.Exception ex)
             {
+                if (flagCancel == false)
+                {
+                    MessageBox.Show(
+                        ex.Message,
+                        "Aldaro",
+                        MessageBoxButtons.OK,
+                        MessageBoxIcon.Warning);
+                }
             }
 
             if (isSftp == true)

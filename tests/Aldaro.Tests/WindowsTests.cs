@@ -447,5 +447,83 @@ namespace Aldaro.Tests
                 Assert.True(Directory.Exists(Path.Combine(uploaded, "empty")));
             }
         }
+
+        /// <summary>
+        /// Runs DownloadUploadProgressForm as ExplorerFtpForm does, on a client connected to the
+        /// FTP server's root, and answers each message box, returning their texts.
+        /// </summary>
+        private static List<string> Transfer(List<string> files, List<string> folders, List<string> destinations, bool isDownload, string localPath)
+        {
+            List<string> boxes = new List<string>();
+            Gui.Run(() =>
+            {
+                KellermanSoftware.NetFtpLibrary.FTP ftp = new KellermanSoftware.NetFtpLibrary.FTP("LICENSE_USER", "FTP_LICENSE_KEY")
+                { HostAddress = "127.0.0.1", Port = 2131, UserName = "u", Password = "p", OverwriteFiles = true };
+                KellermanSoftware.NetSFtpLibrary.SFTP sftp = new KellermanSoftware.NetSFtpLibrary.SFTP("LICENSE_USER", "SFTP_LICENSE_KEY");
+                ftp.Connect();
+                ftp.CurrentDirectory = "/";
+                HashSet<Form> seen = new HashSet<Form>();
+                System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
+                    {
+                        if (f.GetType().Name == "MessageBoxForm" && f.Visible && f.IsHandleCreated && seen.Add(f))
+                        {
+                            lock (boxes)
+                                boxes.Add((string)Gui.Field(f, "msgbox_text"));
+                            f.BeginInvoke((Action)(() => f.DialogResult = DialogResult.OK));
+                        }
+                    }
+                };
+                timer.Start();
+                DownloadUploadProgressForm du = new DownloadUploadProgressForm(ref ftp, ref sftp, false, files, folders, destinations, isDownload, localPath);
+                du.ShowDialog();
+                du.Dispose();
+                timer.Stop();
+                ftp.Disconnect();
+            });
+            return boxes;
+        }
+
+        private static string LocalName(string path)
+        {
+            return path.Replace(Path.DirectorySeparatorChar, '\\');
+        }
+
+        [Fact]
+        public void TransferErrorsAreShownNotDropped()
+        {
+            using (FtpServer ftp = new FtpServer())
+            {
+                string local = GuiService.TempFolder();
+                // The file was deleted on the server after it was listed.
+                List<string> boxes = Transfer(new List<string> { "gone.txt" }, new List<string>(), new List<string>(), true, local);
+                Assert.Single(boxes);
+
+                // The local file was deleted after it was chosen.
+                boxes = Transfer(new List<string> { LocalName(Path.Combine(local, "deleted.txt")) }, new List<string>(), new List<string> { "" }, false, "");
+                Assert.Single(boxes);
+                Assert.Contains("deleted.txt", boxes[0]);
+            }
+        }
+
+        [Fact]
+        public void UploadedEmptyFolderThatExistsRemotelyLetsTheRestFollow()
+        {
+            using (FtpServer ftp = new FtpServer())
+            {
+                Directory.CreateDirectory(Path.Combine(ftp.Root, "up", "empty"));
+                string local = GuiService.TempFolder();
+                Directory.CreateDirectory(Path.Combine(local, "empty"));
+                File.WriteAllText(Path.Combine(local, "x.txt"), "x");
+                // As ExplorerFtpForm sends a folder: the empty folder as its marker entry.
+                List<string> boxes = Transfer(
+                    new List<string> { LocalName(Path.Combine(local, "empty")) + "\\r234dedfghygdswertfer", LocalName(Path.Combine(local, "x.txt")) },
+                    new List<string>(), new List<string> { "up/empty", "up" }, false, "");
+                Assert.Empty(boxes);
+                Assert.Equal("x", File.ReadAllText(Path.Combine(ftp.Root, "up", "x.txt")));
+            }
+        }
     }
 }
