@@ -37,9 +37,8 @@ namespace Aldaro
             // maximum is the total byte length, so all progress updates below must be in bytes.
             CopiedFileCount = 0;
             CurrentFileBytes = 0;
-            // Convert.ToInt32 throws OverflowException once the total passes int.MaxValue, which
-            // is about 2 GB.
-            dataForResultTable.ProgressbarMaximum = Convert.ToInt32(dataToRunProcess.ALL_FILES_LENGTH);
+            // The byte counters are int, so a total past int.MaxValue (about 2 GB) is capped there.
+            dataForResultTable.ProgressbarMaximum = Convert.ToInt32(Math.Min(dataToRunProcess.ALL_FILES_LENGTH, Int32.MaxValue));
 
             #region INICIALIZATION FTP/SFTP VARIABLES
             this.ActiveServer = _server;
@@ -430,9 +429,9 @@ namespace Aldaro
                         {
                             continue;
                         }
-                        // Throws for a single file of 2 GB or more, because the byte counters are
-                        // int.
-                        CurrentFileBytes = Convert.ToInt32(AfileInfoSource.Length);
+                        // A single file of 2 GB or more is capped at int.MaxValue, because the
+                        // byte counters are int.
+                        CurrentFileBytes = Convert.ToInt32(Math.Min(AfileInfoSource.Length, Int32.MaxValue));
                     }
 
                     // Local paths are split on "\\". The last part is the file name, and
@@ -535,10 +534,7 @@ namespace Aldaro
                                     }
                                     if (fileSize == AfileInfoSource.Length)
                                     {
-                                        // Unlike the other skip paths, this adds to ALL_PROGRESS
-                                        // instead of CopiedFileCount, so the bar value set on the
-                                        // next line does not include this file.
-                                        dataToRunProcess.ALL_PROGRESS += Convert.ToInt32(AfileInfoSource.Length);
+                                        CopiedFileCount += CurrentFileBytes;
                                         dataForResultTable.TotalFilesCopied++;
                                         dataForResultTable.ProgressbarValue = CopiedFileCount;
                                         continue;
@@ -975,7 +971,7 @@ namespace Aldaro
             CopiedFileCount = 0;
 
             CurrentFileBytes = 0;
-            dataForResultTable.ProgressbarMaximum = Convert.ToInt32(dataToRunProcess.ALL_FILES_LENGTH);
+            dataForResultTable.ProgressbarMaximum = Convert.ToInt32(Math.Min(dataToRunProcess.ALL_FILES_LENGTH, Int32.MaxValue));
             #region INICIALIZATION FTP/SFTP VARIABLES
 
             this.ActiveServer = _server;
@@ -1238,14 +1234,13 @@ namespace Aldaro
                                     {
                                         // The size is read before the download so that
                                         // CopiedFileCount can advance by this file after it
-                                        // finishes. Convert.ToInt32 throws for files of 2 GB or
-                                        // more.
-                                        CurrentFileBytes = Convert.ToInt32(mySFTP.GetFileSize(dataToRunProcess.CurrentDestinationPath + "/" + destination_Location));
+                                        // finishes. Files of 2 GB or more count as int.MaxValue.
+                                        CurrentFileBytes = Convert.ToInt32(Math.Min(mySFTP.GetFileSize(dataToRunProcess.CurrentDestinationPath + "/" + destination_Location), Int32.MaxValue));
                                         mySFTP.DownloadFile(localFolder + "\\" + currentFtpPath, dataToRunProcess.CurrentDestinationPath + "/" + destination_Location, 0);
                                     }
                                     else
                                     {
-                                        CurrentFileBytes = Convert.ToInt32(myFTP.GetFileSize(dataToRunProcess.CurrentDestinationPath + "/" + destination_Location));
+                                        CurrentFileBytes = Convert.ToInt32(Math.Min(myFTP.GetFileSize(dataToRunProcess.CurrentDestinationPath + "/" + destination_Location), Int32.MaxValue));
                                         myFTP.DownloadFile(localFolder + "\\" + currentFtpPath, dataToRunProcess.CurrentDestinationPath + "/" + destination_Location, 0);
                                        
 

@@ -199,7 +199,7 @@ namespace Aldaro
                 CollectFiles(localFolder, dataToRunProcess.CurrentDestinationPath, _ftp, _sftp, ref arrayNamesOfFilesOnFtp
                     , ref arrayNamesOfFilesOnFtp_Local, ref arrayOfSizesOnFtp2, true, ref allFTP2);
 
-                dataForResultTable.ProgressbarMaximum = Convert.ToInt32(dataToRunProcess.ALL_FILES_LENGTH);
+                dataForResultTable.ProgressbarMaximum = Convert.ToInt32(Math.Min(dataToRunProcess.ALL_FILES_LENGTH, Int32.MaxValue));
                 #endregion
 
                 #region Copy files
@@ -224,10 +224,9 @@ namespace Aldaro
 
                             if (_ftp.IsConnected == true || _sftp.IsConnected == true)
                             {
-                                // Convert.ToInt32 throws OverflowException for sizes above
-                                // Int32.MaxValue, about 2 GB. The catch below then logs that file
-                                // and skips it.
-                                CurrentFileBytes = Convert.ToInt32(arrayOfSizesOnFtp2[dff]);
+                                // Sizes above Int32.MaxValue, about 2 GB, are capped there, because
+                                // the byte counters are int.
+                                CurrentFileBytes = Convert.ToInt32(Math.Min(arrayOfSizesOnFtp2[dff], Int32.MaxValue));
                                 string[] arrayDirectories = arrayNamesOfFilesOnFtp_Local[dff].Split(Convert.ToChar("\\"));
 
                                 // An entry whose last segment is the marker stands for a
@@ -430,7 +429,7 @@ namespace Aldaro
                         {
                             fi = new FileInfo(StartNames[w]);
                             if (fi.Exists == true)
-                                CurrentFileBytes = Convert.ToInt32(fi.Length);
+                                CurrentFileBytes = Convert.ToInt32(Math.Min(fi.Length, Int32.MaxValue));
                             else
                                 continue;
                         }
@@ -550,12 +549,10 @@ namespace Aldaro
                                         else
                                             ssz = _ftp.GetFileSize(dataToRunProcess.CurrentDestinationPath + "/" + parts1[parts1.Length - 1]);
 
-                                        // Action 3 uploads only when the local file is larger. In
-                                        // this root branch a skip adds to ALL_PROGRESS instead of
-                                        // CopiedFileCount.
+                                        // Action 3 uploads only when the local file is larger.
                                         if (ssz >= fi.Length)
                                         {
-                                            dataToRunProcess.ALL_PROGRESS += Convert.ToInt32(fi.Length);
+                                            CopiedFileCount += CurrentFileBytes;
                                             dataForResultTable.TotalFilesCopied += 1;
                                             dataForResultTable.ProgressbarValue = CopiedFileCount;
                                             continue;
@@ -574,7 +571,7 @@ namespace Aldaro
                                         if (_sftp.FileExists(parts1[parts1.Length - 1]) == true &&
                                             _sftp.GetFileSize(dataToRunProcess.CurrentDestinationPath + "/" + parts1[parts1.Length - 1]) <= fi.Length)
                                         {
-                                            dataToRunProcess.ALL_PROGRESS += Convert.ToInt32(fi.Length);
+                                            CopiedFileCount += CurrentFileBytes;
                                             dataForResultTable.TotalFilesCopied += 1;
                                             dataForResultTable.ProgressbarValue = CopiedFileCount;
                                             continue;
@@ -585,7 +582,7 @@ namespace Aldaro
                                         if (_ftp.FileExists(parts1[parts1.Length - 1]) == true &&
                                             _ftp.GetFileSize(dataToRunProcess.CurrentDestinationPath + "/" + parts1[parts1.Length - 1]) <= fi.Length)
                                         {
-                                            dataToRunProcess.ALL_PROGRESS += Convert.ToInt32(fi.Length);
+                                            CopiedFileCount += CurrentFileBytes;
                                             dataForResultTable.TotalFilesCopied += 1;
                                             dataForResultTable.ProgressbarValue = CopiedFileCount;
                                             continue;

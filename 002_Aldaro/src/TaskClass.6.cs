@@ -32,9 +32,8 @@ namespace Aldaro
         {
             this.CopiedFileCount = 0;
             this.CurrentFileBytes = 0;
-            // The maximum comes from ALL_FILES_LENGTH through Convert.ToInt32, so a total above
-            // Int32.MaxValue (about 2 GB) throws OverflowException before any connection is made.
-            dataForResultTable.ProgressbarMaximum = Convert.ToInt32(dataToRunProcess.ALL_FILES_LENGTH); 
+            // The maximum comes from ALL_FILES_LENGTH, capped at Int32.MaxValue (about 2 GB).
+            dataForResultTable.ProgressbarMaximum = Convert.ToInt32(Math.Min(dataToRunProcess.ALL_FILES_LENGTH, Int32.MaxValue)); 
             this.ActiveServer = _server;
 
             Boolean isError = false;
@@ -739,11 +738,7 @@ namespace Aldaro
                                              filesToDeleteOrRestore.Add(_destinationFolder + "/" + s.FileName);
                                          }
 
-                                         // ALL_FILES_LENGTH is a UInt32 and Convert.ToUInt32
-                                         // checks its input, so a file over 4 GB throws. That
-                                         // exception lands in the catch below and stops the
-                                         // collection of this folder.
-                                         this.dataToRunProcess.ALL_FILES_LENGTH += Convert.ToUInt32(s.SizeInBytes);
+                                         this.dataToRunProcess.ALL_FILES_LENGTH += Convert.ToUInt64(s.SizeInBytes);
                                          this.dataForResultTable.TotalFilesToCopy++;
                                      }
                                  }
@@ -928,9 +923,7 @@ namespace Aldaro
                                              filesToDeleteOrRestore.Add(_destinationFolder + "/" + s.FileName);
                                          }
 
-                                         // Same UInt32 limit as on SFTP: a file over 4 GB throws
-                                         // and ends the collection of this folder.
-                                         this.dataToRunProcess.ALL_FILES_LENGTH += Convert.ToUInt32(s.SizeInBytes);
+                                         this.dataToRunProcess.ALL_FILES_LENGTH += Convert.ToUInt64(s.SizeInBytes);
                                          this.dataForResultTable.TotalFilesToCopy++;
                                      }
                                  }

@@ -281,12 +281,11 @@ namespace Aldaro
                 ((KellermanSoftware.NetFtpLibrary.FTP)sender).Cancel();
             }
 
-            // Convert.ToInt32 throws once the byte total passes Int32.MaxValue, about 2 GiB. That
-            // exception is raised inside the library's event.
-            dataForResultTable.ProgressbarMaximum = Convert.ToInt32(dataToRunProcess.ALL_FILES_LENGTH);
+            // The byte total is capped at Int32.MaxValue, about 2 GiB, because the bar is int.
+            dataForResultTable.ProgressbarMaximum = Convert.ToInt32(Math.Min(dataToRunProcess.ALL_FILES_LENGTH, Int32.MaxValue));
             // The bar value is the count from CopiedFileCount plus the bytes of the current file,
             // measured against a maximum in bytes.
-            dataForResultTable.ProgressbarValue = CopiedFileCount + Convert.ToInt32(e.BytesTransferred);
+            dataForResultTable.ProgressbarValue = CopiedFileCount + Convert.ToInt32(Math.Min(e.BytesTransferred, Int32.MaxValue));
         }
 
         /// <summary>
@@ -299,8 +298,8 @@ namespace Aldaro
                 ((KellermanSoftware.NetSFtpLibrary.SFTP)sender).Cancel();
             }
 
-            dataForResultTable.ProgressbarMaximum = Convert.ToInt32(dataToRunProcess.ALL_FILES_LENGTH);
-            dataForResultTable.ProgressbarValue = CopiedFileCount + Convert.ToInt32(e.BytesTransferred);
+            dataForResultTable.ProgressbarMaximum = Convert.ToInt32(Math.Min(dataToRunProcess.ALL_FILES_LENGTH, Int32.MaxValue));
+            dataForResultTable.ProgressbarValue = CopiedFileCount + Convert.ToInt32(Math.Min(e.BytesTransferred, Int32.MaxValue));
         }
 
         /// <summary>
@@ -463,10 +462,8 @@ namespace Aldaro
                                 dataForResultTable.TotalFilesToCopy++;
 
                                 // Each accepted file's size goes into the running byte total that
-                                // the progress callbacks use as the bar maximum. Convert.ToUInt32
-                                // throws for files of 4 GiB or more, and the catch below then ends
-                                // this folder's walk with a warning.
-                                dataToRunProcess.ALL_FILES_LENGTH += Convert.ToUInt32(o.SizeInBytes);
+                                // the progress callbacks use as the bar maximum.
+                                dataToRunProcess.ALL_FILES_LENGTH += Convert.ToUInt64(o.SizeInBytes);
                                 FileSizes.Add(o.SizeInBytes);
                             }
                         }
@@ -617,7 +614,7 @@ namespace Aldaro
 
                                 dataForResultTable.TotalFilesToCopy++;
 
-                                dataToRunProcess.ALL_FILES_LENGTH += Convert.ToUInt32(o.SizeInBytes);
+                                dataToRunProcess.ALL_FILES_LENGTH += Convert.ToUInt64(o.SizeInBytes);
                                 FileSizes.Add(o.SizeInBytes);
                             }
                         }

@@ -165,6 +165,56 @@ namespace AldaroService.Tests
             Assert.NotNull(service.Client.Get_DS_Main());
         }
 
+        /// <summary>
+        /// A 4 GiB file (sparse) that is already on the server is skipped by the exists action 0,
+        /// so nothing big is sent; the other file of the backup is still uploaded.
+        /// </summary>
+        [Fact]
+        public void BackupToFtpWithA4GiBFileAlreadyThereUploadsTheRest()
+        {
+            string source = ServiceFixture.Files(Work + "/ftp-big", "a.txt");
+            string root = ServiceFixture.Files(FtpServers.FtpRoot + "/bk12");
+            Sparse(source + "/big.bin");
+            Sparse(root + "/big.bin");
+            string id = FtpTask("FTP big backup", source, 0, "/bk12", row => row["ActionIfDestinationFileExists"] = 0);
+
+            Run(id, FinishStatus.Success);
+            Assert.Equal("a.txt", File.ReadAllText(root + "/a.txt"));
+        }
+
+        /// <summary>
+        /// A sync both ways whose folders hold the same 4 GiB file (sparse), kept by the mirror
+        /// action 0 on both sides, still brings the server's subfolder down.
+        /// </summary>
+        [Theory]
+        [InlineData(0)]
+        [InlineData(3)]
+        public void SyncWithA4GiBFileOnBothSidesCopiesTheRest(byte protocol)
+        {
+            string local = ServiceFixture.Files(Work + "/big-sync" + protocol, "a.txt");
+            string remote = protocol == 3 ? servers.NewSftpFolder("bigsync") : FtpServers.FtpRoot + "/bigsync";
+            ServiceFixture.Files(remote, "sub/r.txt");
+            Sparse(local + "/big.bin");
+            Sparse(remote + "/big.bin");
+            System.Diagnostics.Process.Start("chmod", "a+rwx " + remote).WaitForExit();
+            string id = FtpTask("big sync " + protocol, local, protocol, protocol == 3 ? remote : "/bigsync", row =>
+            {
+                row["TaskType"] = 100;
+                row["syncDirection"] = 2;
+                row["syncMirrorAction"] = 0;
+            });
+
+            Run(id, FinishStatus.Success);
+            Assert.Equal("sub/r.txt", File.ReadAllText(local + "/sub/r.txt"));
+            Assert.Equal("a.txt", File.ReadAllText(remote + "/a.txt"));
+        }
+
+        private static void Sparse(string path)
+        {
+            using (var big = File.Create(path))
+                big.SetLength(4L << 30);
+        }
+
         /// <summary>Saves a manual task to the FTP server (protocol 0 or 1) or to the SFTP server (protocol 3).</summary>
         private string FtpTask(string name, string source, byte protocol, string location, Action<DataRow> setup = null)
         {
