@@ -372,6 +372,9 @@ namespace Aldaro
                         ftp.CurrentDirectory = _ftp_Dest_Location;
                     }
                 }
+                // The folder being listed, as the subfolder paths are built on and returned to;
+                // with an empty location it is the connection's current directory.
+                string folderPath = _ftp_Dest_Location.Length > 0 ? _ftp_Dest_Location : (ConnectionMode == (byte)3 ? sftp.CurrentDirectory : ftp.CurrentDirectory);
 
 
                 if (ConnectionMode == (byte)3)
@@ -492,11 +495,11 @@ namespace Aldaro
                             if (o.IsDirectory)
                             {
                                 string foldername = o.FileName;
-                                CollectFiles(_sourceFolder + "\\" + foldername, _ftp_Dest_Location + "/" + foldername, ftp, sftp, ref StartNames, ref FinishNames, ref FileSizes, false, ref level);
+                                CollectFiles(_sourceFolder + "\\" + foldername, folderPath + "/" + foldername, ftp, sftp, ref StartNames, ref FinishNames, ref FileSizes, false, ref level);
                                 // The recursive call changes the session's current directory, so
                                 // it is set back before the next sibling. Otherwise the next
                                 // relative operation would run in the child folder.
-                                sftp.CurrentDirectory = _ftp_Dest_Location;
+                                sftp.CurrentDirectory = folderPath;
                             }
                         }
                     }
@@ -529,8 +532,8 @@ namespace Aldaro
                                 if (o.IsDirectory)
                                 {
                                     string foldername = o.FileName;
-                                    CollectFiles(_sourceFolder + "\\" + foldername, _ftp_Dest_Location + "/" + foldername, ftp, sftp, ref StartNames, ref FinishNames, ref FileSizes, false, ref level);
-                                    sftp.CurrentDirectory = _ftp_Dest_Location;
+                                    CollectFiles(_sourceFolder + "\\" + foldername, folderPath + "/" + foldername, ftp, sftp, ref StartNames, ref FinishNames, ref FileSizes, false, ref level);
+                                    sftp.CurrentDirectory = folderPath;
                                 }
                             }
 
@@ -641,8 +644,8 @@ namespace Aldaro
                             if (o.IsDirectory)
                             {
                                 string foldername = o.FileName;
-                                CollectFiles(_sourceFolder + "\\" + foldername, _ftp_Dest_Location + "/" + foldername, ftp, sftp, ref StartNames, ref FinishNames, ref FileSizes, false, ref level);
-                                ftp.CurrentDirectory = _ftp_Dest_Location;
+                                CollectFiles(_sourceFolder + "\\" + foldername, folderPath + "/" + foldername, ftp, sftp, ref StartNames, ref FinishNames, ref FileSizes, false, ref level);
+                                ftp.CurrentDirectory = folderPath;
                             }
                         }
                     }
@@ -671,8 +674,8 @@ namespace Aldaro
                                 if (o.IsDirectory)
                                 {
                                     string foldername = o.FileName;
-                                    CollectFiles(_sourceFolder + "\\" + foldername, _ftp_Dest_Location + "/" + foldername, ftp, sftp, ref StartNames, ref FinishNames, ref FileSizes, false, ref level);
-                                    ftp.CurrentDirectory = _ftp_Dest_Location;
+                                    CollectFiles(_sourceFolder + "\\" + foldername, folderPath + "/" + foldername, ftp, sftp, ref StartNames, ref FinishNames, ref FileSizes, false, ref level);
+                                    ftp.CurrentDirectory = folderPath;
                                 }
                             }
 

@@ -209,6 +209,36 @@ namespace AldaroService.Tests
             Assert.Equal("a.txt", File.ReadAllText(remote + "/a.txt"));
         }
 
+        /// <summary>
+        /// An empty remote folder means the login folder; a sync from there brings down its files
+        /// and those of its subfolders (the filters keep other tests' folders out).
+        /// </summary>
+        [Theory]
+        [InlineData(0)]
+        [InlineData(3)]
+        public void SyncWithAnEmptyLocationStartsInTheLoginFolder(byte protocol)
+        {
+            string home = protocol == 3 ? FtpServers.SftpHome : FtpServers.FtpRoot;
+            File.WriteAllText(home + "/top.e58", "top.e58");
+            ServiceFixture.Files(home + "/e58a", "a.e58");
+            ServiceFixture.Files(home + "/e58b", "b.e58");
+            string local = ServiceFixture.Files(Work + "/empty-location" + protocol);
+            string id = FtpTask("empty location " + protocol, local, protocol, "", row =>
+            {
+                row["TaskType"] = 100;
+                row["syncDirection"] = 1;
+                row["FolderFilter"] = "e58a,e58b";
+                row["FolderFilterIsInclude"] = true;
+                row["FileFilter"] = "*.e58";
+                row["FileFilterIsInclude"] = true;
+            });
+
+            Run(id, FinishStatus.Success);
+            Assert.Equal("top.e58", File.ReadAllText(local + "/top.e58"));
+            Assert.Equal("a.e58", File.ReadAllText(local + "/e58a/a.e58"));
+            Assert.Equal("b.e58", File.ReadAllText(local + "/e58b/b.e58"));
+        }
+
         private static void Sparse(string path)
         {
             using (var big = File.Create(path))
