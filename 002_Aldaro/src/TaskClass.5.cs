@@ -140,12 +140,14 @@ namespace Aldaro
                         if (_sftp.DirectoryExists(dataToRunProcess.CurrentDestinationPath) == false)
                         {
                             LogErrorEntry(Id, _sftp.LastFtpResponse.ToString());
+                            _ftp.Dispose(); _sftp.Dispose();
                             return 0;
                         }
                     }
                     catch
                     {
                         LogErrorEntry(Id, _sftp.LastFtpResponse.ToString());
+                        _ftp.Dispose(); _sftp.Dispose();
                         return 0;
                     }
                     // The session starts in the destination folder, and currentFtpDir records it.
@@ -161,6 +163,7 @@ namespace Aldaro
                     if (_ftp.DirectoryExists(dataToRunProcess.CurrentDestinationPath) == false)
                     {
                         LogErrorEntry(Id, _ftp.LastFtpResponse.ToString());
+                        _ftp.Dispose(); _sftp.Dispose();
                         return 0;
                     }
                     _ftp.CurrentDirectory = dataToRunProcess.CurrentDestinationPath;
@@ -171,12 +174,16 @@ namespace Aldaro
             {
                 dataToRunProcess.IsWarning = true;
                 LogWarning(Id, exer.Message);
+                _ftp.Dispose(); _sftp.Dispose();
                 return 0;
             }
             // Only one of the two clients was connected, so this guard passes as long as that one
             // is still up.
             if (_ftp.IsConnected == false && _sftp.IsConnected == false)
+            {
+                _ftp.Dispose(); _sftp.Dispose();
                 return 0;
+            }
 
             List<string> arrayNamesOfFilesOnFtp = new List<string>();
             List<string> arrayNamesOfFilesOnFtp_Local = new List<string>();

@@ -201,8 +201,9 @@ namespace Aldaro
                     catch
                     {
                         // A failure while creating the SFTP path is logged as an error and returns
-                        // 0 without disconnecting or disposing either client.
+                        // 0 after disposing both clients.
                         LogErrorEntry(Id, sftp.LastFtpResponse.ToString());
+                        ftp.Dispose(); sftp.Dispose();
                         return 0;
                     }
 
@@ -241,9 +242,10 @@ namespace Aldaro
             catch (Exception e)
             {
                 // A connect or path failure here counts as a warning, and the method returns 0
-                // with the clients left as they are.
+                // after disposing both clients.
                 dataToRunProcess.IsWarning = true;
                 LogWarning(Id, e.Message);
+                ftp.Dispose(); sftp.Dispose();
 
                 return 0;
             }
@@ -252,6 +254,7 @@ namespace Aldaro
             // drops the session after setup.
             if (!ftp.IsConnected && !sftp.IsConnected)
             {
+                ftp.Dispose(); sftp.Dispose();
                 return 0;
             }
 
