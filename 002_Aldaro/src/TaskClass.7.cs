@@ -281,12 +281,11 @@ namespace Aldaro
                 ((KellermanSoftware.NetFtpLibrary.FTP)sender).Cancel();
             }
 
-            // Convert.ToInt32 throws once the byte total passes Int32.MaxValue, about 2 GiB. That
-            // exception is raised inside the library's event.
-            dataForResultTable.ProgressbarMaximum = Convert.ToInt32(dataToRunProcess.ALL_FILES_LENGTH);
+            // The byte total is capped at Int32.MaxValue, about 2 GiB, because the bar is int.
+            dataForResultTable.ProgressbarMaximum = Convert.ToInt32(Math.Min(dataToRunProcess.ALL_FILES_LENGTH, Int32.MaxValue));
             // The bar value is the count from CopiedFileCount plus the bytes of the current file,
             // measured against a maximum in bytes.
-            dataForResultTable.ProgressbarValue = CopiedFileCount + Convert.ToInt32(e.BytesTransferred);
+            dataForResultTable.ProgressbarValue = CopiedFileCount + Convert.ToInt32(Math.Min(e.BytesTransferred, Int32.MaxValue));
         }
 
         /// <summary>
@@ -299,8 +298,8 @@ namespace Aldaro
                 ((KellermanSoftware.NetSFtpLibrary.SFTP)sender).Cancel();
             }
 
-            dataForResultTable.ProgressbarMaximum = Convert.ToInt32(dataToRunProcess.ALL_FILES_LENGTH);
-            dataForResultTable.ProgressbarValue = CopiedFileCount + Convert.ToInt32(e.BytesTransferred);
+            dataForResultTable.ProgressbarMaximum = Convert.ToInt32(Math.Min(dataToRunProcess.ALL_FILES_LENGTH, Int32.MaxValue));
+            dataForResultTable.ProgressbarValue = CopiedFileCount + Convert.ToInt32(Math.Min(e.BytesTransferred, Int32.MaxValue));
         }
 
         /// <summary>
@@ -373,6 +372,9 @@ namespace Aldaro
                         ftp.CurrentDirectory = _ftp_Dest_Location;
                     }
                 }
+                // The folder being listed, as the subfolder paths are built on and returned to;
+                // with an empty location it is the connection's current directory.
+                string folderPath = _ftp_Dest_Location.Length > 0 ? _ftp_Dest_Location : (ConnectionMode == (byte)3 ? sftp.CurrentDirectory : ftp.CurrentDirectory);
 
 
                 if (ConnectionMode == (byte)3)
@@ -463,10 +465,8 @@ namespace Aldaro
                                 dataForResultTable.TotalFilesToCopy++;
 
                                 // Each accepted file's size goes into the running byte total that
-                                // the progress callbacks use as the bar maximum. Convert.ToUInt32
-                                // throws for files of 4 GiB or more, and the catch below then ends
-                                // this folder's walk with a warning.
-                                dataToRunProcess.ALL_FILES_LENGTH += Convert.ToUInt32(o.SizeInBytes);
+                                // the progress callbacks use as the bar maximum.
+                                dataToRunProcess.ALL_FILES_LENGTH += Convert.ToUInt64(o.SizeInBytes);
                                 FileSizes.Add(o.SizeInBytes);
                             }
                         }
@@ -495,11 +495,11 @@ namespace Aldaro
                             if (o.IsDirectory)
                             {
                                 string foldername = o.FileName;
-                                CollectFiles(_sourceFolder + "\\" + foldername, _ftp_Dest_Location + "/" + foldername, ftp, sftp, ref StartNames, ref FinishNames, ref FileSizes, false, ref level);
+                                CollectFiles(_sourceFolder + "\\" + foldername, folderPath + "/" + foldername, ftp, sftp, ref StartNames, ref FinishNames, ref FileSizes, false, ref level);
                                 // The recursive call changes the session's current directory, so
                                 // it is set back before the next sibling. Otherwise the next
                                 // relative operation would run in the child folder.
-                                sftp.CurrentDirectory = _ftp_Dest_Location;
+                                sftp.CurrentDirectory = folderPath;
                             }
                         }
                     }
@@ -532,8 +532,8 @@ namespace Aldaro
                                 if (o.IsDirectory)
                                 {
                                     string foldername = o.FileName;
-                                    CollectFiles(_sourceFolder + "\\" + foldername, _ftp_Dest_Location + "/" + foldername, ftp, sftp, ref StartNames, ref FinishNames, ref FileSizes, false, ref level);
-                                    sftp.CurrentDirectory = _ftp_Dest_Location;
+                                    CollectFiles(_sourceFolder + "\\" + foldername, folderPath + "/" + foldername, ftp, sftp, ref StartNames, ref FinishNames, ref FileSizes, false, ref level);
+                                    sftp.CurrentDirectory = folderPath;
                                 }
                             }
 
@@ -617,7 +617,7 @@ namespace Aldaro
 
                                 dataForResultTable.TotalFilesToCopy++;
 
-                                dataToRunProcess.ALL_FILES_LENGTH += Convert.ToUInt32(o.SizeInBytes);
+                                dataToRunProcess.ALL_FILES_LENGTH += Convert.ToUInt64(o.SizeInBytes);
                                 FileSizes.Add(o.SizeInBytes);
                             }
                         }
@@ -644,8 +644,8 @@ namespace Aldaro
                             if (o.IsDirectory)
                             {
                                 string foldername = o.FileName;
-                                CollectFiles(_sourceFolder + "\\" + foldername, _ftp_Dest_Location + "/" + foldername, ftp, sftp, ref StartNames, ref FinishNames, ref FileSizes, false, ref level);
-                                ftp.CurrentDirectory = _ftp_Dest_Location;
+                                CollectFiles(_sourceFolder + "\\" + foldername, folderPath + "/" + foldername, ftp, sftp, ref StartNames, ref FinishNames, ref FileSizes, false, ref level);
+                                ftp.CurrentDirectory = folderPath;
                             }
                         }
                     }
@@ -674,8 +674,8 @@ namespace Aldaro
                                 if (o.IsDirectory)
                                 {
                                     string foldername = o.FileName;
-                                    CollectFiles(_sourceFolder + "\\" + foldername, _ftp_Dest_Location + "/" + foldername, ftp, sftp, ref StartNames, ref FinishNames, ref FileSizes, false, ref level);
-                                    ftp.CurrentDirectory = _ftp_Dest_Location;
+                                    CollectFiles(_sourceFolder + "\\" + foldername, folderPath + "/" + foldername, ftp, sftp, ref StartNames, ref FinishNames, ref FileSizes, false, ref level);
+                                    ftp.CurrentDirectory = folderPath;
                                 }
                             }
 
