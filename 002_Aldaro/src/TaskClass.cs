@@ -421,8 +421,8 @@ namespace Aldaro
                                 // This file's share is 100 * length / total length. For example, a
                                 // 50 MB file in a 200 MB run adds 25. The share is truncated, so
                                 // many small skipped files can add 0 each.
-                                dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Convert.ToInt32(dataToRunProcess.ALL_FILES_LENGTH));
-                                dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + System.Convert.ToInt32(CopyTo.Length);
+                                dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
+                                dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + CopyTo.Length;
                                 dataForResultTable.TotalFilesCopied++;
                                 continue; // go to next file
                             }
@@ -441,8 +441,8 @@ namespace Aldaro
                                 }
                                 if (CopyFrom.LastWriteTime >= lastWriteTime)
                                 {
-                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Convert.ToInt32(dataToRunProcess.ALL_FILES_LENGTH));
-                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + System.Convert.ToInt32(CopyTo.Length);
+                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
+                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + CopyTo.Length;
                                     dataForResultTable.TotalFilesCopied++;
                                     continue; // go to next file
                                 }
@@ -453,8 +453,8 @@ namespace Aldaro
                                 // and dates are not compared.
                                 if (CopyFrom.Length == CopyTo.Length)
                                 {
-                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Convert.ToInt32(dataToRunProcess.ALL_FILES_LENGTH));
-                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + System.Convert.ToInt32(CopyTo.Length);
+                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
+                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + CopyTo.Length;
                                     dataForResultTable.TotalFilesCopied++;
                                     continue; // go to next file
                                 }
@@ -620,8 +620,8 @@ namespace Aldaro
                                 // This file's share is 100 * length / total length. For example, a
                                 // 50 MB file in a 200 MB run adds 25. The share is truncated, so
                                 // many small skipped files can add 0 each.
-                                dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Convert.ToInt32(dataToRunProcess.ALL_FILES_LENGTH));
-                                dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + System.Convert.ToInt32(CopyTo.Length);
+                                dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
+                                dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + CopyTo.Length;
                                 dataForResultTable.TotalFilesCopied++;
                                 continue; // go to next file
                             }
@@ -649,8 +649,8 @@ namespace Aldaro
                                 // through to the copy.
                                 if (lastWriteTime2 > lastWriteTime)
                                 {
-                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Convert.ToInt32(dataToRunProcess.ALL_FILES_LENGTH));
-                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + System.Convert.ToInt32(CopyTo.Length);
+                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
+                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + CopyTo.Length;
                                     dataForResultTable.TotalFilesCopied++;// we have overwrited this is part of the copying               
                                     continue; // go to next file
                                 }
@@ -676,8 +676,8 @@ namespace Aldaro
                                 // through to the copy.
                                 if (lastWriteTime2 < lastWriteTime)
                                 {
-                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Convert.ToInt32(dataToRunProcess.ALL_FILES_LENGTH));
-                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + System.Convert.ToInt32(CopyTo.Length);
+                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
+                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + CopyTo.Length;
                                     dataForResultTable.TotalFilesCopied++;// we have overwrited this is part of the copying               
                                     continue; // go to next file
                                 }
@@ -688,8 +688,8 @@ namespace Aldaro
                                 // overwritten.
                                 if (CopyFrom.Length > CopyTo.Length)
                                 {
-                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Convert.ToInt32(dataToRunProcess.ALL_FILES_LENGTH));
-                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + System.Convert.ToInt32(CopyTo.Length);
+                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
+                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + CopyTo.Length;
                                     dataForResultTable.TotalFilesCopied++;// we have overwrited this is part of the copying               
                                     continue; // go to next file
                                 }
@@ -700,8 +700,8 @@ namespace Aldaro
                                 // overwritten.
                                 if (CopyFrom.Length < CopyTo.Length)
                                 {
-                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Convert.ToInt32(dataToRunProcess.ALL_FILES_LENGTH));
-                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + System.Convert.ToInt32(CopyTo.Length);
+                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
+                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + CopyTo.Length;
                                     dataForResultTable.TotalFilesCopied++;// we have overwrited this is part of the copying               
                                     continue; // go to next file
                                 }

@@ -506,5 +506,30 @@ namespace AldaroService.Tests
         {
             return names.Select(n => File.ReadAllText(Path.Combine(folder, n))).ToArray();
         }
+
+        [Fact]
+        public void SkipRulesKeepTheTargetsOfEmptySourceFiles()
+        {
+            // The files are all empty, so the run's total length is 0.
+            string backupSource = Tree("emptyskip-src");
+            File.WriteAllText(backupSource + "/a.txt", "");
+            string backupDestination = Tree("emptyskip-dst");
+            File.WriteAllText(backupDestination + "/a.txt", "kept");
+            string backup = Task("Empty skip", backupSource, backupDestination, row => row["ActionIfDestinationFileExists"] = 0);
+            string syncSource = Tree("emptysync-src");
+            File.WriteAllText(syncSource + "/a.txt", "");
+            string syncDestination = Tree("emptysync-dst");
+            File.WriteAllText(syncDestination + "/a.txt", "kept");
+            string sync = Task("Empty sync", syncSource, syncDestination, row =>
+            {
+                row["TaskType"] = 100;
+                row["syncDirection"] = 0;
+                row["syncMirrorAction"] = 0;
+            });
+
+            Assert.All(RunAll(backup, sync), status => Assert.Equal((byte)Status.Success, status));
+            Assert.Equal("kept", File.ReadAllText(backupDestination + "/a.txt"));
+            Assert.Equal("kept", File.ReadAllText(syncDestination + "/a.txt"));
+        }
     }
 }
