@@ -737,10 +737,10 @@ namespace Aldaro
                     {
                         // The \\?\ prefix lifts the usual path length limit, but it needs absolute
                         // paths with backslashes. cancelFlag is read during the copy.
-                        CopyFileEx(@"\\?\" + SourcePaths[index], @"\\?\" + DestinationPaths[index], copyFileExCallBack, 0, ref cancelFlag, 2);
+                        bool copied = CopyFileEx(@"\\?\" + SourcePaths[index], @"\\?\" + DestinationPaths[index], copyFileExCallBack, 0, ref cancelFlag, 2);
                         // The error code must be read right after the call, before any other call
                         // can overwrite it.
-                        lastErrorCode = TaskClass.GetLastError();
+                        lastErrorCode = copied ? 0 : TaskClass.GetLastError();
                         if (lastErrorCode != 0)
                         {
                             // Code 1235 is passed over without a log entry. Code 32 gets its own

@@ -477,11 +477,11 @@ namespace Aldaro
                         // paths with backslashes. Flag 2 is COPY_FILE_RESTARTABLE. cancelFlag is
                         // passed by reference, so setting it to true from the polling loop aborts
                         // a copy that is already running.
-                        CopyFileEx(@"\\?\" + SourcePaths[i], @"\\?\" + DestinationPaths[i], cpr, 0, ref cancelFlag, 2);
+                        bool copied = CopyFileEx(@"\\?\" + SourcePaths[i], @"\\?\" + DestinationPaths[i], cpr, 0, ref cancelFlag, 2);
 
                         // Reads the Win32 error code right after the copy. A code of 0 counts the
                         // file as copied.
-                        lastErrorCode = GetLastError();
+                        lastErrorCode = copied ? 0 : GetLastError();
 
                         if (lastErrorCode != 0)
                         {
@@ -725,11 +725,11 @@ namespace Aldaro
                         // paths with backslashes. Flag 2 is COPY_FILE_RESTARTABLE. cancelFlag is
                         // passed by reference, so setting it to true from the polling loop aborts
                         // a copy that is already running.
-                        CopyFileEx(@"\\?\" + SourcePaths[i], @"\\?\" + DestinationPaths[i], cpr, 0, ref cancelFlag, 2);
+                        bool copied = CopyFileEx(@"\\?\" + SourcePaths[i], @"\\?\" + DestinationPaths[i], cpr, 0, ref cancelFlag, 2);
 
                         // Reads the Win32 error code right after the copy. A code of 0 counts the
                         // file as copied.
-                        lastErrorCode = GetLastError();
+                        lastErrorCode = copied ? 0 : GetLastError();
 
                         if (lastErrorCode != 0)
                         {

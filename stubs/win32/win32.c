@@ -116,7 +116,7 @@ int WINAPI CopyFileExW(const WCHAR *existingFileName, const WCHAR *newFileName, 
 end:
     if (in >= 0) close(in);
     if (out >= 0 && close(out) < 0 && ok) { err = errno; ok = 0; }
-    last_error = ok ? 0 : win32_error(err);
+    if (!ok) last_error = win32_error(err);
     free(src); free(dst);
     return ok;
 }

@@ -531,5 +531,31 @@ namespace AldaroService.Tests
             Assert.Equal("kept", File.ReadAllText(backupDestination + "/a.txt"));
             Assert.Equal("kept", File.ReadAllText(syncDestination + "/a.txt"));
         }
+
+        [Fact]
+        public void ACopyAfterAFailedCopyCountsAsCopied()
+        {
+            // The top folder's files are copied before the subfolder's: clash.txt fails, as a
+            // folder of that name stands at the target, and sub/b.txt is copied after it.
+            string source = Tree("aftererror-src", "clash.txt", "sub/b.txt");
+            string destination = Tree("aftererror-dst", "clash.txt/");
+            string id = Task("After error", source, destination);
+
+            service.RunAndWait(id);
+            Assert.Equal("sub/b.txt", File.ReadAllText(destination + "/sub/b.txt"));
+            Assert.Contains("All files: 2, processed files: 1.", Log(id));
+            Assert.DoesNotContain(Log(id).Split('\n'), line => line.StartsWith("warning") && line.Contains("b.txt"));
+
+            // The restore copies the same way: clash.txt fails on the folder now in the source.
+            Directory.Delete(destination + "/clash.txt");
+            File.WriteAllText(destination + "/clash.txt", "clash.txt");
+            File.Delete(source + "/clash.txt");
+            Directory.CreateDirectory(source + "/clash.txt");
+            File.Delete(source + "/sub/b.txt");
+            service.RunAndWait(id, restore: true);
+            Assert.Equal("sub/b.txt", File.ReadAllText(source + "/sub/b.txt"));
+            Assert.Contains("All files: 2, processed files: 1.", Log(id));
+            Assert.DoesNotContain(Log(id).Split('\n'), line => line.StartsWith("warning") && line.Contains("b.txt"));
+        }
     }
 }
