@@ -433,13 +433,17 @@ namespace Aldaro
                                 // Determine if this time is during daylight saving time.
                                 if (lastWriteTime.IsDaylightSavingTime())
                                 {
-                                    // Takes the daylight-saving delta for the current year off the
-                                    // source time only. The existing target time is compared as
-                                    // read, and the file is skipped when the target is at least as
-                                    // new.
+                                    // Takes the daylight-saving delta for the current year off
+                                    // both times before comparing them, and the file is skipped
+                                    // when the target is at least as new.
                                     lastWriteTime = lastWriteTime - localZone.GetDaylightChanges(DateTime.Now.Year).Delta;
                                 }
-                                if (CopyFrom.LastWriteTime >= lastWriteTime)
+                                System.DateTime lastWriteTime2 = CopyFrom.LastWriteTime;
+                                if (lastWriteTime2.IsDaylightSavingTime())
+                                {
+                                    lastWriteTime2 = lastWriteTime2 - localZone.GetDaylightChanges(DateTime.Now.Year).Delta;
+                                }
+                                if (lastWriteTime2 >= lastWriteTime)
                                 {
                                     dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
                                     dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + CopyTo.Length;
