@@ -356,9 +356,9 @@ namespace Aldaro
                 dataForResultTable.CurrentStatus = DS_Service_Locale.Tables[currentLocale].Rows[0]["CRL_Message23"].ToString();
                 LogInfo(Id, DS_Service_Locale.Tables[currentLocale].Rows[0]["CRL_Message23"].ToString());
 
-                // Convert.ToInt32 throws OverflowException when the selected files total more than
-                // int.MaxValue bytes.
-                dataForResultTable.ProgressbarMaximum = Convert.ToInt32(dataToRunProcess.ALL_FILES_LENGTH);
+                // The maximum is capped at int.MaxValue, so a selection of more than 2 GB does not
+                // overflow.
+                dataForResultTable.ProgressbarMaximum = Convert.ToInt32(Math.Min(dataToRunProcess.ALL_FILES_LENGTH, int.MaxValue));
 
                 for (int iii = 0; iii < _StartNames.Count; iii++)
                 {
@@ -598,9 +598,7 @@ namespace Aldaro
                         if (ConnectionMode == 3)  //'if FTP has SSH-protocol
                         {
                             // The remote file size becomes the progress total for the download.
-                            // Convert.ToUInt32 throws for sizes above uint.MaxValue, and that
-                            // exception is caught below.
-                            dataToRunProcess.ALL_FILES_LENGTH = Convert.ToUInt32(
+                            dataToRunProcess.ALL_FILES_LENGTH = Convert.ToUInt64(
                                 SFtpConn.GetFileSize(dataToRunProcess.CurrentDestinationPath + "/" + dataToRunProcess.CurrentDestinationZipName));
                             SFtpConn.DownloadFile(_server.Get_CommonAppDataPath() + @"\Tmp\" +
                                 dataToRunProcess.CurrentDestinationZipName, dataToRunProcess.CurrentDestinationPath + "/" +
@@ -608,7 +606,7 @@ namespace Aldaro
                         }
                         else
                         {
-                            dataToRunProcess.ALL_FILES_LENGTH = Convert.ToUInt32(
+                            dataToRunProcess.ALL_FILES_LENGTH = Convert.ToUInt64(
                                 FtpConn.GetFileSize(dataToRunProcess.CurrentDestinationPath + "/" + dataToRunProcess.CurrentDestinationZipName));
                             FtpConn.DownloadFile(_server.Get_CommonAppDataPath() + @"\Tmp\" +
                                 dataToRunProcess.CurrentDestinationZipName, dataToRunProcess.CurrentDestinationPath + "/" +
@@ -656,7 +654,7 @@ namespace Aldaro
             // Setting Cancel from the shared flag lets a user cancel stop extraction partway
             // through an entry.
             e.Cancel = dataToRunProcess.CancelRunning;
-            dataForResultTable.ProgressbarMaximum = Convert.ToInt32(dataToRunProcess.ALL_FILES_LENGTH);
+            dataForResultTable.ProgressbarMaximum = Convert.ToInt32(Math.Min(dataToRunProcess.ALL_FILES_LENGTH, int.MaxValue));
             if (e.EventType == Ionic.Zip.ZipProgressEventType.Extracting_EntryBytesWritten)
             {
                 try
@@ -696,7 +694,7 @@ namespace Aldaro
         void OnSaveProgress(object sender, SaveProgressEventArgs e)
         {
             e.Cancel = dataToRunProcess.CancelRunning;
-            dataForResultTable.ProgressbarMaximum = Convert.ToInt32(dataToRunProcess.ALL_FILES_LENGTH);
+            dataForResultTable.ProgressbarMaximum = Convert.ToInt32(Math.Min(dataToRunProcess.ALL_FILES_LENGTH, int.MaxValue));
             if (e.EventType == Ionic.Zip.ZipProgressEventType.Saving_EntryBytesRead)
             {
                 try

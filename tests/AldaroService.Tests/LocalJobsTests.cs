@@ -557,5 +557,32 @@ namespace AldaroService.Tests
             Assert.Contains("All files: 2, processed files: 1.", Log(id));
             Assert.DoesNotContain(Log(id).Split('\n'), line => line.StartsWith("warning") && line.Contains("b.txt"));
         }
+
+        [Fact]
+        public void ZipBackupAndRestoreOfMoreThan2GB()
+        {
+            string source = Tree("bigzip-src", "a.txt");
+            using (FileStream big = File.Create(source + "/big.bin"))
+                big.SetLength((2L << 30) + 4096);
+            string destination = Fresh("bigzip-dst");
+            string id = Task("Big zip", source, destination, row => row["zipCompression"] = true);
+            try
+            {
+                Assert.Equal((byte)Status.Success, service.RunAndWait(id));
+                using (ZipFile archive = ZipFile.Read(destination + "/bigzip-src.zip"))
+                    Assert.Equal((2L << 30) + 4096, archive["big.bin"].UncompressedSize);
+
+                Directory.Delete(source, true);
+                Assert.Equal((byte)Status.RestoreSuccess, service.RunAndWait(id, restore: true));
+                Assert.Equal("a.txt", File.ReadAllText(source + "/a.txt"));
+                Assert.Equal((2L << 30) + 4096, new FileInfo(source + "/big.bin").Length);
+            }
+            finally
+            {
+                Remove(id);
+                Directory.Delete(source, true);
+                Directory.Delete(destination, true);
+            }
+        }
     }
 }
