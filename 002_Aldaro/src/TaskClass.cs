@@ -421,8 +421,8 @@ namespace Aldaro
                                 // This file's share is 100 * length / total length. For example, a
                                 // 50 MB file in a 200 MB run adds 25. The share is truncated, so
                                 // many small skipped files can add 0 each.
-                                dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Convert.ToInt32(dataToRunProcess.ALL_FILES_LENGTH));
-                                dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + System.Convert.ToInt32(CopyTo.Length);
+                                dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
+                                dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + CopyTo.Length;
                                 dataForResultTable.TotalFilesCopied++;
                                 continue; // go to next file
                             }
@@ -433,16 +433,20 @@ namespace Aldaro
                                 // Determine if this time is during daylight saving time.
                                 if (lastWriteTime.IsDaylightSavingTime())
                                 {
-                                    // Takes the daylight-saving delta for the current year off the
-                                    // source time only. The existing target time is compared as
-                                    // read, and the file is skipped when the target is at least as
-                                    // new.
+                                    // Takes the daylight-saving delta for the current year off
+                                    // both times before comparing them, and the file is skipped
+                                    // when the target is at least as new.
                                     lastWriteTime = lastWriteTime - localZone.GetDaylightChanges(DateTime.Now.Year).Delta;
                                 }
-                                if (CopyFrom.LastWriteTime >= lastWriteTime)
+                                System.DateTime lastWriteTime2 = CopyFrom.LastWriteTime;
+                                if (lastWriteTime2.IsDaylightSavingTime())
                                 {
-                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Convert.ToInt32(dataToRunProcess.ALL_FILES_LENGTH));
-                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + System.Convert.ToInt32(CopyTo.Length);
+                                    lastWriteTime2 = lastWriteTime2 - localZone.GetDaylightChanges(DateTime.Now.Year).Delta;
+                                }
+                                if (lastWriteTime2 >= lastWriteTime)
+                                {
+                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
+                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + CopyTo.Length;
                                     dataForResultTable.TotalFilesCopied++;
                                     continue; // go to next file
                                 }
@@ -453,8 +457,8 @@ namespace Aldaro
                                 // and dates are not compared.
                                 if (CopyFrom.Length == CopyTo.Length)
                                 {
-                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Convert.ToInt32(dataToRunProcess.ALL_FILES_LENGTH));
-                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + System.Convert.ToInt32(CopyTo.Length);
+                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
+                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + CopyTo.Length;
                                     dataForResultTable.TotalFilesCopied++;
                                     continue; // go to next file
                                 }
@@ -477,11 +481,11 @@ namespace Aldaro
                         // paths with backslashes. Flag 2 is COPY_FILE_RESTARTABLE. cancelFlag is
                         // passed by reference, so setting it to true from the polling loop aborts
                         // a copy that is already running.
-                        CopyFileEx(@"\\?\" + SourcePaths[i], @"\\?\" + DestinationPaths[i], cpr, 0, ref cancelFlag, 2);
+                        bool copied = CopyFileEx(@"\\?\" + SourcePaths[i], @"\\?\" + DestinationPaths[i], cpr, 0, ref cancelFlag, 2);
 
                         // Reads the Win32 error code right after the copy. A code of 0 counts the
                         // file as copied.
-                        lastErrorCode = GetLastError();
+                        lastErrorCode = copied ? 0 : GetLastError();
 
                         if (lastErrorCode != 0)
                         {
@@ -620,8 +624,8 @@ namespace Aldaro
                                 // This file's share is 100 * length / total length. For example, a
                                 // 50 MB file in a 200 MB run adds 25. The share is truncated, so
                                 // many small skipped files can add 0 each.
-                                dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Convert.ToInt32(dataToRunProcess.ALL_FILES_LENGTH));
-                                dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + System.Convert.ToInt32(CopyTo.Length);
+                                dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
+                                dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + CopyTo.Length;
                                 dataForResultTable.TotalFilesCopied++;
                                 continue; // go to next file
                             }
@@ -649,8 +653,8 @@ namespace Aldaro
                                 // through to the copy.
                                 if (lastWriteTime2 > lastWriteTime)
                                 {
-                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Convert.ToInt32(dataToRunProcess.ALL_FILES_LENGTH));
-                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + System.Convert.ToInt32(CopyTo.Length);
+                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
+                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + CopyTo.Length;
                                     dataForResultTable.TotalFilesCopied++;// we have overwrited this is part of the copying               
                                     continue; // go to next file
                                 }
@@ -676,8 +680,8 @@ namespace Aldaro
                                 // through to the copy.
                                 if (lastWriteTime2 < lastWriteTime)
                                 {
-                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Convert.ToInt32(dataToRunProcess.ALL_FILES_LENGTH));
-                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + System.Convert.ToInt32(CopyTo.Length);
+                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
+                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + CopyTo.Length;
                                     dataForResultTable.TotalFilesCopied++;// we have overwrited this is part of the copying               
                                     continue; // go to next file
                                 }
@@ -688,8 +692,8 @@ namespace Aldaro
                                 // overwritten.
                                 if (CopyFrom.Length > CopyTo.Length)
                                 {
-                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Convert.ToInt32(dataToRunProcess.ALL_FILES_LENGTH));
-                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + System.Convert.ToInt32(CopyTo.Length);
+                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
+                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + CopyTo.Length;
                                     dataForResultTable.TotalFilesCopied++;// we have overwrited this is part of the copying               
                                     continue; // go to next file
                                 }
@@ -700,8 +704,8 @@ namespace Aldaro
                                 // overwritten.
                                 if (CopyFrom.Length < CopyTo.Length)
                                 {
-                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Convert.ToInt32(dataToRunProcess.ALL_FILES_LENGTH));
-                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + System.Convert.ToInt32(CopyTo.Length);
+                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
+                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + CopyTo.Length;
                                     dataForResultTable.TotalFilesCopied++;// we have overwrited this is part of the copying               
                                     continue; // go to next file
                                 }
@@ -725,11 +729,11 @@ namespace Aldaro
                         // paths with backslashes. Flag 2 is COPY_FILE_RESTARTABLE. cancelFlag is
                         // passed by reference, so setting it to true from the polling loop aborts
                         // a copy that is already running.
-                        CopyFileEx(@"\\?\" + SourcePaths[i], @"\\?\" + DestinationPaths[i], cpr, 0, ref cancelFlag, 2);
+                        bool copied = CopyFileEx(@"\\?\" + SourcePaths[i], @"\\?\" + DestinationPaths[i], cpr, 0, ref cancelFlag, 2);
 
                         // Reads the Win32 error code right after the copy. A code of 0 counts the
                         // file as copied.
-                        lastErrorCode = GetLastError();
+                        lastErrorCode = copied ? 0 : GetLastError();
 
                         if (lastErrorCode != 0)
                         {

@@ -517,5 +517,83 @@ namespace AldaroService.Tests
         {
             return names.Select(n => File.ReadAllText(Path.Combine(folder, n))).ToArray();
         }
+
+        [Fact]
+        public void SkipRulesKeepTheTargetsOfEmptySourceFiles()
+        {
+            // The files are all empty, so the run's total length is 0.
+            string backupSource = Tree("emptyskip-src");
+            File.WriteAllText(backupSource + "/a.txt", "");
+            string backupDestination = Tree("emptyskip-dst");
+            File.WriteAllText(backupDestination + "/a.txt", "kept");
+            string backup = Task("Empty skip", backupSource, backupDestination, row => row["ActionIfDestinationFileExists"] = 0);
+            string syncSource = Tree("emptysync-src");
+            File.WriteAllText(syncSource + "/a.txt", "");
+            string syncDestination = Tree("emptysync-dst");
+            File.WriteAllText(syncDestination + "/a.txt", "kept");
+            string sync = Task("Empty sync", syncSource, syncDestination, row =>
+            {
+                row["TaskType"] = 100;
+                row["syncDirection"] = 0;
+                row["syncMirrorAction"] = 0;
+            });
+
+            Assert.All(RunAll(backup, sync), status => Assert.Equal((byte)Status.Success, status));
+            Assert.Equal("kept", File.ReadAllText(backupDestination + "/a.txt"));
+            Assert.Equal("kept", File.ReadAllText(syncDestination + "/a.txt"));
+        }
+
+        [Fact]
+        public void ACopyAfterAFailedCopyCountsAsCopied()
+        {
+            // The top folder's files are copied before the subfolder's: clash.txt fails, as a
+            // folder of that name stands at the target, and sub/b.txt is copied after it.
+            string source = Tree("aftererror-src", "clash.txt", "sub/b.txt");
+            string destination = Tree("aftererror-dst", "clash.txt/");
+            string id = Task("After error", source, destination);
+
+            service.RunAndWait(id);
+            Assert.Equal("sub/b.txt", File.ReadAllText(destination + "/sub/b.txt"));
+            Assert.Contains("All files: 2, processed files: 1.", Log(id));
+            Assert.DoesNotContain(Log(id).Split('\n'), line => line.StartsWith("warning") && line.Contains("b.txt"));
+
+            // The restore copies the same way: clash.txt fails on the folder now in the source.
+            Directory.Delete(destination + "/clash.txt");
+            File.WriteAllText(destination + "/clash.txt", "clash.txt");
+            File.Delete(source + "/clash.txt");
+            Directory.CreateDirectory(source + "/clash.txt");
+            File.Delete(source + "/sub/b.txt");
+            service.RunAndWait(id, restore: true);
+            Assert.Equal("sub/b.txt", File.ReadAllText(source + "/sub/b.txt"));
+            Assert.Contains("All files: 2, processed files: 1.", Log(id));
+            Assert.DoesNotContain(Log(id).Split('\n'), line => line.StartsWith("warning") && line.Contains("b.txt"));
+        }
+
+        [Fact]
+        public void ZipBackupAndRestoreOfMoreThan2GB()
+        {
+            string source = Tree("bigzip-src", "a.txt");
+            using (FileStream big = File.Create(source + "/big.bin"))
+                big.SetLength((2L << 30) + 4096);
+            string destination = Fresh("bigzip-dst");
+            string id = Task("Big zip", source, destination, row => row["zipCompression"] = true);
+            try
+            {
+                Assert.Equal((byte)Status.Success, service.RunAndWait(id));
+                using (ZipFile archive = ZipFile.Read(destination + "/bigzip-src.zip"))
+                    Assert.Equal((2L << 30) + 4096, archive["big.bin"].UncompressedSize);
+
+                Directory.Delete(source, true);
+                Assert.Equal((byte)Status.RestoreSuccess, service.RunAndWait(id, restore: true));
+                Assert.Equal("a.txt", File.ReadAllText(source + "/a.txt"));
+                Assert.Equal((2L << 30) + 4096, new FileInfo(source + "/big.bin").Length);
+            }
+            finally
+            {
+                Remove(id);
+                Directory.Delete(source, true);
+                Directory.Delete(destination, true);
+            }
+        }
     }
 }
