@@ -264,7 +264,8 @@ namespace ServerClient
             ms.Position = 0;
 
             // Create encrypted file for writing and write 16 byte header
-            FileStream fout = new FileStream(encFileName, FileMode.Create);
+            using (FileStream fout = new FileStream(encFileName, FileMode.Create))
+            {
             WriteSeed(fout);
 
             // Set up encryption on the remainder of the file
@@ -304,6 +305,7 @@ namespace ServerClient
 
             cs.Close();
             fout.Close();
+            }
             ms.Close();
         }
 
