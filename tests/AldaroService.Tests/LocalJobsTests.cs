@@ -579,9 +579,9 @@ namespace AldaroService.Tests
             }
             finally
             {
-                Remove(id);
-                Directory.Delete(source, true);
-                Directory.Delete(destination, true);
+                foreach (string folder in new[] { source, destination })
+                    if (Directory.Exists(folder))
+                        Directory.Delete(folder, true);
             }
         }
     }
