@@ -581,16 +581,20 @@ namespace Aldaro
                                             case 2:
                                                 TimeZone tzone = TimeZone.CurrentTimeZone;
                                                 DateTime _fiTime = _fi.LastWriteTime;
-                                                // The source time loses the daylight-saving delta of
-                                                // the current year before it is compared with the
-                                                // entry's stored time. Without that, source files
-                                                // would look newer for the whole summer.
+                                                // The source time and the entry's stored time both
+                                                // lose the daylight-saving delta of the current year
+                                                // before they are compared.
                                                 if (_fiTime.IsDaylightSavingTime())
                                                 {
                                                     _fiTime -= tzone.GetDaylightChanges(DateTime.Now.Year).Delta;
                                                 }
+                                                DateTime _zeTime = ZipFile[ZipEntryTargetString].LastModified;
+                                                if (_zeTime.IsDaylightSavingTime())
+                                                {
+                                                    _zeTime -= tzone.GetDaylightChanges(DateTime.Now.Year).Delta;
+                                                }
 
-                                                if (ZipFile[ZipEntryTargetString].LastModified >= _fiTime)
+                                                if (_zeTime >= _fiTime)
                                                 {
                                                     continue;
                                                 }
