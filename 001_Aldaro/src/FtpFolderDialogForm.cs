@@ -69,6 +69,11 @@ namespace Aldaro {
         /// freshly filled root does not fetch the listing a second time.
         /// </summary>
         private bool disableExpandAfterConnect;
+        /// <summary>
+        /// True while BeforeExpand lists a folder. Its DoEvents loop may deliver another
+        /// expansion, which is cancelled rather than started on the same client.
+        /// </summary>
+        private bool expandIsListing;
 
         public FtpFolderDialogForm(int _protocol, string _hostAddress, int _port, string _username,
             string _password, bool _IsPassiveMode, int _TransferMode,
@@ -225,6 +230,7 @@ namespace Aldaro {
                 {
                     // A fresh FTP instance, for the same reason as the SFTP branch: handlers are
                     // attached exactly once per instance.
+                    ftp.Dispose();
                     ftp = new FTP("LICENSE_USER", "FTP_LICENSE_KEY");
                     ftp.CommandSentEvent += new FTP.CommandSentEventHandler(ftp_CommandSentEvent);
                     ftp.ResponseReceivedEvent += new FTP.ResponseReceivedEventHandler(ftp_ResponseReceivedEvent);
@@ -484,6 +490,13 @@ namespace Aldaro {
                 return;
             }
 
+            if (expandIsListing)
+            {
+                e.Cancel = true;
+                return;
+            }
+            expandIsListing = true;
+
             this.Cursor = Cursors.WaitCursor;
 
             try
@@ -696,6 +709,7 @@ namespace Aldaro {
             {
             }
 
+            expandIsListing = false;
             this.Cursor = Cursors.Default;
 
         }
@@ -869,6 +883,7 @@ namespace Aldaro {
                 if (dialogresult_b == false) {
                     MessageBox.Show(Aldaro.Properties.Resources.ResourceManager.GetString("FtpFolderDialogForm_Message1"),
                         "Aldaro", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    nf.Dispose();
                     return;
                 }
                 else
@@ -905,16 +920,24 @@ namespace Aldaro {
                         }
 
                         // CreateDirectory gets a bare name, so the current directory must be set
-                        // first to the selected node's absolute path.
-                        if (protocol == 3) //sftp
+                        // first to the selected node's absolute path. A refusal is shown and the
+                        // node is relisted as it is.
+                        try
                         {
-                            sftp.CurrentDirectory = selectedfolder;
-                            sftp.CreateDirectory(nf.getNewFolderName);
+                            if (protocol == 3) //sftp
+                            {
+                                sftp.CurrentDirectory = selectedfolder;
+                                sftp.CreateDirectory(nf.getNewFolderName);
+                            }
+                            else
+                            {
+                                ftp.CurrentDirectory = selectedfolder;
+                                ftp.CreateDirectory(nf.getNewFolderName);
+                            }
                         }
-                        else
+                        catch (Exception ex)
                         {
-                            ftp.CurrentDirectory = selectedfolder;
-                            ftp.CreateDirectory(nf.getNewFolderName);
+                            MessageBox.Show(ex.Message, "Aldaro", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                         }
 
                         // The placeholder makes sure the node has a child and can expand. Collapse

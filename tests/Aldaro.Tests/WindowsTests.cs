@@ -509,6 +509,52 @@ namespace Aldaro.Tests
         }
 
         [Fact]
+        public void FolderDialogShowsANewFolderTheServerRefuses()
+        {
+            using (FtpServer ftp = new FtpServer())
+            {
+                Directory.CreateDirectory(Path.Combine(ftp.Root, "gone"));
+                string shown = null;
+                Script script = new Script()
+                    .Then<FtpFolderDialogForm>(f =>
+                    {
+                        TreeView tree = Gui.Find<TreeView>(f, "treeView1");
+                        if (tree.Nodes.Count == 0 || tree.Nodes[0].Nodes.Count == 0)
+                            return false;
+                        tree.SelectedNode = tree.Nodes[0].Nodes[0];
+                        // Someone removes the folder on the server after it was listed, so the
+                        // server refuses to go there.
+                        Directory.Delete(Path.Combine(ftp.Root, "gone"));
+                        Gui.Click(f, "btnNewFolder");
+                        return true;
+                    })
+                    .Then<NewFtpFolderForm>(f =>
+                    {
+                        f.Controls.OfType<TextBox>().Single().Text = "new";
+                        Gui.Click(f, "OK");
+                    })
+                    .Then<Form>(f =>
+                    {
+                        if (f.GetType().Name != "MessageBoxForm")
+                            return false;
+                        shown = (string)Gui.Field(f, "msgbox_text");
+                        f.DialogResult = DialogResult.OK;
+                        return true;
+                    })
+                    .Then<FtpFolderDialogForm>(f => Gui.Click(f, "btnCancel"));
+                Gui.Run(() =>
+                {
+                    FtpFolderDialogForm dialog = new FtpFolderDialogForm(0, "127.0.0.1", 2131, "u", "p", true, 0, 0, "", 1080, false, "", "");
+                    script.Start();
+                    dialog.ShowDialog();
+                    dialog.Dispose();
+                    script.Done();
+                });
+                Assert.NotNull(shown);
+            }
+        }
+
+        [Fact]
         public void UploadedEmptyFolderThatExistsRemotelyLetsTheRestFollow()
         {
             using (FtpServer ftp = new FtpServer())
