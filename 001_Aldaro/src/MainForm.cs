@@ -106,7 +106,7 @@ namespace Aldaro
                 }
                 catch { }
 
-                if (DS_ServiceSettings != null)
+                if (DS_ServiceSettings != null && DS_ServiceSettings.Tables.Count > 0)
                 {
                     // Rows.Find needs a primary key on Tables[0]; settings are looked up by name
                     // and read from the Value column. A missing row keeps the default.
@@ -150,19 +150,19 @@ namespace Aldaro
                         {
                             System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("ru-RU");
                         }
-                        if (System.Threading.Thread.CurrentThread.CurrentCulture.Name == "en-US")
+                        else if (System.Threading.Thread.CurrentThread.CurrentCulture.Name == "en-US")
                         {
                             System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("en-US");
                         }
-                        if (System.Threading.Thread.CurrentThread.CurrentCulture.Name == "it-IT")
+                        else if (System.Threading.Thread.CurrentThread.CurrentCulture.Name == "it-IT")
                         {
                             System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("it-IT");
                         }
-                        if (System.Threading.Thread.CurrentThread.CurrentCulture.Name == "pt-PT")
+                        else if (System.Threading.Thread.CurrentThread.CurrentCulture.Name == "pt-PT")
                         {
                             System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("pt-PT");
                         }
-                        if (System.Threading.Thread.CurrentThread.CurrentCulture.Name == "de-DE")
+                        else if (System.Threading.Thread.CurrentThread.CurrentCulture.Name == "de-DE")
                         {
                             System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("de-DE");
                         }
@@ -178,19 +178,19 @@ namespace Aldaro
                     {
                         System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("ru-RU");
                     }
-                    if (System.Threading.Thread.CurrentThread.CurrentCulture.Name == "en-US")
+                    else if (System.Threading.Thread.CurrentThread.CurrentCulture.Name == "en-US")
                     {
                         System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("en-US");
                     }
-                    if (System.Threading.Thread.CurrentThread.CurrentCulture.Name == "it-IT")
+                    else if (System.Threading.Thread.CurrentThread.CurrentCulture.Name == "it-IT")
                     {
                         System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("it-IT");
                     }
-                    if (System.Threading.Thread.CurrentThread.CurrentCulture.Name == "pt-PT")
+                    else if (System.Threading.Thread.CurrentThread.CurrentCulture.Name == "pt-PT")
                     {
                         System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("pt-PT");
                     }
-                    if (System.Threading.Thread.CurrentThread.CurrentCulture.Name == "de-DE")
+                    else if (System.Threading.Thread.CurrentThread.CurrentCulture.Name == "de-DE")
                     {
                         System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("de-DE");
                     }
@@ -203,7 +203,6 @@ namespace Aldaro
 
                 // ApplyResources inside InitializeComponent reads CurrentUICulture. The culture
                 // set last before that call decides the interface language.
-                System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("en-US");
                 InitializeComponent();
 
                 // Toolbar icons and menu ticks start from the client's flags, overriding the
@@ -525,8 +524,7 @@ namespace Aldaro
                         catch (Exception ex)
                         {
                             DS_Main.RejectChanges();
-                            MessageBox.Show(ex.Message);
-                            MessageBox.Show(ex.Message);
+                            MessageBox.Show(ex.Message, "Aldaro", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                         }
                     }
                     pbFrm.Dispose();
@@ -673,7 +671,7 @@ namespace Aldaro
 
                 // UpdateResults re-enters itself on the UI thread through Invoke, which waits. So
                 // the flag below is reset only after the screen has been updated. An exception
-                // thrown during that update comes back through Invoke and is swallowed here.
+                // thrown during that update comes back through Invoke and is swallowed there.
                 UpdateResults();
             }
             catch { }
@@ -695,6 +693,7 @@ namespace Aldaro
                 }
                 catch (Exception)
                 {
+                    return;
                 }
             }
             

@@ -328,6 +328,47 @@ namespace Aldaro.Tests
         }
 
         [Fact]
+        public void MainWindowOpensWhenTheSettingsCannotBeFetched()
+        {
+            string db = Path.Combine(Application.CommonAppDataPath, "Db");
+            string aside = db + "-aside";
+            bool opened = false;
+            GuiFixture.CopyImagesToStartupPath();
+            Gui.Run(() =>
+            {
+                // While the GUI connects, the service's data folder is a file: it cannot read its
+                // settings, and the call fails.
+                Script connect = new Script().Then<ConnectForm>(f =>
+                {
+                    Directory.Move(db, aside);
+                    File.WriteAllText(db, "");
+                    Gui.Click(f, "Connect");
+                }).Start();
+                MainForm main;
+                try
+                {
+                    main = new MainForm();
+                }
+                finally
+                {
+                    if (Directory.Exists(aside))
+                    {
+                        File.Delete(db);
+                        Directory.Move(aside, db);
+                    }
+                }
+                connect.Done();
+                main.Show();
+                Application.DoEvents();
+                opened = main.Visible;
+                Client client = (Client)Gui.Field(main, "_client");
+                Gui.Command(main, "exitToolStripMenuItem");
+                client.Unregistration();
+            });
+            Assert.True(opened);
+        }
+
+        [Fact]
         public void HistoryShowsTheNewestRunsAndClears()
         {
             DataSet main = GuiService.SaveTasks(r => r["Name"] = "Docs", r => r["Name"] = "Other");
