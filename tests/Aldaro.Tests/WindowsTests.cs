@@ -328,6 +328,47 @@ namespace Aldaro.Tests
         }
 
         [Fact]
+        public void MainWindowOpensWhenTheSettingsCannotBeFetched()
+        {
+            string db = Path.Combine(Application.CommonAppDataPath, "Db");
+            string aside = db + "-aside";
+            bool opened = false;
+            GuiFixture.CopyImagesToStartupPath();
+            Gui.Run(() =>
+            {
+                // While the GUI connects, the service's data folder is a file: it cannot read its
+                // settings, and the call fails.
+                Script connect = new Script().Then<ConnectForm>(f =>
+                {
+                    Directory.Move(db, aside);
+                    File.WriteAllText(db, "");
+                    Gui.Click(f, "Connect");
+                }).Start();
+                MainForm main;
+                try
+                {
+                    main = new MainForm();
+                }
+                finally
+                {
+                    if (Directory.Exists(aside))
+                    {
+                        File.Delete(db);
+                        Directory.Move(aside, db);
+                    }
+                }
+                connect.Done();
+                main.Show();
+                Application.DoEvents();
+                opened = main.Visible;
+                Client client = (Client)Gui.Field(main, "_client");
+                Gui.Command(main, "exitToolStripMenuItem");
+                client.Unregistration();
+            });
+            Assert.True(opened);
+        }
+
+        [Fact]
         public void HistoryShowsTheNewestRunsAndClears()
         {
             DataSet main = GuiService.SaveTasks(r => r["Name"] = "Docs", r => r["Name"] = "Other");
@@ -505,6 +546,52 @@ namespace Aldaro.Tests
                 boxes = Transfer(new List<string> { LocalName(Path.Combine(local, "deleted.txt")) }, new List<string>(), new List<string> { "" }, false, "");
                 Assert.Single(boxes);
                 Assert.Contains("deleted.txt", boxes[0]);
+            }
+        }
+
+        [Fact]
+        public void FolderDialogShowsANewFolderTheServerRefuses()
+        {
+            using (FtpServer ftp = new FtpServer())
+            {
+                Directory.CreateDirectory(Path.Combine(ftp.Root, "gone"));
+                string shown = null;
+                Script script = new Script()
+                    .Then<FtpFolderDialogForm>(f =>
+                    {
+                        TreeView tree = Gui.Find<TreeView>(f, "treeView1");
+                        if (tree.Nodes.Count == 0 || tree.Nodes[0].Nodes.Count == 0)
+                            return false;
+                        tree.SelectedNode = tree.Nodes[0].Nodes[0];
+                        // Someone removes the folder on the server after it was listed, so the
+                        // server refuses to go there.
+                        Directory.Delete(Path.Combine(ftp.Root, "gone"));
+                        Gui.Click(f, "btnNewFolder");
+                        return true;
+                    })
+                    .Then<NewFtpFolderForm>(f =>
+                    {
+                        f.Controls.OfType<TextBox>().Single().Text = "new";
+                        Gui.Click(f, "OK");
+                    })
+                    .Then<Form>(f =>
+                    {
+                        if (f.GetType().Name != "MessageBoxForm")
+                            return false;
+                        shown = (string)Gui.Field(f, "msgbox_text");
+                        f.DialogResult = DialogResult.OK;
+                        return true;
+                    })
+                    .Then<FtpFolderDialogForm>(f => Gui.Click(f, "btnCancel"));
+                Gui.Run(() =>
+                {
+                    FtpFolderDialogForm dialog = new FtpFolderDialogForm(0, "127.0.0.1", 2131, "u", "p", true, 0, 0, "", 1080, false, "", "");
+                    script.Start();
+                    dialog.ShowDialog();
+                    dialog.Dispose();
+                    script.Done();
+                });
+                Assert.NotNull(shown);
             }
         }
 
