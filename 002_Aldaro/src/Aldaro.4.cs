@@ -350,6 +350,7 @@ namespace Aldaro
             }
             catch (Exception ex)
             {
+                cur.dataToRunProcess.IsWarning = true;
                 saveLogFile_Error(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message13"].ToString() + " " + ex.Message);
             }
             #endregion

@@ -370,7 +370,7 @@ namespace Aldaro
                                 if (taskInObject.dataToRunProcess.CancelRunning == true) { saveLogFile_Error(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message9"].ToString()); }
                             }
                         }
-                        catch (Exception ex) { saveLogFile_Error(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message13"].ToString() + " " + ex.Message); }
+                        catch (Exception ex) { taskInObject.dataToRunProcess.IsWarning = true; saveLogFile_Error(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message13"].ToString() + " " + ex.Message); }
                     }
 
 

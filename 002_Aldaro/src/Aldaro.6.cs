@@ -416,8 +416,8 @@ namespace Aldaro
                     CollectFiles(sourcePath, destinationPath, ref task, ref startNames, ref finishNames, true, ref level);
                 }
 
-                // Failures during copying are swallowed here; the run still goes on to scheduling,
-                // status and notifications.
+                // A failure during copying is logged and raises a warning; the run still goes on to
+                // scheduling, status and notifications.
                 try
                 {
                     if (!task.dataToRunProcess.CancelRunning)
@@ -435,6 +435,7 @@ namespace Aldaro
                 }
                 catch (Exception ex)
                 {
+                    task.dataToRunProcess.IsWarning = true;
                     saveLogFile_Error(task.Id, ex.Message);
                 }
             }

@@ -57,7 +57,7 @@ namespace ServerClient
                         props["name"] = UName;
                         BinaryServerFormatterSinkProvider serverProv = new BinaryServerFormatterSinkProvider();
                         serverProv.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Full;
-                        channel = new TcpChannel(props, null, null);
+                        channel = new TcpChannel(props, null, serverProv);
 
                         ChannelServices.RegisterChannel(channel, false);
 
