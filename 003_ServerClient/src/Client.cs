@@ -218,7 +218,7 @@ namespace ServerClient
             set { RemoteService._StatusSmsNotification = value; }
         }
         /// <summary>
-        /// Constuct DataSet from DataBase tables  dbo.tbTaskHistory, dbo._TaskMain, dbo.GetTaskSetting 
+        /// Reloads the task history (history.xml) in the service
         /// </summary>
         public void Get_DS_History()
         {

@@ -276,7 +276,7 @@ namespace ServerClient
                         // returns null.
                         object[] par_array = (object[])par;
                         string taskId = (string)par_array[0];
-                        int pageSize = (int)par_array[1];
+                        int skipCount = (int)par_array[1];
                         
                         // _DS_Log is one shared result set that each call clears and refills, so
                         // every caller gets back the same instance.
@@ -289,10 +289,10 @@ namespace ServerClient
 
                                 c++;
 
-                                // Rows are copied only after the first pageSize matches for this
-                                // task are passed, so pageSize acts as a skip count: with pageSize
-                                // 50 and 120 matching rows, matches 51 to 120 are returned.
-                                if (c > pageSize)
+                                // Rows are copied only after the first skipCount matches for this
+                                // task are passed: with skipCount 50 and 120 matching rows, matches
+                                // 51 to 120 are returned.
+                                if (c > skipCount)
                                 {
                                     DataRow newRow = _DS_Log.Tables[0].NewRow();
                                     newRow.ItemArray = DS_Log.Tables[0].Rows[i].ItemArray;

@@ -448,12 +448,12 @@ namespace ServerClient
                         DS_ServiceSettings.Reset();
                     }
 
-                    var dataTable11 = new DataTable();
-                    dataTable11.TableName = "General";
+                    var dataTable = new DataTable();
+                    dataTable.TableName = "General";
 
-                    dataTable11.Columns.Add("Key", typeof(string));
-                    dataTable11.Columns.Add("Value", typeof(string));
-                    DS_ServiceSettings.Tables.Add(dataTable11);
+                    dataTable.Columns.Add("Key", typeof(string));
+                    dataTable.Columns.Add("Value", typeof(string));
+                    DS_ServiceSettings.Tables.Add(dataTable);
 
                     // Key is the primary key, so Rows.Find can look up each setting by name.
                     var columns = new DataColumn[1];

@@ -59,7 +59,7 @@ namespace ServerClient
                 return;
             }
 
-            Faulty = false; ;
+            Faulty = false;
             // Set the file header seed
             GenerateSeed();
             // Generate Key - should always generate the same Key from a given username and password
