@@ -260,21 +260,21 @@ namespace Aldaro
             //  3 - warn
             //  4 - fail
             //  5 - partly
-            if (inObject.dataForResultTable.LastRunStatus == 2)
+            if (inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Success)
             {
               // Status 2 uses Status_Message1, 3 uses Status_Message2, 4 uses Status_Message4, and
               // 5 uses Status_Message3.
               statusMessage = dataSet.Tables[messageTableName].Rows[0]["Status_Message1"].ToString();
             }
-            else if (inObject.dataForResultTable.LastRunStatus == 3)
+            else if (inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Warning)
             {
               statusMessage = dataSet.Tables[messageTableName].Rows[0]["Status_Message2"].ToString();
             }
-            else if (inObject.dataForResultTable.LastRunStatus == 4)
+            else if (inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Failed)
             {
               statusMessage = dataSet.Tables[messageTableName].Rows[0]["Status_Message4"].ToString();
             }
-            else if (inObject.dataForResultTable.LastRunStatus == 5)
+            else if (inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Partly)
             {
               statusMessage = dataSet.Tables[messageTableName].Rows[0]["Status_Message3"].ToString();
             }
@@ -289,10 +289,10 @@ namespace Aldaro
             newBody = newBody.Replace("%total files%", _totalFiles);
             newBody = newBody.Replace("%files%", _files);
 
-            if ((inObject.dataForResultTable.LastRunStatus == 2 && inObject.EmailSucceed) ||
-                (inObject.dataForResultTable.LastRunStatus == 3 && inObject.EmailWarning) ||
-                (inObject.dataForResultTable.LastRunStatus == 4 && inObject.EmailFailed) ||
-                (inObject.dataForResultTable.LastRunStatus == 5 && inObject.EmailPartly))
+            if ((inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Success && inObject.EmailSucceed) ||
+                (inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Warning && inObject.EmailWarning) ||
+                (inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Failed && inObject.EmailFailed) ||
+                (inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Partly && inObject.EmailPartly))
             {
               // With no settings rows, nothing is sent and nothing is reported.
               if (serviceSettings.Tables[0].Rows.Count != 0)
@@ -414,19 +414,19 @@ namespace Aldaro
             //  3 - warn
             //  4 - fail
             //  5 - partly
-            if (inObject.dataForResultTable.LastRunStatus == 2)
+            if (inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Success)
             {
               statusMessage = dataSet.Tables[messageTableName].Rows[0]["Status_Message1"].ToString();
             }
-            else if (inObject.dataForResultTable.LastRunStatus == 3)
+            else if (inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Warning)
             {
               statusMessage = dataSet.Tables[messageTableName].Rows[0]["Status_Message2"].ToString();
             }
-            else if (inObject.dataForResultTable.LastRunStatus == 4)
+            else if (inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Failed)
             {
               statusMessage = dataSet.Tables[messageTableName].Rows[0]["Status_Message4"].ToString();
             }
-            else if (inObject.dataForResultTable.LastRunStatus == 5)
+            else if (inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Partly)
             {
               statusMessage = dataSet.Tables[messageTableName].Rows[0]["Status_Message3"].ToString();
             }
@@ -439,10 +439,10 @@ namespace Aldaro
             newBody = newBody.Replace("%total files%", _totalFiles);
             newBody = newBody.Replace("%files%", _files);
 
-            if ((inObject.dataForResultTable.LastRunStatus == 2 && inObject.SmsSucceed) ||
-                (inObject.dataForResultTable.LastRunStatus == 3 && inObject.SmsWarning) ||
-                (inObject.dataForResultTable.LastRunStatus == 4 && inObject.SmsFailed) ||
-                (inObject.dataForResultTable.LastRunStatus == 5 && inObject.SmsPartly))
+            if ((inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Success && inObject.SmsSucceed) ||
+                (inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Warning && inObject.SmsWarning) ||
+                (inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Failed && inObject.SmsFailed) ||
+                (inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Partly && inObject.SmsPartly))
             {
               DataRow drSS = serviceSettings.Tables[0].Rows.Find("SmsApiKey");
               String smtpApiKey = drSS["Value"].ToString();
@@ -530,19 +530,19 @@ namespace Aldaro
         //  3 - warn
         //  4 - fail
         //  5 - partly
-        if (inObject.dataForResultTable.LastRunStatus == 2)
+        if (inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Success)
         {
           statusMessage = dataSet.Tables[messageTableName].Rows[0]["Status_Message1"].ToString();
         }
-        else if (inObject.dataForResultTable.LastRunStatus == 3)
+        else if (inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Warning)
         {
           statusMessage = dataSet.Tables[messageTableName].Rows[0]["Status_Message2"].ToString();
         }
-        else if (inObject.dataForResultTable.LastRunStatus == 4)
+        else if (inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Failed)
         {
           statusMessage = dataSet.Tables[messageTableName].Rows[0]["Status_Message4"].ToString();
         }
-        else if (inObject.dataForResultTable.LastRunStatus == 5)
+        else if (inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Partly)
         {
           statusMessage = dataSet.Tables[messageTableName].Rows[0]["Status_Message3"].ToString();
         }
@@ -555,10 +555,10 @@ namespace Aldaro
         newBody = newBody.Replace("%total files%", _totalFiles);
         newBody = newBody.Replace("%files%", _files);
 
-        if ((inObject.dataForResultTable.LastRunStatus == 2 && inObject.TraySucceed) ||
-            (inObject.dataForResultTable.LastRunStatus == 3 && inObject.TrayWarning) ||
-            (inObject.dataForResultTable.LastRunStatus == 4 && inObject.TrayFailed) ||
-            (inObject.dataForResultTable.LastRunStatus == 5 && inObject.TrayPartly))
+        if ((inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Success && inObject.TraySucceed) ||
+            (inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Warning && inObject.TrayWarning) ||
+            (inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Failed && inObject.TrayFailed) ||
+            (inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Partly && inObject.TrayPartly))
         {
           // The text is handed to the server, which holds it for display.
           server.Save_AlarmTray(newBody);
@@ -584,27 +584,27 @@ namespace Aldaro
       //  5 - partly
       if (inObject.dataForResultTable.LastRunStatus > 1)
       {
-        if (inObject.dataForResultTable.LastRunStatus == 2)
+        if (inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Success)
         {
           soundFile = inObject.SoundSucceedFile;
         }
-        else if (inObject.dataForResultTable.LastRunStatus == 3)
+        else if (inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Warning)
         {
           soundFile = inObject.SoundWarningFile;
         }
-        else if (inObject.dataForResultTable.LastRunStatus == 4)
+        else if (inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Failed)
         {
           soundFile = inObject.SoundFailedFile;
         }
-        else if (inObject.dataForResultTable.LastRunStatus == 5)
+        else if (inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Partly)
         {
           soundFile = inObject.SoundPartlyFile;
         }
 
-        if ((inObject.dataForResultTable.LastRunStatus == 2 && inObject.SoundSucceed) ||
-            (inObject.dataForResultTable.LastRunStatus == 3 && inObject.SoundWarning) ||
-            (inObject.dataForResultTable.LastRunStatus == 4 && inObject.SoundFailed) ||
-            (inObject.dataForResultTable.LastRunStatus == 5 && inObject.SoundPartly))
+        if ((inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Success && inObject.SoundSucceed) ||
+            (inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Warning && inObject.SoundWarning) ||
+            (inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Failed && inObject.SoundFailed) ||
+            (inObject.dataForResultTable.LastRunStatus == (int)FinishStatus.Partly && inObject.SoundPartly))
         {
           // An empty file name can be passed if the task enables sound without setting a file.
           server.Save_AlarmSound(soundFile);

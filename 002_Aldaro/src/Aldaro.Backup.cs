@@ -14,18 +14,17 @@ namespace Aldaro
 
         private void ShutdownWindows(ShutdownType type)
         {
-            // Builds a single-entry token privileges record in place: Code is the entry count,
-            // Position receives the privilege identifier and Flags marks it enabled.
-            Header tkp;
+            // Builds a single-entry token privileges record in place.
+            TokenPrivileges tkp;
             IntPtr hproc = GetCurrentProcess();
             IntPtr htok = IntPtr.Zero;
             // The current process token must carry the shutdown privilege before ExitWindowsEx can
             // power off or restart the machine.
-            OpenProcessToken(hproc, 0x28, ref htok);
-            tkp.Code = 1; tkp.Position = 0; tkp.Flags = 0x00000002;
+            OpenProcessToken(hproc, TOKEN_ADJUST_PRIVILEGES | TOKEN_QUERY, ref htok);
+            tkp.PrivilegeCount = 1; tkp.Luid = 0; tkp.Attributes = SE_PRIVILEGE_ENABLED;
             // The privilege identifier is looked up on the local machine, which is why the system
             // name is null.
-            LookupPrivilegeValue(null, SE_SHUTDOWN_NAME, ref tkp.Position);
+            LookupPrivilegeValue(null, SE_SHUTDOWN_NAME, ref tkp.Luid);
             // The privilege is enabled for this process only. No previous-state buffer is
             // requested, so the change is not undone afterwards.
             AdjustTokenPrivileges(htok, false, ref tkp, 0, IntPtr.Zero,
@@ -75,10 +74,10 @@ namespace Aldaro
                         if (folderName.Length == 0 || currentScanPath == "\\\\" + folderName)
                             continue;
 
-                        DirectoryInfo dirowkh = new DirectoryInfo(currentScanPath);
+                        DirectoryInfo currentFolder = new DirectoryInfo(currentScanPath);
 
-                        if (!dirowkh.Exists)
-                            dirowkh.Create();
+                        if (!currentFolder.Exists)
+                            currentFolder.Create();
                     }
                 }
             }
@@ -154,7 +153,7 @@ namespace Aldaro
                         // Builds two parallel lists. Entry z of the first list is the expected
                         // source path and entry z of the second is the matching destination path,
                         // so both lists must stay the same length and order.
-                        getFileAndFolderList_2(cur.dataToRunProcess.CurrentSourcePath, cur.dataToRunProcess.CurrentDestinationPath, ref cur, ref testMirr, ref destPathMirror, true, ref currentIndex);
+                        CalculateMirrorSourceAndDestFiles(cur.dataToRunProcess.CurrentSourcePath, cur.dataToRunProcess.CurrentDestinationPath, ref cur, ref testMirr, ref destPathMirror, true, ref currentIndex);
 
                         if (testMirr.Count > 0)
                         {
@@ -202,7 +201,7 @@ namespace Aldaro
                             saveLogFile_Progress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message10"].ToString());
 
                             currentIndex = 0;
-                            getFileAndFolderList_CheckForEmptyFolders(cur.dataToRunProcess.CurrentDestinationPath, ref cur, true, ref currentIndex);
+                            DeleteEmptyFolders(cur.dataToRunProcess.CurrentDestinationPath, ref cur, true, ref currentIndex);
                         }
                     }
                 }
@@ -329,7 +328,7 @@ namespace Aldaro
                                         if (!cur.dataToRunProcess.CancelRunning && cur.DeleteEmptyFoldersFromSource)
                                         {
                                             currentIndex = 0;
-                                            getFileAndFolderList_CheckForEmptyFolders(cur.dataToRunProcess.CurrentSourcePath, ref cur, true, ref currentIndex);
+                                            DeleteEmptyFolders(cur.dataToRunProcess.CurrentSourcePath, ref cur, true, ref currentIndex);
                                         }
                                         // The bar is pinned to full, since the deletion loop may
                                         // stop early on cancel.
@@ -396,24 +395,24 @@ namespace Aldaro
                 // Otherwise 4 means nothing was copied and 5 means some were.
                 if (cur.dataToRunProcess.CancelRunning)
                 {//canceled                   
-                    cur.dataForResultTable.LastRunStatus = 1;
+                    cur.dataForResultTable.LastRunStatus = (int)FinishStatus.Abort;
                 }
                 else if (isBreakAndNotCopy)
                 {
                     //error                   
-                    cur.dataForResultTable.LastRunStatus = 4;
+                    cur.dataForResultTable.LastRunStatus = (int)FinishStatus.Failed;
                 }
                 else if (cur.dataForResultTable.TotalFilesToCopy == cur.dataForResultTable.TotalFilesCopied)//success or warning
                 {
                     if (!cur.dataToRunProcess.IsWarning)
                     {
                         //success                      
-                        cur.dataForResultTable.LastRunStatus = 2;
+                        cur.dataForResultTable.LastRunStatus = (int)FinishStatus.Success;
                     }
                     else
                     {
                         //warning                          
-                        cur.dataForResultTable.LastRunStatus = 3;
+                        cur.dataForResultTable.LastRunStatus = (int)FinishStatus.Warning;
                     }
                 }
                 else
@@ -423,12 +422,12 @@ namespace Aldaro
                     if (cur.dataForResultTable.TotalFilesToCopy > 0 && cur.dataForResultTable.TotalFilesCopied == 0)
                     {
                         //Error                         
-                        cur.dataForResultTable.LastRunStatus = 4;
+                        cur.dataForResultTable.LastRunStatus = (int)FinishStatus.Failed;
                     }
                     else if (cur.dataForResultTable.TotalFilesToCopy > 0 && cur.dataForResultTable.TotalFilesCopied > 0)
                     {
                         //partitial                        
-                        cur.dataForResultTable.LastRunStatus = 5;
+                        cur.dataForResultTable.LastRunStatus = (int)FinishStatus.Partly;
                     }
 
                 }
@@ -455,7 +454,7 @@ namespace Aldaro
 
                 // The task and its status are saved before the running flag is cleared, so a new
                 // run cannot start while the saved state is still out of date.
-                TaskResult(cur, false);
+                WriteLogToFile(cur, false);
                 SaveTaskStatus(cur);
 
                 // Clearing this flag frees the task for its next scheduled run. It is set on every
@@ -498,10 +497,10 @@ namespace Aldaro
                         if (folderName.Length == 0 || currentScanPath == "\\\\" + folderName)
                             continue;
 
-                        DirectoryInfo dirowkh = new DirectoryInfo(currentScanPath);
+                        DirectoryInfo currentFolder = new DirectoryInfo(currentScanPath);
 
-                        if (!dirowkh.Exists)
-                            dirowkh.Create();
+                        if (!currentFolder.Exists)
+                            currentFolder.Create();
                     }
                 }
             }
@@ -514,7 +513,7 @@ namespace Aldaro
 
             #region Copying files to destination
             // Holds the result of the zip step. It stays false if the step threw before returning.
-            bool isEncrpytCopy = false;
+            bool isZipCopied = false;
             if (!isBreakAndNotCopy)
             {
                 // The zip run has no mirror step, so it counts only the scan and the optional
@@ -564,11 +563,11 @@ namespace Aldaro
                     if (!cur.dataToRunProcess.CancelRunning)
                     {
                         #region no warning
-                        isEncrpytCopy = cur.StartCopyringFilesToFolderAsBackup_Zip(testMirr, destPathMirror, server, false, dataSet, messageTableName);
+                        isZipCopied = cur.StartCopyringFilesToFolderAsBackup_Zip(testMirr, destPathMirror, server, false, dataSet, messageTableName);
                         // A false result from the zip step forces the copied count to zero, so the
                         // status block below reports an error instead of success and the
                         // delete-after-copy step is skipped.
-                        if (isEncrpytCopy == false)
+                        if (isZipCopied == false)
                             cur.dataForResultTable.TotalFilesCopied = 0;
 
                         if (cur.dataToRunProcess.CancelRunning)
@@ -582,7 +581,7 @@ namespace Aldaro
                 {
                     // An exception means the copied count cannot be trusted, so it is zeroed
                     // unless the zip step had already returned true.
-                    if (isEncrpytCopy == false)
+                    if (isZipCopied == false)
                         cur.dataForResultTable.TotalFilesCopied = 0;
 
                     saveLogFile_Error(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message13"].ToString() + " " + ex.Message);
@@ -657,7 +656,7 @@ namespace Aldaro
 
                             saveLogFile_Progress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message14"].ToString());
                             currentIndex = 0;
-                            getFileAndFolderList_CheckForEmptyFolders(cur.dataToRunProcess.CurrentSourcePath, ref cur, true, ref currentIndex);
+                            DeleteEmptyFolders(cur.dataToRunProcess.CurrentSourcePath, ref cur, true, ref currentIndex);
                         }
                     }
                     // These lines run only when the delete condition holds. A run that skips
@@ -704,24 +703,24 @@ namespace Aldaro
                 // when the destination could not be created.
                 if (cur.dataToRunProcess.CancelRunning)
                 {//canceled                   
-                    cur.dataForResultTable.LastRunStatus = 1;
+                    cur.dataForResultTable.LastRunStatus = (int)FinishStatus.Abort;
                 }
                 else if (isBreakAndNotCopy)
                 {
                     //error                   
-                    cur.dataForResultTable.LastRunStatus = 4;
+                    cur.dataForResultTable.LastRunStatus = (int)FinishStatus.Failed;
                 }
                 else if (cur.dataForResultTable.TotalFilesToCopy == cur.dataForResultTable.TotalFilesCopied)//success or warning
                 {
                     if (!cur.dataToRunProcess.IsWarning)
                     {
                         //success                      
-                        cur.dataForResultTable.LastRunStatus = 2;
+                        cur.dataForResultTable.LastRunStatus = (int)FinishStatus.Success;
                     }
                     else
                     {
                         //warning                          
-                        cur.dataForResultTable.LastRunStatus = 3;
+                        cur.dataForResultTable.LastRunStatus = (int)FinishStatus.Warning;
                     }
                 }
                 else
@@ -729,12 +728,12 @@ namespace Aldaro
                     if (cur.dataForResultTable.TotalFilesToCopy > 0 && cur.dataForResultTable.TotalFilesCopied == 0)
                     {
                         //Error                         
-                        cur.dataForResultTable.LastRunStatus = 4;
+                        cur.dataForResultTable.LastRunStatus = (int)FinishStatus.Failed;
                     }
                     else if (cur.dataForResultTable.TotalFilesToCopy > 0 && cur.dataForResultTable.TotalFilesCopied > 0)
                     {
                         //partitial                        
-                        cur.dataForResultTable.LastRunStatus = 5;
+                        cur.dataForResultTable.LastRunStatus = (int)FinishStatus.Partly;
                     }
 
                 }
@@ -756,7 +755,7 @@ namespace Aldaro
                     PlayAlarmSound(cur, cur.dataForResultTable.TotalFilesToCopy.ToString(), cur.dataForResultTable.TotalFilesCopied.ToString());
                 #endregion
 
-                TaskResult(cur, false);
+                WriteLogToFile(cur, false);
                 SaveTaskStatus(cur);
 
                 cur.dataToRunProcess.IsProcessRunning = false;
@@ -932,7 +931,7 @@ namespace Aldaro
 
                         saveLogFile_Progress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message14"].ToString());
                         currentIndex = 0;
-                        getFileAndFolderList_CheckForEmptyFolders(cur.dataToRunProcess.CurrentSourcePath, ref cur, true, ref currentIndex);
+                        DeleteEmptyFolders(cur.dataToRunProcess.CurrentSourcePath, ref cur, true, ref currentIndex);
                     }
                 }
                 // The bar is set to full only when the upload fully succeeded.
@@ -976,19 +975,19 @@ namespace Aldaro
                 // Only the copy counts and the warning flag decide the result.
                 if (cur.dataToRunProcess.CancelRunning)
                 {//canceled                   
-                    cur.dataForResultTable.LastRunStatus = 1;
+                    cur.dataForResultTable.LastRunStatus = (int)FinishStatus.Abort;
                 }
                 else if (cur.dataForResultTable.TotalFilesToCopy == cur.dataForResultTable.TotalFilesCopied)//success or warning
                 {
                     if (!cur.dataToRunProcess.IsWarning)
                     {
                         //success                      
-                        cur.dataForResultTable.LastRunStatus = 2;
+                        cur.dataForResultTable.LastRunStatus = (int)FinishStatus.Success;
                     }
                     else
                     {
                         //warning                          
-                        cur.dataForResultTable.LastRunStatus = 3;
+                        cur.dataForResultTable.LastRunStatus = (int)FinishStatus.Warning;
                     }
                 }
                 else
@@ -996,12 +995,12 @@ namespace Aldaro
                     if (cur.dataForResultTable.TotalFilesToCopy > 0 && cur.dataForResultTable.TotalFilesCopied == 0)
                     {
                         //Error                         
-                        cur.dataForResultTable.LastRunStatus = 4;
+                        cur.dataForResultTable.LastRunStatus = (int)FinishStatus.Failed;
                     }
                     else if (cur.dataForResultTable.TotalFilesToCopy > 0 && cur.dataForResultTable.TotalFilesCopied > 0)
                     {
                         //partitial                        
-                        cur.dataForResultTable.LastRunStatus = 5;
+                        cur.dataForResultTable.LastRunStatus = (int)FinishStatus.Partly;
                     }
 
                 }
@@ -1023,7 +1022,7 @@ namespace Aldaro
                     PlayAlarmSound(cur, cur.dataForResultTable.TotalFilesToCopy.ToString(), cur.dataForResultTable.TotalFilesCopied.ToString());
                 #endregion
 
-                TaskResult(cur, false);
+                WriteLogToFile(cur, false);
                 SaveTaskStatus(cur);
 
                 cur.dataToRunProcess.IsProcessRunning = false;

@@ -24,14 +24,14 @@ namespace Aldaro
             // The timer is stopped for the whole pass and only restarted at the end, so a slow
             // cleanup never overlaps the next tick.
             cleanupTimer.Stop();
-			isDataLoaded = false;
+			isIdle = false;
 			isCleaning = false;
             try
             {
-				// Spins until another thread sets isDataLoaded to true; isDataLoaded is reset to
+				// Spins until another thread sets isIdle to true; isIdle is reset to
 				// false just above, so every tick waits for a fresh load signal, and volatile
 				// makes that write visible to this loop.
-				while (isDataLoaded == false) {}
+				while (isIdle == false) {}
 			
 				isCleaning = true;
 	            DirectoryInfo ftmp = new DirectoryInfo(server.Get_CommonAppDataPath() + "\\Tmp");

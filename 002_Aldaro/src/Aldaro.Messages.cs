@@ -242,13 +242,13 @@ namespace Aldaro
         }
 
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
-        internal struct Header
+        internal struct TokenPrivileges
         {
-            public int Code;
+            public int PrivilegeCount;
 
-            public Int64 Position;
+            public Int64 Luid;
 
-            public int Flags;
+            public int Attributes;
         }
 
 

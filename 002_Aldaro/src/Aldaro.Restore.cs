@@ -22,7 +22,7 @@ namespace Aldaro
         /// the user and saving the state. IsProcessRunning is cleared only at the very end, after
         /// everything else has been recorded.
         /// </summary>
-        private void RunBackupToZip(object _taskInObject)
+        private void RunFtpZipBackup(object _taskInObject)
         {
             TaskClass taskInObject = (TaskClass)_taskInObject;
             SetRunningState(taskInObject, 1);
@@ -192,11 +192,11 @@ namespace Aldaro
                         {
                             taskInObject.dataForResultTable.CurrentStatus = dataSet.Tables[messageTableName].Rows[0]["CRL_Message14"].ToString();
                             saveLogFile_Progress(taskInObject.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message14"].ToString());
-                            // level is reset because getFileAndFolderList_CheckForEmptyFolders walks the tree again from
+                            // level is reset because DeleteEmptyFolders walks the tree again from
                             // the root, using the same depth counting as the collection pass.
                             level = 0;
 
-                            getFileAndFolderList_CheckForEmptyFolders(taskInObject.dataToRunProcess.CurrentSourcePath, ref taskInObject, true, ref level);
+                            DeleteEmptyFolders(taskInObject.dataToRunProcess.CurrentSourcePath, ref taskInObject, true, ref level);
                         }
                     }
                     // The progress bar is forced to full whether or not anything was deleted, so
@@ -251,7 +251,7 @@ namespace Aldaro
 
                 // The log file is written before the task status is saved. The false argument
                 // marks this as a backup, where the restore paths pass true.
-                TaskResult(taskInObject, false); SaveTaskStatus(taskInObject);
+                WriteLogToFile(taskInObject, false); SaveTaskStatus(taskInObject);
 
                 taskInObject.dataToRunProcess.IsProcessRunning = false;
 
@@ -400,7 +400,7 @@ namespace Aldaro
 
                         // The result is saved before the log file here, the reverse of the backup
                         // order.
-                        SaveRunResult(taskInObject); TaskResult(taskInObject, true);
+                        SaveRunResult(taskInObject); WriteLogToFile(taskInObject, true);
 
                         taskInObject.dataToRunProcess.IsProcessRunning = false;
 
@@ -491,7 +491,7 @@ namespace Aldaro
                 else if ((taskInObject.dataForResultTable.TotalFilesToCopy > 0) && (taskInObject.dataForResultTable.TotalFilesCopied > 0)) taskInObject.dataForResultTable.LastRunStatus = (int)FinishStatus.RestorePartly;
 
 
-                SaveRunResult(taskInObject); TaskResult(taskInObject, true);
+                SaveRunResult(taskInObject); WriteLogToFile(taskInObject, true);
 
                 taskInObject.dataToRunProcess.IsProcessRunning = false;
 
@@ -629,7 +629,7 @@ namespace Aldaro
                 else if ((taskInObject.dataForResultTable.TotalFilesToCopy > 0) && (taskInObject.dataForResultTable.TotalFilesCopied > 0)) taskInObject.dataForResultTable.LastRunStatus = (int)FinishStatus.RestorePartly;
 
 
-                SaveRunResult(taskInObject); TaskResult(taskInObject, true);
+                SaveRunResult(taskInObject); WriteLogToFile(taskInObject, true);
 
                 taskInObject.dataToRunProcess.IsProcessRunning = false;
 
@@ -720,7 +720,7 @@ namespace Aldaro
 
 
 
-                SaveRunResult(taskInObject); TaskResult(taskInObject, true);
+                SaveRunResult(taskInObject); WriteLogToFile(taskInObject, true);
 
                 taskInObject.dataToRunProcess.IsProcessRunning = false;
 
@@ -750,12 +750,12 @@ namespace Aldaro
                 {
                     bool FolderCanCopy = true;
                     {
-                        String[] TestString_Multiply = null;
+                        String[] folderFilters = null;
 
                         if ((taskInObject.FolderFilter).Length > 0)
-                        { TestString_Multiply = (taskInObject.FolderFilter).Split(System.Convert.ToChar(",")); }
+                        { folderFilters = (taskInObject.FolderFilter).Split(System.Convert.ToChar(",")); }
 
-                        if ((TestString_Multiply != null) && (TestString_Multiply.Length > 0))
+                        if ((folderFilters != null) && (folderFilters.Length > 0))
                         {
                             // When the filter list is non-empty, the starting answer is the
                             // opposite of the mode. Include mode rejects unless a name matches,
@@ -766,9 +766,9 @@ namespace Aldaro
                             // A folder passes on a case-insensitive, trimmed, exact name match.
                             // With FolderFilter "bin, obj" in exclude mode, "Bin" is skipped and
                             // "binaries" is kept. In include mode only "Bin" and "Obj" pass.
-                            for (System.Int32 j = 0; j < TestString_Multiply.Length; j++)
+                            for (System.Int32 j = 0; j < folderFilters.Length; j++)
                             {
-                                if (sourceFolder.Name.ToLower() == TestString_Multiply[j].Trim().ToLower()) { FolderCanCopy = taskInObject.FolderFilterIsInclude == true ? true : false; break; }
+                                if (sourceFolder.Name.ToLower() == folderFilters[j].Trim().ToLower()) { FolderCanCopy = taskInObject.FolderFilterIsInclude == true ? true : false; break; }
                             }
                         }
                     }
@@ -786,9 +786,9 @@ namespace Aldaro
                 #region ::  Make File Filter
 
 
-                String[] TestString_Multiply_ = null;
+                String[] fileFilters = null;
                 if ((taskInObject.FileFilter).Length > 0)
-                { TestString_Multiply_ = (taskInObject.FileFilter).Split(System.Convert.ToChar(",")); }
+                { fileFilters = (taskInObject.FileFilter).Split(System.Convert.ToChar(",")); }
                 #endregion
 
                 foreach (FileInfo file in getFilesInfo)
@@ -800,26 +800,26 @@ namespace Aldaro
                     String FullFinishFileName = destinationFolder.FullName + "\\" + file.Name;
                     FileInfo FullFinishFileInfo = new FileInfo(FullFinishFileName);
 
-                    if ((TestString_Multiply_ != null) && (TestString_Multiply_.Length > 0))
+                    if ((fileFilters != null) && (fileFilters.Length > 0))
                     {
                         // This uses the same include and exclude start value as the folder filter.
                         // An empty FileFilter leaves every file accepted before the attribute
                         // checks.
                         FileCanCopy = (taskInObject.FileFilterIsInclude == true) ? false : true;
 
-                        for (System.Int32 k = 0; k < TestString_Multiply_.Length; k++)
+                        for (System.Int32 k = 0; k < fileFilters.Length; k++)
                         {
                             // An entry written as "*.ext" is compared with FileInfo.Extension,
                             // which keeps the dot. "*.TXT" becomes ".txt" and matches "a.txt" but
                             // not "a.txt.bak". Any other entry must equal the whole file name, so
                             // "report.doc" matches only that name and wildcards elsewhere are not
                             // expanded.
-                            if (TestString_Multiply_[k].Trim().ToLower().StartsWith("*."))
+                            if (fileFilters[k].Trim().ToLower().StartsWith("*."))
                             {
-                                if (file.Extension.ToLower() != TestString_Multiply_[k].Trim().ToLower().Substring(1)) { continue; }
+                                if (file.Extension.ToLower() != fileFilters[k].Trim().ToLower().Substring(1)) { continue; }
                                 FileCanCopy = (taskInObject.FileFilterIsInclude == true) ? true : false; break;
                             }
-                            else if (file.Name.ToLower() == TestString_Multiply_[k].Trim().ToLower()) { FileCanCopy = (taskInObject.FileFilterIsInclude == true) ? true : false; break; }
+                            else if (file.Name.ToLower() == fileFilters[k].Trim().ToLower()) { FileCanCopy = (taskInObject.FileFilterIsInclude == true) ? true : false; break; }
                         }
                     }
                     #endregion
@@ -854,8 +854,6 @@ namespace Aldaro
                 }
 
 
-                DirectoryInfo getSubDirectoryInfo;
-                DirectoryInfo getSubDirectoryInfo_;
                 {
                     DirectoryInfo[] getSubDirectoryInfoList = new System.IO.DirectoryInfo(_sourceFolder).GetDirectories();
 
@@ -866,10 +864,9 @@ namespace Aldaro
                     {
                         foreach (DirectoryInfo SubDir in getSubDirectoryInfoList)
                         {
-                            getSubDirectoryInfo = new System.IO.DirectoryInfo(SubDir.FullName);
                             // The destination is built from the caller's destination plus the
                             // subfolder's name, so the copied tree mirrors the source layout.
-                            CollectFiles(getSubDirectoryInfo.FullName, _destinationFolder + "\\" + getSubDirectoryInfo.Name, ref taskInObject, ref StartNames, ref FinishNames, false, ref level);
+                            CollectFiles(SubDir.FullName, _destinationFolder + "\\" + SubDir.Name, ref taskInObject, ref StartNames, ref FinishNames, false, ref level);
                         }
                     }
                     else if ((taskInObject.IncludeSubFolder == 1) && (level < taskInObject.SubFolderLevel))
@@ -882,8 +879,7 @@ namespace Aldaro
                         level = level + 1;
                         foreach (DirectoryInfo SubDir in getSubDirectoryInfoList)
                         {
-                            getSubDirectoryInfo_ = new System.IO.DirectoryInfo(SubDir.FullName);
-                            CollectFiles(getSubDirectoryInfo_.FullName, _destinationFolder + "\\" + getSubDirectoryInfo_.Name, ref taskInObject, ref StartNames, ref FinishNames, false, ref level);
+                            CollectFiles(SubDir.FullName, _destinationFolder + "\\" + SubDir.Name, ref taskInObject, ref StartNames, ref FinishNames, false, ref level);
                         }
                         level = level - 1;
                     }

@@ -26,9 +26,9 @@ namespace Aldaro {
             // first, so scheduling goes on once the cleanup ends.
             if (isCleaning) { runTimer.Start(); return; }
 
-            // isDataLoaded stays false while the tick runs. At the end it is set to
-            // willMonitoringOpen, which is true only if no task was running or started.
-            isDataLoaded = false;
+            // isIdle stays false while the tick runs. At the end it is set to
+            // noTaskRunning, which is true only if no task was running or started.
+            isIdle = false;
 
             #region Kontrol Service language
 
@@ -347,9 +347,8 @@ namespace Aldaro {
             // The cancel and manual start lists are read once per tick, so a request that arrives
             // mid-tick is handled on the next tick.
             string[] cancelList = server._Get_CancelList();
-            string[] manualList = null;
-            manualList = server._Get_ManualStartList();
-            bool willMonitoringOpen = true;
+            string[] manualList = server._Get_ManualStartList();
+            bool noTaskRunning = true;
 
             #region Prevent Shutting Down
             // Once a Windows shutdown has been seen, isServiceStopping stays true for the rest of
@@ -370,7 +369,7 @@ namespace Aldaro {
 
                     #region If Task is Running made all controls
                     if (task.dataToRunProcess.IsProcessRunning) {
-                        willMonitoringOpen = false;
+                        noTaskRunning = false;
                         activeTaskCount++;
                     }
                     #endregion
@@ -481,17 +480,17 @@ namespace Aldaro {
                                         else if (task.TaskDirection == 1 && task.ZipCompression == false) //Normal ftp
                                             ThreadPool.QueueUserWorkItem(new WaitCallback(RunFtpBackup), task);
                                         else if (task.TaskDirection == 1 && task.ZipCompression == true)//Zip ftp
-                                            ThreadPool.QueueUserWorkItem(new WaitCallback(RunBackupToZip), task);
+                                            ThreadPool.QueueUserWorkItem(new WaitCallback(RunFtpZipBackup), task);
                                     }
                                     else {
                                         if (task.TaskDirection == 0) //Local Path
-                                            ThreadPool.QueueUserWorkItem(new WaitCallback(dataFolderTask), task);
+                                            ThreadPool.QueueUserWorkItem(new WaitCallback(TaskExecutionOfSynchronizeLocal), task);
                                         else if (task.TaskDirection == 1)  //Ftp Dest
-                                            ThreadPool.QueueUserWorkItem(new WaitCallback(dataFolderTaskFtp), task);
+                                            ThreadPool.QueueUserWorkItem(new WaitCallback(TaskExecutionOfSynchronizeFtp), task);
                                     }
                                     // A task started on this tick keeps monitoring closed, just as
                                     // one that is already running does.
-                                    willMonitoringOpen = false;
+                                    noTaskRunning = false;
                                 }
                                 #endregion
                             }
@@ -582,7 +581,7 @@ namespace Aldaro {
             // later ticks.
             isTimerPaused = isServiceStopping;
 
-            isDataLoaded = willMonitoringOpen;
+            isIdle = noTaskRunning;
             // Windows is powered off only when paused and no task is running. Otherwise the timer
             // is restarted, which keeps it from re-entering while a tick is still in progress.
             if (isTimerPaused && activeTaskCount == 0) {

@@ -47,10 +47,9 @@ namespace Aldaro
 
             foreach (var d in subDirectories)
             {
-                var subDirectory = new DirectoryInfo(d.FullName);
                 // Recursion carries the same lists, so files of every depth end up in one flat
                 // list in walk order: files of a folder first, then each subfolder in turn.
-                getFileAndFolderList(subDirectory.FullName, _destinationFolder + "\\" + d.Name, ref task, ref StartNames,
+                getFileAndFolderList(d.FullName, _destinationFolder + "\\" + d.Name, ref task, ref StartNames,
                                      ref FinishNames);
             }
 
@@ -228,17 +227,16 @@ namespace Aldaro
                 // below SubFolderLevel. Any other value stops at the root's own files.
                 if (_task.IncludeSubFolder == 0)
                 {
-                    foreach (DirectoryInfo subDirectorie in subDirectories)
+                    foreach (DirectoryInfo subDirectory in subDirectories)
                     {
                         if (_task.dataToRunProcess.CancelRunning)
                             break;
 
-                        var subDirectory = new DirectoryInfo(subDirectorie.FullName);
                         // With an empty destination the subfolder name becomes the relative
                         // destination, so relative paths build up as "A", "A\B" and so on, e.g.
                         // for the FTP target.
                         if (_destinationFolder.Length == 0)
-                            getFileAndFolderList(subDirectory.FullName, subDirectorie.Name, ref _task, ref StartNames,
+                            getFileAndFolderList(subDirectory.FullName, subDirectory.Name, ref _task, ref StartNames,
                                                  ref FinishNames, false, ref level);
                         else
                             getFileAndFolderList(subDirectory.FullName, _destinationFolder + "\\" + subDirectory.Name, ref _task,
@@ -252,14 +250,13 @@ namespace Aldaro
                     // SubFolderLevel 1 the root's children are listed but their own subfolders are
                     // not.
                     level++;
-                    foreach (DirectoryInfo subDirectorie in subDirectories)
+                    foreach (DirectoryInfo subDirectory in subDirectories)
                     {
                         if (_task.dataToRunProcess.CancelRunning)
                             break;
 
-                        var subDirectory = new DirectoryInfo(subDirectorie.FullName);
                         if (_destinationFolder.Length == 0)
-                            getFileAndFolderList(subDirectory.FullName, subDirectorie.Name, ref _task, ref StartNames,
+                            getFileAndFolderList(subDirectory.FullName, subDirectory.Name, ref _task, ref StartNames,
                                                  ref FinishNames, false, ref level);
                         else
                             getFileAndFolderList(subDirectory.FullName, _destinationFolder + "\\" + subDirectory.Name, ref _task,
@@ -282,7 +279,7 @@ namespace Aldaro
         /// Removes empty folders under the given path from the bottom up, never deleting the root
         /// itself. The same IncludeSubFolder and SubFolderLevel depth rules as collection apply.
         /// </summary>
-        private void getFileAndFolderList_CheckForEmptyFolders(string _sourceFolder, ref TaskClass _taskInObject,
+        private void DeleteEmptyFolders(string _sourceFolder, ref TaskClass _taskInObject,
                                                                bool root, ref int level)
         {
             TaskClass _task = _taskInObject;
@@ -303,16 +300,16 @@ namespace Aldaro
                 }
                 else if (subDirectories.Length > 0)
                 {
-                    foreach (var subDirectorie in subDirectories)
+                    foreach (var subDirectory in subDirectories)
                     {
                         if (_task.IncludeSubFolder == 0)
                         {
-                            getFileAndFolderList_CheckForEmptyFolders(subDirectorie.FullName, ref _task, false, ref level);
+                            DeleteEmptyFolders(subDirectory.FullName, ref _task, false, ref level);
                         }
                         else if (_task.IncludeSubFolder == 1 && level < _task.SubFolderLevel)
                         {
                             level++;
-                            getFileAndFolderList_CheckForEmptyFolders(subDirectorie.FullName, ref _task, false, ref level);
+                            DeleteEmptyFolders(subDirectory.FullName, ref _task, false, ref level);
                             level--;
                         }
 
@@ -340,7 +337,7 @@ namespace Aldaro
         /// writes history and clears the running flag. It takes an object so it can be used as a
         /// thread start.
         /// </summary>
-        private void dataFolderTask(object _taskInObject)
+        private void TaskExecutionOfSynchronizeLocal(object _taskInObject)
         {
             var task = (TaskClass) _taskInObject;
 
@@ -444,10 +441,10 @@ namespace Aldaro
             {
                 server.Save_DS_log(task.Id, DateTime.Now.ToString(),
                                    dataSet.Tables[messageTableName].Rows[0]["CRL_Message11"].ToString(), "start_stop");
-                var _file = dataSet.Tables[messageTableName].Rows[0]["CRL_Message12"].ToString();
-                _file = _file.Replace("%numfiles%", task.dataForResultTable.TotalFilesToCopy.ToString());
-                _file = _file.Replace("%totalfiles%", task.dataForResultTable.TotalFilesCopied.ToString());
-                saveLogFile_Info(task.Id, _file);
+                var resultText = dataSet.Tables[messageTableName].Rows[0]["CRL_Message12"].ToString();
+                resultText = resultText.Replace("%numfiles%", task.dataForResultTable.TotalFilesToCopy.ToString());
+                resultText = resultText.Replace("%totalfiles%", task.dataForResultTable.TotalFilesCopied.ToString());
+                saveLogFile_Info(task.Id, resultText);
             }
 
             // SchedulerType 4 leaves NextRunTime at the default DateTime, so no further run is
@@ -469,21 +466,21 @@ namespace Aldaro
             // was raised; nothing copied out of some gives 4; some copied gives 5. A run with
             // nothing to copy counts as all copied, e.g. 0 of 0 gives 2 or 3.
             if (task.dataToRunProcess.CancelRunning)
-                task.dataForResultTable.LastRunStatus = 1;
+                task.dataForResultTable.LastRunStatus = (int)FinishStatus.Abort;
             else if (
                 task.dataForResultTable.TotalFilesToCopy == task.dataForResultTable.TotalFilesCopied &&
                 !task.dataToRunProcess.IsWarning)
-                task.dataForResultTable.LastRunStatus = 2;
+                task.dataForResultTable.LastRunStatus = (int)FinishStatus.Success;
             else if (
                 task.dataForResultTable.TotalFilesToCopy == task.dataForResultTable.TotalFilesCopied &&
                 task.dataToRunProcess.IsWarning)
-                task.dataForResultTable.LastRunStatus = 3;
+                task.dataForResultTable.LastRunStatus = (int)FinishStatus.Warning;
             else if (task.dataForResultTable.TotalFilesToCopy > 0 &&
                      task.dataForResultTable.TotalFilesCopied == 0)
-                task.dataForResultTable.LastRunStatus = 4;
+                task.dataForResultTable.LastRunStatus = (int)FinishStatus.Failed;
             else if (task.dataForResultTable.TotalFilesToCopy > 0 &&
                      task.dataForResultTable.TotalFilesCopied > 0)
-                task.dataForResultTable.LastRunStatus = 5;
+                task.dataForResultTable.LastRunStatus = (int)FinishStatus.Partly;
 
 
             if (task.EmailSucceed || task.EmailWarning || task.EmailPartly || task.EmailFailed)
@@ -502,7 +499,7 @@ namespace Aldaro
                 PlayAlarmSound(task, task.dataForResultTable.TotalFilesToCopy.ToString(),
                                task.dataForResultTable.TotalFilesCopied.ToString());
 
-            TaskResult(task, false);
+            WriteLogToFile(task, false);
 
             SaveTaskStatus(task);
 
@@ -516,7 +513,7 @@ namespace Aldaro
         /// are collected with an empty destination, so each finish entry is a path relative to the
         /// remote target folder.
         /// </summary>
-        private void dataFolderTaskFtp(object _taskInObject)
+        private void TaskExecutionOfSynchronizeFtp(object _taskInObject)
         {
             var task = (TaskClass) _taskInObject;
 
@@ -596,10 +593,10 @@ namespace Aldaro
             {
                 server.Save_DS_log(task.Id, DateTime.Now.ToString(), dataSet.Tables[messageTableName].Rows[0]["CRL_Message11"].ToString(),
                                    "start_stop");
-                var _file = dataSet.Tables[messageTableName].Rows[0]["CRL_Message12"].ToString();
-                _file = _file.Replace("%numfiles%", task.dataForResultTable.TotalFilesToCopy.ToString());
-                _file = _file.Replace("%totalfiles%", task.dataForResultTable.TotalFilesCopied.ToString());
-                saveLogFile_Info(task.Id, _file);
+                var resultText = dataSet.Tables[messageTableName].Rows[0]["CRL_Message12"].ToString();
+                resultText = resultText.Replace("%numfiles%", task.dataForResultTable.TotalFilesToCopy.ToString());
+                resultText = resultText.Replace("%totalfiles%", task.dataForResultTable.TotalFilesCopied.ToString());
+                saveLogFile_Info(task.Id, resultText);
             }
 
             if (task.SchedulerType == 4)
@@ -616,17 +613,17 @@ namespace Aldaro
 
 
             if (task.dataToRunProcess.CancelRunning)
-                task.dataForResultTable.LastRunStatus = 1;
+                task.dataForResultTable.LastRunStatus = (int)FinishStatus.Abort;
             else if (task.dataForResultTable.TotalFilesToCopy == task.dataForResultTable.TotalFilesCopied &&
                      !task.dataToRunProcess.IsWarning)
-                task.dataForResultTable.LastRunStatus = 2;
+                task.dataForResultTable.LastRunStatus = (int)FinishStatus.Success;
             else if (task.dataForResultTable.TotalFilesToCopy == task.dataForResultTable.TotalFilesCopied &&
                      task.dataToRunProcess.IsWarning)
-                task.dataForResultTable.LastRunStatus = 3;
+                task.dataForResultTable.LastRunStatus = (int)FinishStatus.Warning;
             else if (task.dataForResultTable.TotalFilesToCopy > 0 && task.dataForResultTable.TotalFilesCopied == 0)
-                task.dataForResultTable.LastRunStatus = 4;
+                task.dataForResultTable.LastRunStatus = (int)FinishStatus.Failed;
             else if (task.dataForResultTable.TotalFilesToCopy > 0 && task.dataForResultTable.TotalFilesCopied > 0)
-                task.dataForResultTable.LastRunStatus = 5;
+                task.dataForResultTable.LastRunStatus = (int)FinishStatus.Partly;
 
 
             if (task.EmailSucceed || task.EmailWarning || task.EmailPartly || task.EmailFailed)
@@ -644,7 +641,7 @@ namespace Aldaro
                 PlayAlarmSound(task, task.dataForResultTable.TotalFilesToCopy.ToString(),
                                task.dataForResultTable.TotalFilesCopied.ToString());
 
-            TaskResult(task, false);
+            WriteLogToFile(task, false);
 
             SaveTaskStatus(task);
 
@@ -657,7 +654,7 @@ namespace Aldaro
         /// but are missing at the same relative path in the source. Each pair is source path then
         /// destination path, and the folder filter is matched against the destination folder name.
         /// </summary>
-        private void getFileAndFolderList_2(string _sourceFolder, string _destinationFolder,
+        private void CalculateMirrorSourceAndDestFiles(string _sourceFolder, string _destinationFolder,
                                             ref TaskClass _taskInObject, ref List<string> StartNames,
                                             ref List<string> FinishNames, bool firstItteration, ref int level)
         {
@@ -769,23 +766,23 @@ namespace Aldaro
 
                 if (_task.IncludeSubFolder == 0)
                 {
-                    foreach (var subDirectorie in subDirectories)
+                    foreach (var subDirectory in subDirectories)
                     {
                         // Source and destination paths are built in step from the destination's
                         // subfolder names, so the source path may point to a folder that does not
                         // exist; GetFiles is only called on the destination side.
-                        getFileAndFolderList_2(_sourceFolder + "\\" + subDirectorie.Name,
-                                               _destinationFolder + "\\" + subDirectorie.Name, ref _task, ref StartNames,
+                        CalculateMirrorSourceAndDestFiles(_sourceFolder + "\\" + subDirectory.Name,
+                                               _destinationFolder + "\\" + subDirectory.Name, ref _task, ref StartNames,
                                                ref FinishNames, false, ref level);
                     }
                 }
                 else if (_task.IncludeSubFolder == 1 && level < _task.SubFolderLevel)
                 {
                     level++;
-                    foreach (var subDirectorie in subDirectories)
+                    foreach (var subDirectory in subDirectories)
                     {
-                        getFileAndFolderList_2(_sourceFolder + "\\" + subDirectorie.Name,
-                                               _destinationFolder + "\\" + subDirectorie.Name, ref _task, ref StartNames,
+                        CalculateMirrorSourceAndDestFiles(_sourceFolder + "\\" + subDirectory.Name,
+                                               _destinationFolder + "\\" + subDirectory.Name, ref _task, ref StartNames,
                                                ref FinishNames, false, ref level);
                     }
                     level--;
@@ -816,7 +813,7 @@ namespace Aldaro
         /// Writes one history row for the run. For a restore the source and destination are swapped
         /// so the row shows the direction data actually moved.
         /// </summary>
-        private void TaskResult(object _taskInObject, bool _isRestore)
+        private void WriteLogToFile(object _taskInObject, bool _isRestore)
         {
             TaskClass task = (TaskClass) _taskInObject;
 

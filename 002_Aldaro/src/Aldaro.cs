@@ -38,7 +38,7 @@ namespace Aldaro
         internal static extern bool LookupPrivilegeValue(string host, string name, ref long pluid);
 
         [DllImport("advapi32.dll", ExactSpelling = true)]
-        internal static extern bool AdjustTokenPrivileges(IntPtr htok, bool disall, ref Header newst, int len, IntPtr prev, IntPtr relen);
+        internal static extern bool AdjustTokenPrivileges(IntPtr htok, bool disall, ref TokenPrivileges newst, int len, IntPtr prev, IntPtr relen);
 
         /// <summary>
         /// Returns the system's OEM code page.
@@ -104,7 +104,7 @@ namespace Aldaro
         private volatile bool isServiceStopping = false;
         private volatile int activeTaskCount = 0;
         private volatile bool isCleaning = false;
-        private volatile bool isDataLoaded = false;
+        private volatile bool isIdle = false;
 
         System.Timers.Timer runTimer = new System.Timers.Timer();
         System.Timers.Timer cleanupTimer = new System.Timers.Timer();
@@ -394,223 +394,223 @@ namespace Aldaro
             {
                 // -1 means no weekday is chosen. nextTime then stays at the default DateTime
                 // (MinValue).
-                int nekiTestDan = -1;
-                bool nedeljaSeBrojiNazad = false;
+                int daysToNextChosenDay = -1;
+                bool isTodayChosen = false;
                 // Weekly scheduling. SchedulerType2_Day1 is Monday through SchedulerType2_Day7 for
                 // Sunday, as the Monday branch tests Day1 for today. Each branch sets
-                // nedeljaSeBrojiNazad when today is a chosen day. It sets nekiTestDan to the day
+                // isTodayChosen when today is a chosen day. It sets daysToNextChosenDay to the day
                 // offset, 1 to 7, of the nearest chosen day after today, checking today last so it
                 // yields 7. For example, on a Wednesday with only Day5 (Friday) chosen,
-                // nekiTestDan is 2.
+                // daysToNextChosenDay is 2.
                 if (_lastRunTime.Date.DayOfWeek == DayOfWeek.Monday)
                 {
                     if (_task.SchedulerType2_Day1)
                     {
-                        nedeljaSeBrojiNazad = true;
+                        isTodayChosen = true;
                     }
 
                     if (_task.SchedulerType2_Day2)
                     {
-                        nekiTestDan = 1;
+                        daysToNextChosenDay = 1;
                     }
                     else if (_task.SchedulerType2_Day3)
                     {
-                        nekiTestDan = 2;
+                        daysToNextChosenDay = 2;
                     }
                     else if (_task.SchedulerType2_Day4)
                     {
-                        nekiTestDan = 3;
+                        daysToNextChosenDay = 3;
                     }
                     else if (_task.SchedulerType2_Day5)
                     {
-                        nekiTestDan = 4;
+                        daysToNextChosenDay = 4;
                     }
                     else if (_task.SchedulerType2_Day6)
                     {
-                        nekiTestDan = 5;
+                        daysToNextChosenDay = 5;
                     }
                     else if (_task.SchedulerType2_Day7)
                     {
-                        nekiTestDan = 6;
+                        daysToNextChosenDay = 6;
                     }
                     else if (_task.SchedulerType2_Day1)
                     {
-                        nekiTestDan = 7;
+                        daysToNextChosenDay = 7;
                     }
                 }
                 else if (_lastRunTime.Date.DayOfWeek == DayOfWeek.Tuesday)
                 {
                     if (_task.SchedulerType2_Day2)
                     {
-                        nedeljaSeBrojiNazad = true;
+                        isTodayChosen = true;
                     }
                     if (_task.SchedulerType2_Day3)
                     {
-                        nekiTestDan = 1;
+                        daysToNextChosenDay = 1;
                     }
                     else if (_task.SchedulerType2_Day4)
                     {
-                        nekiTestDan = 2;
+                        daysToNextChosenDay = 2;
                     }
                     else if (_task.SchedulerType2_Day5)
                     {
-                        nekiTestDan = 3;
+                        daysToNextChosenDay = 3;
                     }
                     else if (_task.SchedulerType2_Day6)
                     {
-                        nekiTestDan = 4;
+                        daysToNextChosenDay = 4;
                     }
                     else if (_task.SchedulerType2_Day7)
                     {
-                        nekiTestDan = 5;
+                        daysToNextChosenDay = 5;
                     }
                     else if (_task.SchedulerType2_Day1)
                     {
-                        nekiTestDan = 6;
+                        daysToNextChosenDay = 6;
                     }
                     else if (_task.SchedulerType2_Day2)
                     {
-                        nekiTestDan = 7;
+                        daysToNextChosenDay = 7;
                     }
                 }
                 else if (_lastRunTime.Date.DayOfWeek == DayOfWeek.Wednesday)
                 {
                     if (_task.SchedulerType2_Day3)
                     {
-                        nedeljaSeBrojiNazad = true;
+                        isTodayChosen = true;
                     }
                     if (_task.SchedulerType2_Day4)
                     {
-                        nekiTestDan = 1;
+                        daysToNextChosenDay = 1;
                     }
                     else if (_task.SchedulerType2_Day5)
                     {
-                        nekiTestDan = 2;
+                        daysToNextChosenDay = 2;
                     }
                     else if (_task.SchedulerType2_Day6)
                     {
-                        nekiTestDan = 3;
+                        daysToNextChosenDay = 3;
                     }
                     else if (_task.SchedulerType2_Day7)
                     {
-                        nekiTestDan = 4;
+                        daysToNextChosenDay = 4;
                     }
                     else if (_task.SchedulerType2_Day1)
                     {
-                        nekiTestDan = 5;
+                        daysToNextChosenDay = 5;
                     }
                     else if (_task.SchedulerType2_Day2)
                     {
-                        nekiTestDan = 6;
+                        daysToNextChosenDay = 6;
                     }
                     else if (_task.SchedulerType2_Day3)
                     {
-                        nekiTestDan = 7;
+                        daysToNextChosenDay = 7;
                     }
                 }
                 else if (_lastRunTime.Date.DayOfWeek == DayOfWeek.Thursday)
                 {
                     if (_task.SchedulerType2_Day4)
                     {
-                        nedeljaSeBrojiNazad = true;
+                        isTodayChosen = true;
                     }
                     if (_task.SchedulerType2_Day5)
                     {
-                        nekiTestDan = 1;
+                        daysToNextChosenDay = 1;
                     }
                     else if (_task.SchedulerType2_Day6)
                     {
-                        nekiTestDan = 2;
+                        daysToNextChosenDay = 2;
                     }
                     else if (_task.SchedulerType2_Day7)
                     {
-                        nekiTestDan = 3;
+                        daysToNextChosenDay = 3;
                     }
                     else if (_task.SchedulerType2_Day1)
                     {
-                        nekiTestDan = 4;
+                        daysToNextChosenDay = 4;
                     }
                     else if (_task.SchedulerType2_Day2)
                     {
-                        nekiTestDan = 5;
+                        daysToNextChosenDay = 5;
                     }
                     else if (_task.SchedulerType2_Day3)
                     {
-                        nekiTestDan = 6;
+                        daysToNextChosenDay = 6;
                     }
                     else if (_task.SchedulerType2_Day4)
                     {
-                        nekiTestDan = 7;
+                        daysToNextChosenDay = 7;
                     }
                 }
                 else if (_lastRunTime.Date.DayOfWeek == DayOfWeek.Friday)
                 {
                     if (_task.SchedulerType2_Day5)
                     {
-                        nedeljaSeBrojiNazad = true;
+                        isTodayChosen = true;
                     }
                     if (_task.SchedulerType2_Day6)
                     {
-                        nekiTestDan = 1;
+                        daysToNextChosenDay = 1;
                     }
                     else if (_task.SchedulerType2_Day7)
                     {
-                        nekiTestDan = 2;
+                        daysToNextChosenDay = 2;
                     }
                     else if (_task.SchedulerType2_Day1)
                     {
-                        nekiTestDan = 3;
+                        daysToNextChosenDay = 3;
                     }
                     else if (_task.SchedulerType2_Day2)
                     {
-                        nekiTestDan = 4;
+                        daysToNextChosenDay = 4;
                     }
                     else if (_task.SchedulerType2_Day3)
                     {
-                        nekiTestDan = 5;
+                        daysToNextChosenDay = 5;
                     }
                     else if (_task.SchedulerType2_Day4)
                     {
-                        nekiTestDan = 6;
+                        daysToNextChosenDay = 6;
                     }
                     else if (_task.SchedulerType2_Day5)
                     {
-                        nekiTestDan = 7;
+                        daysToNextChosenDay = 7;
                     }
                 }
                 else if (_lastRunTime.Date.DayOfWeek == DayOfWeek.Saturday)
                 {
                     if (_task.SchedulerType2_Day6)
                     {
-                        nedeljaSeBrojiNazad = true;
+                        isTodayChosen = true;
                     }
                     if (_task.SchedulerType2_Day7)
                     {
-                        nekiTestDan = 1;
+                        daysToNextChosenDay = 1;
                     }
                     else if (_task.SchedulerType2_Day1)
                     {
-                        nekiTestDan = 2;
+                        daysToNextChosenDay = 2;
                     }
                     else if (_task.SchedulerType2_Day2)
                     {
-                        nekiTestDan = 3;
+                        daysToNextChosenDay = 3;
                     }
                     else if (_task.SchedulerType2_Day3)
                     {
-                        nekiTestDan = 4;
+                        daysToNextChosenDay = 4;
                     }
                     else if (_task.SchedulerType2_Day4)
                     {
-                        nekiTestDan = 5;
+                        daysToNextChosenDay = 5;
                     }
                     else if (_task.SchedulerType2_Day5)
                     {
-                        nekiTestDan = 6;
+                        daysToNextChosenDay = 6;
                     }
                     else if (_task.SchedulerType2_Day6)
                     {
-                        nekiTestDan = 7;
+                        daysToNextChosenDay = 7;
                     }
                 }
 
@@ -618,42 +618,42 @@ namespace Aldaro
                 {
                     if (_task.SchedulerType2_Day7)
                     {
-                        nedeljaSeBrojiNazad = true;
+                        isTodayChosen = true;
                     }
                     if (_task.SchedulerType2_Day1)
                     {
-                        nekiTestDan = 1;
+                        daysToNextChosenDay = 1;
                     }
                     else if (_task.SchedulerType2_Day2)
                     {
-                        nekiTestDan = 2;
+                        daysToNextChosenDay = 2;
                     }
                     else if (_task.SchedulerType2_Day3)
                     {
-                        nekiTestDan = 3;
+                        daysToNextChosenDay = 3;
                     }
                     else if (_task.SchedulerType2_Day4)
                     {
-                        nekiTestDan = 4;
+                        daysToNextChosenDay = 4;
                     }
                     else if (_task.SchedulerType2_Day5)
                     {
-                        nekiTestDan = 5;
+                        daysToNextChosenDay = 5;
                     }
                     else if (_task.SchedulerType2_Day6)
                     {
-                        nekiTestDan = 6;
+                        daysToNextChosenDay = 6;
                     }
                     else if (_task.SchedulerType2_Day7)
                     {
-                        nekiTestDan = 7;
+                        daysToNextChosenDay = 7;
                     }
                 }
 
                 // Every path in the weekly branch lands here. If today is one of the chosen days
                 // and its time has not passed yet, the run is today. Otherwise it is today plus
-                // nekiTestDan days at the chosen time.
-                if (nedeljaSeBrojiNazad)
+                // daysToNextChosenDay days at the chosen time.
+                if (isTodayChosen)
                 {
                     DateTime dtTest = new DateTime(_task.SchedulerType2_ExecuteAt);
                     // The test is <=, so a task loaded exactly at its daily time is still
@@ -677,26 +677,26 @@ namespace Aldaro
                             }
                             else
                             {
-                                // Whenever nedeljaSeBrojiNazad is true, the search also reaches
-                                // today at offset 7, so nekiTestDan is at least 1 here.
-                                nextTime = _lastRunTime.Date + new TimeSpan(nekiTestDan, dtTest.Hour, dtTest.Minute, dtTest.Second);
+                                // Whenever isTodayChosen is true, the search also reaches
+                                // today at offset 7, so daysToNextChosenDay is at least 1 here.
+                                nextTime = _lastRunTime.Date + new TimeSpan(daysToNextChosenDay, dtTest.Hour, dtTest.Minute, dtTest.Second);
                             }
                         }
                         else
                         {
-                            if (nekiTestDan != -1)
+                            if (daysToNextChosenDay != -1)
                             {
-                                nextTime = _lastRunTime.Date + new TimeSpan(nekiTestDan, dtTest.Hour, dtTest.Minute, dtTest.Second);
+                                nextTime = _lastRunTime.Date + new TimeSpan(daysToNextChosenDay, dtTest.Hour, dtTest.Minute, dtTest.Second);
                             }
                         }
                     }
                 }
                 else
                 {
-                    if (nekiTestDan != -1)
+                    if (daysToNextChosenDay != -1)
                     {
                         DateTime dtTest = new DateTime(_task.SchedulerType2_ExecuteAt);
-                        nextTime = _lastRunTime.Date + new TimeSpan(nekiTestDan, dtTest.Hour, dtTest.Minute, dtTest.Second);
+                        nextTime = _lastRunTime.Date + new TimeSpan(daysToNextChosenDay, dtTest.Hour, dtTest.Minute, dtTest.Second);
                     }
                 }
             }//scheduler type 2
