@@ -251,7 +251,7 @@ namespace Aldaro
             }
             #region Delete if not exists in source when needed
             List<string> filesToDelete = new List<string>();
-            int someCounter = 0;
+            int level = 0;
             // Mirror cleanup: remote files that no longer exist at the source are collected and
             // deleted before any upload. The collector's last argument is false here, meaning
             // delete mode, not restore.
@@ -264,7 +264,7 @@ namespace Aldaro
                 dataForResultTable.ProgressbarValue = 0;
                 dataForResultTable.CurrentStatus = DS_Service_Locale.Tables[currentLocale].Rows[0]["CRL_Message24"].ToString();
                 LogInfo(this.Id, DS_Service_Locale.Tables[currentLocale].Rows[0]["CRL_Message24"].ToString());
-                CollectFilesToDeleteOrRestore(localFolder, "", myFTP, mySFTP, ref filesToDelete, true, ref someCounter, false);
+                CollectFilesToDeleteOrRestore(localFolder, "", myFTP, mySFTP, ref filesToDelete, true, ref level, false);
                 
                 if (filesToDelete.Count > 0)
                 {
@@ -484,10 +484,10 @@ namespace Aldaro
                                     // when it falls in daylight time, so it compares with the
                                     // server time taken without DST. Example: 14:30 in summer with
                                     // a 1-hour delta becomes 13:30.
-                                    DateTime serverDataDst = AfileInfoSource.LastWriteTime;
-                                    if (serverDataDst.IsDaylightSavingTime())
+                                    DateTime sourceTime = AfileInfoSource.LastWriteTime;
+                                    if (sourceTime.IsDaylightSavingTime())
                                     {
-                                        serverDataDst -= tz.GetDaylightChanges(DateTime.Now.Year).Delta;
+                                        sourceTime -= tz.GetDaylightChanges(DateTime.Now.Year).Delta;
                                     }
 
                                     DateTime ftpDate;
@@ -505,7 +505,7 @@ namespace Aldaro
                                     // hours before the compare. Example: with an offset of -2, a
                                     // server time of 15:00 becomes 13:00 and equals a local 13:00,
                                     // so the file is skipped.
-                                    if (ftpDate.AddHours(Ftp_Dest_TimeZone) >= serverDataDst)
+                                    if (ftpDate.AddHours(Ftp_Dest_TimeZone) >= sourceTime)
                                     {
                                         CopiedFileCount += CurrentFileBytes;
                                         dataForResultTable.TotalFilesCopied++;
@@ -637,10 +637,10 @@ namespace Aldaro
                                     if (temp)
                                     {
                                         var tz = TimeZone.CurrentTimeZone;
-                                        DateTime serverDataDst = AfileInfoSource.LastWriteTime;
-                                        if (serverDataDst.IsDaylightSavingTime())
+                                        DateTime sourceTime = AfileInfoSource.LastWriteTime;
+                                        if (sourceTime.IsDaylightSavingTime())
                                         {
-                                            serverDataDst -= tz.GetDaylightChanges(DateTime.Now.Year).Delta;
+                                            sourceTime -= tz.GetDaylightChanges(DateTime.Now.Year).Delta;
                                         }
 
                                         DateTime ftpDate;
@@ -654,7 +654,7 @@ namespace Aldaro
                                         }
 
 
-                                        if (ftpDate.AddHours(ftpDestTimeZone) >= serverDataDst)
+                                        if (ftpDate.AddHours(ftpDestTimeZone) >= sourceTime)
                                         {
                                             CopiedFileCount += CurrentFileBytes;
                                             dataForResultTable.TotalFilesCopied++;
@@ -824,10 +824,10 @@ namespace Aldaro
                                     if (temp)
                                     {
                                         var tz = TimeZone.CurrentTimeZone;
-                                        DateTime serverDataDst = AfileInfoSource.LastWriteTime;
-                                        if (serverDataDst.IsDaylightSavingTime())
+                                        DateTime sourceTime = AfileInfoSource.LastWriteTime;
+                                        if (sourceTime.IsDaylightSavingTime())
                                         {
-                                            serverDataDst -= tz.GetDaylightChanges(DateTime.Now.Year).Delta;
+                                            sourceTime -= tz.GetDaylightChanges(DateTime.Now.Year).Delta;
                                         }
 
                                         DateTime ftpDate;
@@ -844,7 +844,7 @@ namespace Aldaro
                                         }
 
 
-                                        if (ftpDate.AddHours(ftpDestTimeZone) >= serverDataDst)
+                                        if (ftpDate.AddHours(ftpDestTimeZone) >= sourceTime)
                                         {
                                             CopiedFileCount += CurrentFileBytes;
                                             dataForResultTable.TotalFilesCopied++;
@@ -1148,7 +1148,7 @@ namespace Aldaro
             }
 
             List<string> filesToDelete = new List<string>();
-            int someCounter = 0;
+            int level = 0;
           
             dataForResultTable.CurrentStatus = DS_Service_Locale.Tables[currentLocale].Rows[0]["CRL_Message24"].ToString();
             LogInfo(this.Id, DS_Service_Locale.Tables[currentLocale].Rows[0]["CRL_Message24"].ToString());
@@ -1157,7 +1157,7 @@ namespace Aldaro
             dataToRunProcess.ALL_FILES_LENGTH = 0;
             // Collects the remote paths to restore into filesToDelete; the list name is shared
             // with the delete pass of the upload method.
-            CollectFilesToDeleteOrRestore(localFolder, "", myFTP, mySFTP, ref filesToDelete, true, ref someCounter, true);
+            CollectFilesToDeleteOrRestore(localFolder, "", myFTP, mySFTP, ref filesToDelete, true, ref level, true);
             
             if (filesToDelete.Count > 0)
             {

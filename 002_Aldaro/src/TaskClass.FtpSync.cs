@@ -187,8 +187,8 @@ namespace Aldaro
 
             List<string> arrayNamesOfFilesOnFtp = new List<string>();
             List<string> arrayNamesOfFilesOnFtp_Local = new List<string>();
-            List<long> arrayOfSizesOnFtp2 = new List<long>();
-            int allFTP2 = 0;
+            List<long> remoteFileSizes = new List<long>();
+            int level = 0;
 
             // Cancellation is checked before each phase and before each file, so a cancelled run
             // stops between files rather than in the middle of a transfer.
@@ -204,7 +204,7 @@ namespace Aldaro
                 // remote name, the local target path and the remote size. A missing or extra entry
                 // in any one of them would pair a file with the wrong size or target.
                 CollectFiles(localFolder, dataToRunProcess.CurrentDestinationPath, _ftp, _sftp, ref arrayNamesOfFilesOnFtp
-                    , ref arrayNamesOfFilesOnFtp_Local, ref arrayOfSizesOnFtp2, true, ref allFTP2);
+                    , ref arrayNamesOfFilesOnFtp_Local, ref remoteFileSizes, true, ref level);
 
                 dataForResultTable.ProgressbarMaximum = Convert.ToInt32(Math.Min(dataToRunProcess.ALL_FILES_LENGTH, Int32.MaxValue));
                 #endregion
@@ -233,7 +233,7 @@ namespace Aldaro
                             {
                                 // Sizes above Int32.MaxValue, about 2 GB, are capped there, because
                                 // the byte counters are int.
-                                CurrentFileBytes = Convert.ToInt32(Math.Min(arrayOfSizesOnFtp2[dff], Int32.MaxValue));
+                                CurrentFileBytes = Convert.ToInt32(Math.Min(remoteFileSizes[dff], Int32.MaxValue));
                                 string[] arrayDirectories = arrayNamesOfFilesOnFtp_Local[dff].Split(Convert.ToChar("\\"));
 
                                 // An entry whose last segment is the marker stands for a

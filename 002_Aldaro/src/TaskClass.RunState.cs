@@ -238,8 +238,8 @@ namespace Aldaro
         private delegate int CopyProgressCallback(long TotalFileSize, long TotalBytesTransferred, long StreamSize, long StreamBytesTransferred, uint dwStreamNumber, uint dwCallbackReason, IntPtr hSourceFile, IntPtr hDestinationFile, int lpData);
 
         volatile bool enabled = true;
-        volatile int maxThreads = 8;
-        volatile bool FolderFilterIsInclude2 = true;
+        volatile int subFolderLevel = 8;
+        volatile bool folderFilterIsInclude = true;
         volatile bool fileFilterIsInclude = true;
 
         string HostAddress = "";
@@ -259,13 +259,13 @@ namespace Aldaro
         string emailRecipients = "";
         string emailSubject = "";
         string emailText = "";
-        string logFileName = "";
-        string lastFileName = "";
-        string includePattern = "";
-        string excludePattern = "";
-        string serverPathText = "";
+        string soundSucceedFile = "";
+        string soundWarningFile = "";
+        string soundPartlyFile = "";
+        string soundFailedFile = "";
+        string trayText = "";
         string smsRecipients = "";
-        string notesText = "";
+        string smsText = "";
 
         public DataForResultTableClass dataForResultTable = new DataForResultTableClass();
         public DataToRunProcessClass dataToRunProcess = new DataToRunProcessClass();
@@ -363,7 +363,7 @@ namespace Aldaro
                 // first call when the listing should start where the session already is.
                 if (_ftp_Dest_Location.Length > 0)
                 {
-                    if (ConnectionMode == (byte)3)
+                    if (ConnectionMode == 3)
                     {
                         sftp.CurrentDirectory = _ftp_Dest_Location;
                     }
@@ -374,10 +374,10 @@ namespace Aldaro
                 }
                 // The folder being listed, as the subfolder paths are built on and returned to;
                 // with an empty location it is the connection's current directory.
-                string folderPath = _ftp_Dest_Location.Length > 0 ? _ftp_Dest_Location : (ConnectionMode == (byte)3 ? sftp.CurrentDirectory : ftp.CurrentDirectory);
+                string folderPath = _ftp_Dest_Location.Length > 0 ? _ftp_Dest_Location : (ConnectionMode == 3 ? sftp.CurrentDirectory : ftp.CurrentDirectory);
 
 
-                if (ConnectionMode == (byte)3)
+                if (ConnectionMode == 3)
                 {
                     List<KellermanSoftware.NetSFtpLibrary.FTPFileInfo> files = sftp.GetDirectoryListing();
                     // A listing of exactly two entries holds only "." and "..", so the folder is
@@ -474,7 +474,7 @@ namespace Aldaro
 
                     // Mode 0 recurses without a depth limit. Mode 1 recurses only while level is
                     // below SubFolderLevel. Any other value lists only this folder.
-                    if (IncludeSubFolder == (byte)0)
+                    if (IncludeSubFolder == 0)
                     {
                         foreach (KellermanSoftware.NetSFtpLibrary.FTPFileInfo o in files)
                         {
@@ -503,7 +503,7 @@ namespace Aldaro
                             }
                         }
                     }
-                    else if (IncludeSubFolder == (byte)1)
+                    else if (IncludeSubFolder == 1)
                     {
                         // level is shared by reference across the whole walk. It is raised once
                         // for all children of this folder and lowered after them, so it equals the
@@ -623,7 +623,7 @@ namespace Aldaro
                         }
                     }
 
-                    if (IncludeSubFolder == (byte)0)
+                    if (IncludeSubFolder == 0)
                     {
                         foreach (KellermanSoftware.NetFtpLibrary.FTPFileInfo o in files)
                         {
@@ -649,7 +649,7 @@ namespace Aldaro
                             }
                         }
                     }
-                    else if (IncludeSubFolder == (byte)1)
+                    else if (IncludeSubFolder == 1)
                     {
                         if (level < SubFolderLevel)
                         {
@@ -690,7 +690,7 @@ namespace Aldaro
                 // warning and restores the directory so the parent's loop can go on with its next
                 // sibling. Files already queued from this folder stay in the lists.
                 dataToRunProcess.IsWarning = true;
-                if (ConnectionMode == (byte)3)
+                if (ConnectionMode == 3)
                 {
                     sftp.CurrentDirectory = _ftp_Dest_Location;
                 }
@@ -745,14 +745,14 @@ namespace Aldaro
             // and Replace are case-sensitive, so the two never clash.
             if (fileMask.Contains("*M"))
             {
-                string mouth = DateTime.Now.Month.ToString();
+                string month = DateTime.Now.Month.ToString();
 
-                if (mouth.Length == 1)
+                if (month.Length == 1)
                 {
-                    mouth = "0" + mouth;
+                    month = "0" + month;
                 }
 
-                tempString = mouth;
+                tempString = month;
                 fileMask = fileMask.Replace("*M", tempString);
             }
 

@@ -106,9 +106,9 @@ namespace Aldaro
                     ZipFile.TempFileFolder = _server.Get_CommonAppDataPath() + "\\TmpZip";
                     // Encryption is set only when a password is given. An EncryptionCode outside 0
                     // to 3 leaves the library default in place.
-                    if (ZipPassword2.Length > 0)
+                    if (zipPassword.Length > 0)
                     {
-                        ZipFile.Password = ZipPassword2;
+                        ZipFile.Password = zipPassword;
                         switch (EncryptionCode)
                         {
                             case 0:
@@ -240,9 +240,9 @@ namespace Aldaro
                 {
                     ZipFile.SaveProgress += new EventHandler<SaveProgressEventArgs>(this.OnSaveProgress);
                     ZipFile.TempFileFolder = _server.Get_CommonAppDataPath() + "\\TmpZip";
-                    if (ZipPassword2.Length > 0)
+                    if (zipPassword.Length > 0)
                     {
-                        ZipFile.Password = ZipPassword2;
+                        ZipFile.Password = zipPassword;
                         switch (EncryptionCode)
                         {
                             case 0:
@@ -334,7 +334,7 @@ namespace Aldaro
                                     {
                                         // Exclude mode skips the entry when any one segment equals
                                         // any pattern.
-                                        if (!FolderFilterIsInclude2)
+                                        if (!folderFilterIsInclude)
                                         {
                                             Boolean _PassAnd = true;
                                             foreach (String destination_folder_file in destination_folder_file_array)
@@ -691,7 +691,7 @@ namespace Aldaro
             StopRequested = 0;
             cancelFlag = false;
             Thread tmpStartCopyFileFromSourcetoDestinationThread = new Thread(CopyFilesWorker);
-            Object tmpFileThreadInfo = (object)new Object[2] { DS_Service_Locale, currentLocale };
+            Object tmpFileThreadInfo = new Object[2] { DS_Service_Locale, currentLocale };
             tmpStartCopyFileFromSourcetoDestinationThread.Start(tmpFileThreadInfo);
             while (tmpStartCopyFileFromSourcetoDestinationThread.IsAlive)
             {

@@ -55,9 +55,9 @@ namespace Aldaro
                 zip.TempFileFolder = _server.Get_CommonAppDataPath() + @"\TmpZip";
                 // The password and encryption setting are applied only when a password is set. An
                 // EncryptionCode outside 0 to 3 leaves the library default in place.
-                if (ZipPassword2.Length > 0)
+                if (zipPassword.Length > 0)
                 {
-                    zip.Password = ZipPassword2;
+                    zip.Password = zipPassword;
                     if (EncryptionCode == 0)
                     {
                         zip.Encryption = EncryptionAlgorithm.None;
@@ -144,11 +144,11 @@ namespace Aldaro
                         {
                             break;
                         }
-                        ZipEntry ddd = zip[iii];
-                        if (ddd != null)
+                        ZipEntry entry = zip[iii];
+                        if (entry != null)
                         {
                             char[] charSeparators = new char[] { Convert.ToChar("/") };
-                            string[] lineElements = ddd.FileName.TrimEnd('/').Split(charSeparators);
+                            string[] lineElements = entry.FileName.TrimEnd('/').Split(charSeparators);
                             char[] charSeparators1 = new char[] { Convert.ToChar(",") };
                             string[] lineElementsFolderFilter = null;
                             // An empty FolderFilter leaves the split array null, so no folder
@@ -163,7 +163,7 @@ namespace Aldaro
                                 // Exclude mode. The entry is skipped as soon as any one path
                                 // segment equals any filter item. For example, with filter
                                 // "bin,obj", the entry "src\bin\a.dll" is skipped.
-                                if (!FolderFilterIsInclude2)
+                                if (!folderFilterIsInclude)
                                 {
                                     //if folder is on exclude-lictening then need to check all folders for match
                                     bool continue1 = true;
@@ -212,7 +212,7 @@ namespace Aldaro
                                     }
                                 }
                             }
-                            if (ddd.IsDirectory == true)
+                            if (entry.IsDirectory == true)
                             {
                                 // IncludeSubFolder 0 applies no depth limit. Mode 2 keeps only
                                 // directory entries with a single segment. Mode 1 keeps directory
@@ -263,15 +263,15 @@ namespace Aldaro
                             // with its name. This means only empty or leaf directories are
                             // extracted explicitly. Directories that hold entries are created when
                             // their contents are extracted.
-                            if (ddd.IsDirectory == true)
+                            if (entry.IsDirectory == true)
                             {
                                 bool isUp = true;
                                 for (int j = 0; j < zip.Entries.Count; j++)
                                 {
-                                    ZipEntry ff = zip[j];
-                                    if (ddd.FileName != ff.FileName)
+                                    ZipEntry otherEntry = zip[j];
+                                    if (entry.FileName != otherEntry.FileName)
                                     {
-                                        if (ff.FileName.StartsWith(ddd.FileName))
+                                        if (otherEntry.FileName.StartsWith(entry.FileName))
                                         {
                                             isUp = false;
                                             break;
@@ -282,10 +282,10 @@ namespace Aldaro
                                 {
                                     // _StartNames and _FinishNames are appended together, so the
                                     // same index refers to the same entry in both lists.
-                                    _StartNames.Add(ddd.FileName);
+                                    _StartNames.Add(entry.FileName);
                                     if (lineElements.Length > 1)
                                     {
-                                        _FinishNames.Add(SourceFolder + "\\" + lineElements[lineElements.Length - 1] + "\\" + ddd.FileName);
+                                        _FinishNames.Add(SourceFolder + "\\" + lineElements[lineElements.Length - 1] + "\\" + entry.FileName);
                                     }
                                     else
                                     {
@@ -332,10 +332,10 @@ namespace Aldaro
                                 }
                                 if (continue1)
                                 {
-                                    _StartNames.Add(ddd.FileName);
+                                    _StartNames.Add(entry.FileName);
                                     if (lineElements.Length > 1)
                                     {
-                                        _FinishNames.Add(SourceFolder + "\\" + lineElements[lineElements.Length - 1] + "\\" + ddd.FileName);
+                                        _FinishNames.Add(SourceFolder + "\\" + lineElements[lineElements.Length - 1] + "\\" + entry.FileName);
                                     }
                                     else
                                     {
@@ -346,7 +346,7 @@ namespace Aldaro
                                     // uncompressed file bytes.
                                     dataForResultTable.TotalFilesToCopy = dataForResultTable.TotalFilesToCopy + 1;
                                     dataToRunProcess.ALL_FILES_LENGTH = dataToRunProcess.ALL_FILES_LENGTH +
-                                        Convert.ToUInt64(ddd.UncompressedSize);
+                                        Convert.ToUInt64(entry.UncompressedSize);
                                 }
                             }
                         }
@@ -370,14 +370,14 @@ namespace Aldaro
                         }
                         // Entries are looked up again by name, so each one is extracted in the
                         // order it was queued.
-                        ZipEntry ff1 = zip[_StartNames[iii]];
-                        if (ff1 != null)
+                        ZipEntry queuedEntry = zip[_StartNames[iii]];
+                        if (queuedEntry != null)
                         {
                             try
                             {
                                 // Existing files under SourceFolder are overwritten without
                                 // prompting.
-                                ff1.Extract(SourceFolder, ExtractExistingFileAction.OverwriteSilently);
+                                queuedEntry.Extract(SourceFolder, ExtractExistingFileAction.OverwriteSilently);
                             }
                             catch (Exception Ex)
                             {
@@ -632,16 +632,16 @@ namespace Aldaro
             }
             FtpConn.Dispose();
             SFtpConn.Dispose();
-            byte checkProgressBarZeroing = 0;
+            byte result = 0;
             if (exceptionOccurred == true)
             {
-                checkProgressBarZeroing = 1;
+                result = 1;
             }
             else if (exceptionOccurred == false)
             {
-                checkProgressBarZeroing = 2;
+                result = 2;
             }
-            return checkProgressBarZeroing;
+            return result;
         }
 
         /// <summary>

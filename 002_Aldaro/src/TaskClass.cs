@@ -49,7 +49,7 @@ namespace Aldaro
         private volatile bool zipCompression;
         private volatile byte CompressionCode;
         private volatile byte EncryptionCode;
-        private string ZipPassword2;
+        private string zipPassword;
         private volatile bool deleteIfNotExistsInSource;
         private volatile bool deleteIfCopyIsSuccessful;
         private volatile bool deleteEmptyFoldersFromDestination;
@@ -74,7 +74,7 @@ namespace Aldaro
         private long schedulerType2ExecuteAt;
         private volatile bool schedulerType2ExecuteEveryEnabled;
         private long schedulerType2ExecuteEvery;
-        private volatile bool isStopRequested;
+        private volatile bool schedulerType2Day1;
         private volatile bool schedulerType2Day2;
         private volatile bool schedulerType2Day3;
         private volatile bool schedulerType2Day4;
@@ -240,9 +240,9 @@ namespace Aldaro
         // COPY/MOVE/ARCHIVE+SOURCE SETTINGS
         public string SourceFolder { get { return localFolder; } set { localFolder = value; } }
         public byte IncludeSubFolder { get { return includeSubFolder; } set { includeSubFolder = value; } }
-        public int SubFolderLevel { get { return maxThreads; } set { maxThreads = value; } }
+        public int SubFolderLevel { get { return subFolderLevel; } set { subFolderLevel = value; } }
         public string FolderFilter { get { return folderFilter; } set { folderFilter = value; } }
-        public bool FolderFilterIsInclude { get { return FolderFilterIsInclude2; } set { FolderFilterIsInclude2 = value; } }
+        public bool FolderFilterIsInclude { get { return folderFilterIsInclude; } set { folderFilterIsInclude = value; } }
         public string FileFilter { get { return fileFilter; } set { fileFilter = value; } }
         public bool FileFilterIsInclude { get { return fileFilterIsInclude; } set { fileFilterIsInclude = value; } }
         //COPY/MOVE/ARCHIVE+DESTINATION SETTINGS
@@ -252,7 +252,7 @@ namespace Aldaro
         public bool ZipCompression { get { return zipCompression; } set { zipCompression = value; } }
         public byte ZipCompressionQuality { get { return CompressionCode; } set { CompressionCode = value; } }
         public byte ZipEncryptionMethod { get { return EncryptionCode; } set { EncryptionCode = value; } }
-        public string ZipPassword { get { return ZipPassword2; } set { ZipPassword2 = value; } }
+        public string ZipPassword { get { return zipPassword; } set { zipPassword = value; } }
         public bool DeleteIfNotExistsInSource { get { return deleteIfNotExistsInSource; } set { deleteIfNotExistsInSource = value; } }
         public bool DeleteIfCopyIsSuccesful { get { return deleteIfCopyIsSuccessful; } set { deleteIfCopyIsSuccessful = value; } }
         public bool DeleteEmptyFoldersFromDestination { get { return deleteEmptyFoldersFromDestination; } set { deleteEmptyFoldersFromDestination = value; } }
@@ -295,7 +295,7 @@ namespace Aldaro
         public long SchedulerType2_ExecuteAt { get { return schedulerType2ExecuteAt; } set { schedulerType2ExecuteAt = value; } }
         public bool SchedulerType2_ExecuteEveryEnabled { get { return schedulerType2ExecuteEveryEnabled; } set { schedulerType2ExecuteEveryEnabled = value; } }
         public long SchedulerType2_ExecuteEvery { get { return schedulerType2ExecuteEvery; } set { schedulerType2ExecuteEvery = value; } }
-        public bool SchedulerType2_Day1 { get { return isStopRequested; } set { isStopRequested = value; } }
+        public bool SchedulerType2_Day1 { get { return schedulerType2Day1; } set { schedulerType2Day1 = value; } }
         public bool SchedulerType2_Day2 { get { return schedulerType2Day2; } set { schedulerType2Day2 = value; } }
         public bool SchedulerType2_Day3 { get { return schedulerType2Day3; } set { schedulerType2Day3 = value; } }
         public bool SchedulerType2_Day4 { get { return schedulerType2Day4; } set { schedulerType2Day4 = value; } }
@@ -321,19 +321,19 @@ namespace Aldaro
         public bool SoundWarning { get { return soundWarning; } set { soundWarning = value; } }
         public bool SoundPartly { get { return soundPartly; } set { soundPartly = value; } }
         public bool SoundFailed { get { return soundFailed; } set { soundFailed = value; } }
-        public string SoundSucceedFile { get { return logFileName; } set { logFileName = value; } }
-        public string SoundWarningFile { get { return lastFileName; } set { lastFileName = value; } }
-        public string SoundPartlyFile { get { return includePattern; } set { includePattern = value; } }
-        public string SoundFailedFile { get { return excludePattern; } set { excludePattern = value; } }
+        public string SoundSucceedFile { get { return soundSucceedFile; } set { soundSucceedFile = value; } }
+        public string SoundWarningFile { get { return soundWarningFile; } set { soundWarningFile = value; } }
+        public string SoundPartlyFile { get { return soundPartlyFile; } set { soundPartlyFile = value; } }
+        public string SoundFailedFile { get { return soundFailedFile; } set { soundFailedFile = value; } }
         //TRAY
         public bool TraySucceed { get { return traySucceed; } set { traySucceed = value; } }
         public bool TrayWarning { get { return trayWarning; } set { trayWarning = value; } }
         public bool TrayPartly { get { return trayPartly; } set { trayPartly = value; } }
         public bool TrayFailed { get { return trayFailed; } set { trayFailed = value; } }
-        public string TrayText { get { return serverPathText; } set { serverPathText = value; } }
+        public string TrayText { get { return trayText; } set { trayText = value; } }
         //SMS
         public string SmsRecepients { get { return smsRecipients; } set { smsRecipients = value; } }
-        public string SmsText { get { return notesText; } set { notesText = value; } }
+        public string SmsText { get { return smsText; } set { smsText = value; } }
         public bool SmsSucceed { get { return smsSucceed; } set { smsSucceed = value; } }
         public bool SmsWarning { get { return smsWarning; } set { smsWarning = value; } }
         public bool SmsPartly { get { return smsPartly; } set { smsPartly = value; } }
@@ -403,16 +403,13 @@ namespace Aldaro
                 if (StopRequested == 0)
                 {
 
-                    // CopyFrom is built from the destination path and CopyTo from the source path.
-                    // Every comparison below follows that naming: CopyFrom is the file that
-                    // already exists at the target.
-                    System.IO.FileInfo CopyFrom = new System.IO.FileInfo(DestinationPaths[i]);
-                    System.IO.FileInfo CopyTo = new System.IO.FileInfo(SourcePaths[i]);
+                    System.IO.FileInfo targetFile = new System.IO.FileInfo(DestinationPaths[i]);
+                    System.IO.FileInfo sourceFile = new System.IO.FileInfo(SourcePaths[i]);
                     // Any exception in the existence check or the skip rules is ignored, and the
                     // file then still goes on to the copy attempt.
                     try
                     {
-                        if (CopyFrom.Exists)
+                        if (targetFile.Exists)
                         {
                             if (ActionIfDestinationFileExists == 0) // SKIP
                             {
@@ -421,15 +418,15 @@ namespace Aldaro
                                 // This file's share is 100 * length / total length. For example, a
                                 // 50 MB file in a 200 MB run adds 25. The share is truncated, so
                                 // many small skipped files can add 0 each.
-                                dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
-                                dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + CopyTo.Length;
+                                dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * sourceFile.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
+                                dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + sourceFile.Length;
                                 dataForResultTable.TotalFilesCopied++;
                                 continue; // go to next file
                             }
                             else if (ActionIfDestinationFileExists == 2) // DATE
                             {
                                 System.TimeZone localZone = System.TimeZone.CurrentTimeZone;
-                                System.DateTime lastWriteTime = CopyTo.LastWriteTime;
+                                System.DateTime lastWriteTime = sourceFile.LastWriteTime;
                                 // Determine if this time is during daylight saving time.
                                 if (lastWriteTime.IsDaylightSavingTime())
                                 {
@@ -438,15 +435,15 @@ namespace Aldaro
                                     // when the target is at least as new.
                                     lastWriteTime = lastWriteTime - localZone.GetDaylightChanges(DateTime.Now.Year).Delta;
                                 }
-                                System.DateTime lastWriteTime2 = CopyFrom.LastWriteTime;
+                                System.DateTime lastWriteTime2 = targetFile.LastWriteTime;
                                 if (lastWriteTime2.IsDaylightSavingTime())
                                 {
                                     lastWriteTime2 = lastWriteTime2 - localZone.GetDaylightChanges(DateTime.Now.Year).Delta;
                                 }
                                 if (lastWriteTime2 >= lastWriteTime)
                                 {
-                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
-                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + CopyTo.Length;
+                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * sourceFile.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
+                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + sourceFile.Length;
                                     dataForResultTable.TotalFilesCopied++;
                                     continue; // go to next file
                                 }
@@ -455,10 +452,10 @@ namespace Aldaro
                             {
                                 // The target is kept only when the sizes match exactly. Content
                                 // and dates are not compared.
-                                if (CopyFrom.Length == CopyTo.Length)
+                                if (targetFile.Length == sourceFile.Length)
                                 {
-                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
-                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + CopyTo.Length;
+                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * sourceFile.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
+                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + sourceFile.Length;
                                     dataForResultTable.TotalFilesCopied++;
                                     continue; // go to next file
                                 }
@@ -466,8 +463,8 @@ namespace Aldaro
                             // Clears the read-only and other attributes on the existing target so
                             // that CopyFileEx can overwrite it. Any mode value not handled above,
                             // including 1, reaches this point and overwrites.
-                            CopyFrom.IsReadOnly = false;
-                            CopyFrom.Attributes = FileAttributes.Normal;
+                            targetFile.IsReadOnly = false;
+                            targetFile.Attributes = FileAttributes.Normal;
                         }
                     }
                     catch (Exception)
@@ -602,17 +599,14 @@ namespace Aldaro
                 if (StopRequested == 0)
                 {
 
-                    // CopyFrom is built from the destination path and CopyTo from the source path.
-                    // Every comparison below follows that naming: CopyFrom is the file that
-                    // already exists at the target.
-                    System.IO.FileInfo CopyFrom = new System.IO.FileInfo(DestinationPaths[i]);
-                    System.IO.FileInfo CopyTo = new System.IO.FileInfo(SourcePaths[i]);
+                    System.IO.FileInfo targetFile = new System.IO.FileInfo(DestinationPaths[i]);
+                    System.IO.FileInfo sourceFile = new System.IO.FileInfo(SourcePaths[i]);
 
                     // Any exception in the existence check or the skip rules is ignored, and the
                     // file then still goes on to the copy attempt.
                     try
                     {
-                        if (CopyFrom.Exists) 
+                        if (targetFile.Exists) 
                         {
 
                             // Mode 0 keeps every file that already exists at the target, whatever
@@ -624,15 +618,15 @@ namespace Aldaro
                                 // This file's share is 100 * length / total length. For example, a
                                 // 50 MB file in a 200 MB run adds 25. The share is truncated, so
                                 // many small skipped files can add 0 each.
-                                dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
-                                dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + CopyTo.Length;
+                                dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * sourceFile.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
+                                dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + sourceFile.Length;
                                 dataForResultTable.TotalFilesCopied++;
                                 continue; // go to next file
                             }
                             else if (SyncMirrorAction == 1) // OVERWRITE OLDER FILES
                             {
                                 System.TimeZone localZone = System.TimeZone.CurrentTimeZone;
-                                System.DateTime lastWriteTime = CopyTo.LastWriteTime;
+                                System.DateTime lastWriteTime = sourceFile.LastWriteTime;
                                 // Determine if this time is during daylight saving time.
                                 if (lastWriteTime.IsDaylightSavingTime())
                                 {
@@ -642,7 +636,7 @@ namespace Aldaro
                                     // in.
                                     lastWriteTime = lastWriteTime - localZone.GetDaylightChanges(DateTime.Now.Year).Delta;
                                 }
-                                System.DateTime lastWriteTime2 = CopyFrom.LastWriteTime;
+                                System.DateTime lastWriteTime2 = targetFile.LastWriteTime;
                                 // Determine if this time is during daylight saving time.
                                 if (lastWriteTime2.IsDaylightSavingTime())
                                 {
@@ -653,8 +647,8 @@ namespace Aldaro
                                 // through to the copy.
                                 if (lastWriteTime2 > lastWriteTime)
                                 {
-                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
-                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + CopyTo.Length;
+                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * sourceFile.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
+                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + sourceFile.Length;
                                     dataForResultTable.TotalFilesCopied++;// we have overwrited this is part of the copying               
                                     continue; // go to next file
                                 }
@@ -663,13 +657,13 @@ namespace Aldaro
                             {
 
                                 System.TimeZone localZone = System.TimeZone.CurrentTimeZone;
-                                System.DateTime lastWriteTime = CopyTo.LastWriteTime;
+                                System.DateTime lastWriteTime = sourceFile.LastWriteTime;
                                 // Determine if this time is during daylight saving time.
                                 if (lastWriteTime.IsDaylightSavingTime())
                                 {
                                     lastWriteTime = lastWriteTime - localZone.GetDaylightChanges(DateTime.Now.Year).Delta;
                                 }
-                                System.DateTime lastWriteTime2 = CopyFrom.LastWriteTime;
+                                System.DateTime lastWriteTime2 = targetFile.LastWriteTime;
                                 // Determine if this time is during daylight saving time.
                                 if (lastWriteTime2.IsDaylightSavingTime())
                                 {
@@ -680,8 +674,8 @@ namespace Aldaro
                                 // through to the copy.
                                 if (lastWriteTime2 < lastWriteTime)
                                 {
-                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
-                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + CopyTo.Length;
+                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * sourceFile.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
+                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + sourceFile.Length;
                                     dataForResultTable.TotalFilesCopied++;// we have overwrited this is part of the copying               
                                     continue; // go to next file
                                 }
@@ -690,10 +684,10 @@ namespace Aldaro
                             {
                                 // The target is kept when it is strictly larger. Equal sizes are
                                 // overwritten.
-                                if (CopyFrom.Length > CopyTo.Length)
+                                if (targetFile.Length > sourceFile.Length)
                                 {
-                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
-                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + CopyTo.Length;
+                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * sourceFile.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
+                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + sourceFile.Length;
                                     dataForResultTable.TotalFilesCopied++;// we have overwrited this is part of the copying               
                                     continue; // go to next file
                                 }
@@ -702,10 +696,10 @@ namespace Aldaro
                             {
                                 // The target is kept when it is strictly smaller. Equal sizes are
                                 // overwritten.
-                                if (CopyFrom.Length < CopyTo.Length)
+                                if (targetFile.Length < sourceFile.Length)
                                 {
-                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * CopyTo.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
-                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + CopyTo.Length;
+                                    dataToRunProcess.ALL_PROGRESS += System.Convert.ToInt32((100 * sourceFile.Length) / System.Math.Max(System.Convert.ToInt64(dataToRunProcess.ALL_FILES_LENGTH), 1));
+                                    dataToRunProcess.ALL_BYTES_SEND = dataToRunProcess.ALL_BYTES_SEND + sourceFile.Length;
                                     dataForResultTable.TotalFilesCopied++;// we have overwrited this is part of the copying               
                                     continue; // go to next file
                                 }
@@ -713,8 +707,8 @@ namespace Aldaro
                             // Clears the read-only and other attributes on the existing target so
                             // that CopyFileEx can overwrite it. Any mode value not handled above
                             // reaches this point and overwrites.
-                            CopyFrom.IsReadOnly = false;
-                            CopyFrom.Attributes = FileAttributes.Normal;
+                            targetFile.IsReadOnly = false;
+                            targetFile.Attributes = FileAttributes.Normal;
 
                         }
                     }
