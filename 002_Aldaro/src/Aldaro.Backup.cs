@@ -117,9 +117,9 @@ namespace Aldaro
             // leak into this one.
             cur.dataForResultTable.ResetToDefault();
             cur.dataToRunProcess.ResetToDefault();
-            List<string> testMirr = new List<string>();
+            List<string> StartNames = new List<string>();
 
-            List<string> destPathMirror = new List<string>();
+            List<string> FinishNames = new List<string>();
 
             int currentIndex = 0;
 
@@ -146,30 +146,30 @@ namespace Aldaro
                         saveLogFile_Progress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message4"].ToString());
 
                         currentIndex = 0;
-                        testMirr.Clear();
+                        StartNames.Clear();
 
-                        destPathMirror.Clear();
+                        FinishNames.Clear();
 
                         // Builds two parallel lists. Entry z of the first list is the expected
                         // source path and entry z of the second is the matching destination path,
                         // so both lists must stay the same length and order.
-                        CalculateMirrorSourceAndDestFiles(cur.dataToRunProcess.CurrentSourcePath, cur.dataToRunProcess.CurrentDestinationPath, ref cur, ref testMirr, ref destPathMirror, true, ref currentIndex);
+                        CalculateMirrorSourceAndDestFiles(cur.dataToRunProcess.CurrentSourcePath, cur.dataToRunProcess.CurrentDestinationPath, ref cur, ref StartNames, ref FinishNames, true, ref currentIndex);
 
-                        if (testMirr.Count > 0)
+                        if (StartNames.Count > 0)
                         {
-                            cur.dataForResultTable.ProgressbarMaximum = testMirr.Count;
-                            for (int z = 0; z < testMirr.Count; z++)
+                            cur.dataForResultTable.ProgressbarMaximum = StartNames.Count;
+                            for (int z = 0; z < StartNames.Count; z++)
                             {
 
                                 // A destination file is removed only when its source twin is gone.
                                 // Files present in both places are kept for the copy step.
-                                if (!System.IO.File.Exists(testMirr[z]))
+                                if (!System.IO.File.Exists(StartNames[z]))
                                 {
-                                    if (System.IO.File.Exists(destPathMirror[z]))
+                                    if (System.IO.File.Exists(FinishNames[z]))
                                     {
                                         try
                                         {
-                                            FileInfo orgFile = new FileInfo(destPathMirror[z]);
+                                            FileInfo orgFile = new FileInfo(FinishNames[z]);
                                             orgFile.IsReadOnly = false;
                                             orgFile.Attributes = FileAttributes.Normal;
                                             // Read-only and other attributes are cleared first
@@ -225,12 +225,12 @@ namespace Aldaro
                 cur.dataForResultTable.CurrentStatus = dataSet.Tables[messageTableName].Rows[0]["CRL_Message5"].ToString();
                 saveLogFile_Progress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message5"].ToString());
 
-                testMirr.Clear();
-                destPathMirror.Clear();
+                StartNames.Clear();
+                FinishNames.Clear();
 
                 // Collects the source files and their destination paths into the same parallel
                 // lists. Both lists were cleared first so no mirror entries are left over.
-                CollectFiles(cur.dataToRunProcess.CurrentSourcePath, cur.dataToRunProcess.CurrentDestinationPath, ref cur, ref testMirr, ref destPathMirror, true, ref currentIndex);
+                CollectFiles(cur.dataToRunProcess.CurrentSourcePath, cur.dataToRunProcess.CurrentDestinationPath, ref cur, ref StartNames, ref FinishNames, true, ref currentIndex);
 
                 #endregion
             }
@@ -250,7 +250,7 @@ namespace Aldaro
 
                         // The copy sets TotalFilesToCopy, TotalFilesCopied and the warning flag
                         // that the checks below read.
-                        cur.StartCopyringFilesToFolderAsBackup(testMirr, destPathMirror, server, dataSet, messageTableName);
+                        cur.StartCopyringFilesToFolderAsBackup(StartNames, FinishNames, server, dataSet, messageTableName);
 
                         if (!cur.dataToRunProcess.CancelRunning)
                         {
@@ -278,14 +278,14 @@ namespace Aldaro
                                         saveLogFile_Progress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message7"].ToString());
 
                                         //Delete the source files
-                                        cur.dataForResultTable.ProgressbarMaximum = testMirr.Count;
+                                        cur.dataForResultTable.ProgressbarMaximum = StartNames.Count;
 
 
 
                                         // The collected source list is reused, so only files seen
                                         // in this run are deleted. Files added to the source after
                                         // the scan are left alone.
-                                        foreach (String newFileName in testMirr)
+                                        foreach (String newFileName in StartNames)
                                         {
                                             if (!cur.dataToRunProcess.CancelRunning)
                                             {
@@ -532,9 +532,9 @@ namespace Aldaro
                 cur.dataForResultTable.ExecuteDuration = "";
                 cur.dataForResultTable.CurrentStatus = "";
 
-                List<string> testMirr = new List<string>();
+                List<string> StartNames = new List<string>();
 
-                List<string> destPathMirror = new List<string>();
+                List<string> FinishNames = new List<string>();
 
                 #region Prepare files to copy
                 singleStep = singleStep + 1;
@@ -550,12 +550,12 @@ namespace Aldaro
                 cur.dataForResultTable.CurrentStatus = dataSet.Tables[messageTableName].Rows[0]["CRL_Message5"].ToString();
                 saveLogFile_Progress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message5"].ToString());
 
-                testMirr.Clear();
+                StartNames.Clear();
 
-                destPathMirror.Clear();
+                FinishNames.Clear();
                 // The zip run collects only source files. The empty destination argument leaves
                 // the per-file target to the zip step.
-                getFileAndFolderList(cur.dataToRunProcess.CurrentSourcePath, "", ref cur, ref testMirr, ref destPathMirror, true, ref currentIndex);
+                getFileAndFolderList(cur.dataToRunProcess.CurrentSourcePath, "", ref cur, ref StartNames, ref FinishNames, true, ref currentIndex);
                 #endregion
 
                 try
@@ -563,7 +563,7 @@ namespace Aldaro
                     if (!cur.dataToRunProcess.CancelRunning)
                     {
                         #region no warning
-                        isZipCopied = cur.StartCopyringFilesToFolderAsBackup_Zip(testMirr, destPathMirror, server, false, dataSet, messageTableName);
+                        isZipCopied = cur.StartCopyringFilesToFolderAsBackup_Zip(StartNames, FinishNames, server, false, dataSet, messageTableName);
                         // A false result from the zip step forces the copied count to zero, so the
                         // status block below reports an error instead of success and the
                         // delete-after-copy step is skipped.
@@ -609,11 +609,11 @@ namespace Aldaro
                         saveLogFile_Progress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message7"].ToString());
 
                         //Delete the source files
-                        cur.dataForResultTable.ProgressbarMaximum = testMirr.Count;
+                        cur.dataForResultTable.ProgressbarMaximum = StartNames.Count;
 
 
 
-                        foreach (String newFileName in testMirr)
+                        foreach (String newFileName in StartNames)
                         {
                             if (!cur.dataToRunProcess.CancelRunning)
                             {
@@ -799,9 +799,9 @@ namespace Aldaro
             cur.dataForResultTable.ResetToDefault();
             cur.dataToRunProcess.ResetToDefault();
 
-            List<string> testMirr = new List<string>();
+            List<string> StartNames = new List<string>();
 
-            List<string> destPathMirror = new List<string>();
+            List<string> FinishNames = new List<string>();
 
 
 
@@ -820,12 +820,12 @@ namespace Aldaro
             cur.dataForResultTable.CurrentStatus = dataSet.Tables[messageTableName].Rows[0]["CRL_Message5"].ToString();
             saveLogFile_Progress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message5"].ToString());
 
-            testMirr.Clear();
-            destPathMirror.Clear();
+            StartNames.Clear();
+            FinishNames.Clear();
 
             // Only source files are gathered. The remote path is taken from CurrentDestinationPath
             // by the upload step.
-            getFileAndFolderList(cur.dataToRunProcess.CurrentSourcePath, "", ref cur, ref testMirr, ref destPathMirror, true, ref currentIndex);
+            getFileAndFolderList(cur.dataToRunProcess.CurrentSourcePath, "", ref cur, ref StartNames, ref FinishNames, true, ref currentIndex);
 
             #endregion
 
@@ -840,7 +840,7 @@ namespace Aldaro
                 // A cancel during scanning skips the upload, and the result is left at zero.
                 if (!cur.dataToRunProcess.CancelRunning)
                 {
-                    isCopyComplited = cur.StartCopyringFilesToFtp_AsBackup(testMirr, destPathMirror, server, false, steps, ref singleStep, dataSet, messageTableName);
+                    isCopyComplited = cur.StartCopyringFilesToFtp_AsBackup(StartNames, FinishNames, server, false, steps, ref singleStep, dataSet, messageTableName);
                     // A zero result means the upload did not complete, so the copied count is
                     // zeroed to keep the run from being reported as a success.
                     if (isCopyComplited == 0)
@@ -885,11 +885,11 @@ namespace Aldaro
                     saveLogFile_Progress(cur.Id, dataSet.Tables[messageTableName].Rows[0]["CRL_Message7"].ToString());
 
                     //Delete the source files
-                    cur.dataForResultTable.ProgressbarMaximum = testMirr.Count;
+                    cur.dataForResultTable.ProgressbarMaximum = StartNames.Count;
 
 
 
-                    foreach (String newFileName in testMirr)
+                    foreach (String newFileName in StartNames)
                     {
                         // Here the marker check runs before the cancel check, so a marked file
                         // neither triggers the cancel message nor advances the progress bar.

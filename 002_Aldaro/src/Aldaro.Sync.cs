@@ -66,7 +66,7 @@ namespace Aldaro
                                           ref List<string> FinishNames, bool firstItteration, ref int level)
         {
             TaskClass _task = _taskInObject;
-            string[] checker;
+            string[] destinationParts;
 
             if (_task.dataToRunProcess.CancelRunning)
                 return;
@@ -78,37 +78,37 @@ namespace Aldaro
                 // excluded is still scanned.
                 if (!firstItteration)
                 {
-                    bool isInclasedInFilter = true;
+                    bool isAccepted = true;
 
 
                     // DIRECTORY CHECKING
-                    string[] spliterFolder = null;
+                    string[] folderFilters = null;
                     // FolderFilter is a comma-separated list of folder names; an empty string
                     // means no folder filter, and every folder passes.
                     if (_task.FolderFilter.Length > 0)
                     {
                         char[] splitter = { Convert.ToChar(",") };
-                        spliterFolder = _task.FolderFilter.Split(splitter);
+                        folderFilters = _task.FolderFilter.Split(splitter);
                     }
-                    if (spliterFolder != null && spliterFolder.Length > 0)
+                    if (folderFilters != null && folderFilters.Length > 0)
                     {
                         // With a filter present the default flips: in include mode a folder passes
                         // only if its name matches an entry, in exclude mode it passes unless it
                         // matches. Comparison is whole-name and case-insensitive, with spaces
                         // around entries trimmed.
-                        isInclasedInFilter = !_task.FolderFilterIsInclude;
-                        for (int a = 0; a < spliterFolder.Length; a++)
+                        isAccepted = !_task.FolderFilterIsInclude;
+                        for (int a = 0; a < folderFilters.Length; a++)
                         {
-                            if (sourceDirectory.Name.ToLower() == spliterFolder[a].Trim().ToLower())
+                            if (sourceDirectory.Name.ToLower() == folderFilters[a].Trim().ToLower())
                             {
-                                isInclasedInFilter = _task.FolderFilterIsInclude;
+                                isAccepted = _task.FolderFilterIsInclude;
                                 break;
                             }
                         }
                     }
                     // A folder rejected here is skipped together with all its files and
                     // subfolders.
-                    if (!isInclasedInFilter)
+                    if (!isAccepted)
                         return;
                 }
 
@@ -116,7 +116,7 @@ namespace Aldaro
                 // Empty folders copying
                 FileInfo[] files = sourceDirectory.GetFiles();
                 DirectoryInfo[] subDirectories;
-                char[] splitte;
+                char[] separator;
 
                 // When empty folders are kept, an empty source folder still gets a pair of entries
                 // so the copy step can recreate it. The start entry carries a fixed marker
@@ -124,39 +124,39 @@ namespace Aldaro
                 // the destination path with that last segment removed.
                 if (_task.DeleteEmptyFoldersFromDestination == false && files.Length == 0)
                 {
-                    splitte = new char[] { Convert.ToChar("\\") };
-                    checker = _destinationFolder.Split(splitte);
-                    StartNames.Add(sourceDirectory.FullName + "\\" + "34_dr_jjj_<s>545" + checker[checker.Length - 1]);
-                    string _fo = "";
-                    int cc = 0;
+                    separator = new char[] { Convert.ToChar("\\") };
+                    destinationParts = _destinationFolder.Split(separator);
+                    StartNames.Add(sourceDirectory.FullName + "\\" + "34_dr_jjj_<s>545" + destinationParts[destinationParts.Length - 1]);
+                    string parentFolder = "";
+                    int partIndex = 0;
                     // Rebuilds the parent of the destination folder by joining all segments but
                     // the last with backslashes, e.g. "D:\Back\Docs" gives "D:\Back". With a
                     // single segment the parent stays an empty string.
-                    if (checker.Length > 1)
+                    if (destinationParts.Length > 1)
                     {
-                        foreach (var ch in checker)
+                        foreach (var ch in destinationParts)
                         {
-                            if (cc == checker.Length - 2)
+                            if (partIndex == destinationParts.Length - 2)
                             {
-                                _fo = _fo + ch;
+                                parentFolder = parentFolder + ch;
                                 break;
                             }
-                            _fo = _fo + ch + "\\";
-                            cc++;
+                            parentFolder = parentFolder + ch + "\\";
+                            partIndex++;
                         }
                     }
-                    FinishNames.Add(_fo);
+                    FinishNames.Add(parentFolder);
                 }
 
 
                 // FILE CHECKING
-                string[] spliterFile = null;
+                string[] fileFilters = null;
                 // FileFilter is a comma-separated list; entries starting with "*." match by
                 // extension, all others match the full file name, both case-insensitive.
                 if (_task.FileFilter.Length > 0)
                 {
                     char[] splitter = { Convert.ToChar(",") };
-                    spliterFile = _task.FileFilter.Split(splitter);
+                    fileFilters = _task.FileFilter.Split(splitter);
                 }
 
 
@@ -167,28 +167,28 @@ namespace Aldaro
                     if (_task.dataToRunProcess.CancelRunning)
                         break;
 
-                    bool isInclasedInFilter = true;
-                    if (spliterFile != null && spliterFile.Length > 0)
+                    bool isAccepted = true;
+                    if (fileFilters != null && fileFilters.Length > 0)
                     {
-                        isInclasedInFilter = !_task.FileFilterIsInclude;
-                        for (int a = 0; a < spliterFile.Length; a++)
+                        isAccepted = !_task.FileFilterIsInclude;
+                        for (int a = 0; a < fileFilters.Length; a++)
                         {
-                            if (spliterFile[a].Trim().ToLower().StartsWith("*.") == true)
+                            if (fileFilters[a].Trim().ToLower().StartsWith("*.") == true)
                             {
                                 // Substring(1) drops the asterisk so "*.TXT" compares as ".txt"
                                 // against FileInfo.Extension, which includes the dot.
-                                if (file.Extension.ToLower() == spliterFile[a].Trim().ToLower().Substring(1))
+                                if (file.Extension.ToLower() == fileFilters[a].Trim().ToLower().Substring(1))
                                 {
-                                    isInclasedInFilter = _task.FileFilterIsInclude;
+                                    isAccepted = _task.FileFilterIsInclude;
                                     break;
                                 }
                                 // An extension entry that does not match moves straight to the
                                 // next entry instead of also being compared as a full name.
                                 continue;
                             }
-                            if (file.Name.ToLower() == spliterFile[a].Trim().ToLower())
+                            if (file.Name.ToLower() == fileFilters[a].Trim().ToLower())
                             {
-                                isInclasedInFilter = _task.FileFilterIsInclude;
+                                isAccepted = _task.FileFilterIsInclude;
                                 break;
                             }
                         }
@@ -197,17 +197,17 @@ namespace Aldaro
                     // Attribute skips run only after the name filter passes, and any one of the
                     // enabled checks is enough to exclude a file. Attributes are tested through
                     // their text form, so a file with several flags still matches each name.
-                    if (isInclasedInFilter == true)
+                    if (isAccepted == true)
                     {
                         if (_task.SkipHidden && file.Attributes.ToString().Contains("Hidden"))
-                            isInclasedInFilter = false;
+                            isAccepted = false;
                         else if (_task.SkipReadOnly && file.Attributes.ToString().Contains("ReadOnly"))
-                            isInclasedInFilter = false;
+                            isAccepted = false;
                         else if (_task.SkipSystem && file.Attributes.ToString().Contains("System"))
-                            isInclasedInFilter = false;
+                            isAccepted = false;
                     }
 
-                    if (isInclasedInFilter)
+                    if (isAccepted)
                     {
                         StartNames.Add(sourceDirectory.FullName + "\\" + file.Name);
                         // For filtered collection the finish entry is the destination folder, and
@@ -668,79 +668,79 @@ namespace Aldaro
             {
                 if (!firstItteration)
                 {
-                    bool isInclasedInFilter = true;
+                    bool isAccepted = true;
 
 
                     // DIRECTORY CHECKING
-                    string[] spliterFolder = null;
+                    string[] folderFilters = null;
                     if (_task.FolderFilter.Length > 0)
                     {
                         char[] splitter = {Convert.ToChar(",")};
-                        spliterFolder = _task.FolderFilter.Split(splitter);
+                        folderFilters = _task.FolderFilter.Split(splitter);
                     }
-                    if (spliterFolder != null && spliterFolder.Length > 0)
+                    if (folderFilters != null && folderFilters.Length > 0)
                     {
-                        isInclasedInFilter = !_task.FolderFilterIsInclude;
-                        for (int a = 0; a < spliterFolder.Length; a++)
+                        isAccepted = !_task.FolderFilterIsInclude;
+                        for (int a = 0; a < folderFilters.Length; a++)
                         {
-                            if (destinationDirectory.Name.ToLower() == spliterFolder[a].Trim().ToLower())
+                            if (destinationDirectory.Name.ToLower() == folderFilters[a].Trim().ToLower())
                             {
-                                isInclasedInFilter = _task.FolderFilterIsInclude;
+                                isAccepted = _task.FolderFilterIsInclude;
                                 break;
                             }
                         }
                     }
-                    if (!isInclasedInFilter)
+                    if (!isAccepted)
                         return;
                 }
 
 
                 // FILE CHECKING
                 var files = destinationDirectory.GetFiles();
-                string[] spliterFile = null;
+                string[] fileFilters = null;
                 if (_task.FileFilter.Length > 0)
                 {
                     char[] splitter = {Convert.ToChar(",")};
-                    spliterFile = _task.FileFilter.Split(splitter);
+                    fileFilters = _task.FileFilter.Split(splitter);
                 }
 
 
                 foreach (var s in files)
                 {
-                    bool isInclasedInFilter = true;
-                    if (spliterFile != null && spliterFile.Length > 0)
+                    bool isAccepted = true;
+                    if (fileFilters != null && fileFilters.Length > 0)
                     {
-                        isInclasedInFilter = !_task.FileFilterIsInclude;
-                        for (int a = 0; a < spliterFile.Length; a++)
+                        isAccepted = !_task.FileFilterIsInclude;
+                        for (int a = 0; a < fileFilters.Length; a++)
                         {
-                            if (spliterFile[a].Trim().ToLower().StartsWith("*.") == true)
+                            if (fileFilters[a].Trim().ToLower().StartsWith("*.") == true)
                             {
-                                if (s.Extension.ToLower() == spliterFile[a].Trim().ToLower().Substring(1))
+                                if (s.Extension.ToLower() == fileFilters[a].Trim().ToLower().Substring(1))
                                 {
-                                    isInclasedInFilter = _task.FileFilterIsInclude;
+                                    isAccepted = _task.FileFilterIsInclude;
                                     break;
                                 }
                                 continue;
                             }
-                            if (s.Name.ToLower() == spliterFile[a].Trim().ToLower())
+                            if (s.Name.ToLower() == fileFilters[a].Trim().ToLower())
                             {
-                                isInclasedInFilter = _task.FileFilterIsInclude;
+                                isAccepted = _task.FileFilterIsInclude;
                                 break;
                             }
                         }
                     }
 
-                    if (isInclasedInFilter == true)
+                    if (isAccepted == true)
                     {
                         if (_task.SkipHidden && s.Attributes.ToString().Contains("Hidden"))
-                            isInclasedInFilter = false;
+                            isAccepted = false;
                         else if (_task.SkipReadOnly && s.Attributes.ToString().Contains("ReadOnly"))
-                            isInclasedInFilter = false;
+                            isAccepted = false;
                         else if (_task.SkipSystem && s.Attributes.ToString().Contains("System"))
-                            isInclasedInFilter = false;
+                            isAccepted = false;
                     }
 
-                    if (isInclasedInFilter)
+                    if (isAccepted)
                     {
                         var destinationFile = new FileInfo(destinationDirectory.FullName + "\\" + s.Name);
                         if (destinationFile.Exists)

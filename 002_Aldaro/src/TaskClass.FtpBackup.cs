@@ -33,9 +33,9 @@ namespace Aldaro
             string currentDestParentPath = "";
             bool unableToDeleteFromDestinationSource = false;
             #endregion
-            // CopiedFileCount and CurrentFileBytes count bytes, not files; the progress bar
-            // maximum is the total byte length, so all progress updates below must be in bytes.
-            CopiedFileCount = 0;
+            // The progress bar maximum is the total byte length, so all progress updates below
+            // must be in bytes.
+            CopiedByteCount = 0;
             CurrentFileBytes = 0;
             // The byte counters are int, so a total past int.MaxValue (about 2 GB) is capped there.
             dataForResultTable.ProgressbarMaximum = Convert.ToInt32(Math.Min(dataToRunProcess.ALL_FILES_LENGTH, Int32.MaxValue));
@@ -410,41 +410,41 @@ namespace Aldaro
                 LogInfo(this.Id, DS_Service_Locale.Tables[currentLocale].Rows[0]["CRL_Message19"].ToString());
                 // StartNames and FinishNames are parallel lists indexed together; StartNames must
                 // hold at least FinishNames.Count entries or the index will throw.
-                for (int someCounter2 = 0; someCounter2 < FinishNames.Count; someCounter2++)
+                for (int fileIndex = 0; fileIndex < FinishNames.Count; fileIndex++)
                 {
                     if (dataToRunProcess.CancelRunning)
                     {
                         break;
                     }
 
-                   FileInfo AfileInfoSource = null;
+                   FileInfo sourceFileInfo = null;
                     // Names holding the marker stand for folders to create, not local files, so no
                     // FileInfo is read and CurrentFileBytes keeps the previous value.
-                    if (!StartNames[someCounter2].Contains("34_dr_jjj_<s>545"))
+                    if (!StartNames[fileIndex].Contains("34_dr_jjj_<s>545"))
                     {
-                        AfileInfoSource = new FileInfo(StartNames[someCounter2]);
+                        sourceFileInfo = new FileInfo(StartNames[fileIndex]);
                         // Files that have vanished locally since the list was built are skipped
                         // quietly; no warning is raised.
-                        if (!AfileInfoSource.Exists)
+                        if (!sourceFileInfo.Exists)
                         {
                             continue;
                         }
                         // A single file of 2 GB or more is capped at int.MaxValue, because the
                         // byte counters are int.
-                        CurrentFileBytes = Convert.ToInt32(Math.Min(AfileInfoSource.Length, Int32.MaxValue));
+                        CurrentFileBytes = Convert.ToInt32(Math.Min(sourceFileInfo.Length, Int32.MaxValue));
                     }
 
                     // Local paths are split on "\\". The last part is the file name, and
                     // FinishNames parts become remote subfolders.
                     char[] delimiter = new char[] { Convert.ToChar("\\") };
-                    string[] words = StartNames[someCounter2].Split(delimiter);
-                    string[] words1 = FinishNames[someCounter2].Split(delimiter);
+                    string[] words = StartNames[fileIndex].Split(delimiter);
+                    string[] words1 = FinishNames[fileIndex].Split(delimiter);
 
 
                     #region Backup
                     // An empty FinishNames entry means the file goes straight into the remote
                     // root. Otherwise its FinishNames parts build a remote subfolder path first.
-                    if (FinishNames[someCounter2].Length == 0)
+                    if (FinishNames[fileIndex].Length == 0)
                     {
 
                         #region OldBackup
@@ -464,9 +464,9 @@ namespace Aldaro
                                 {
                                     // Skipped files still add their bytes and count as copied, so
                                     // the bar and totals reach 100% even when nothing is uploaded.
-                                    CopiedFileCount += CurrentFileBytes;
+                                    CopiedByteCount += CurrentFileBytes;
                                     dataForResultTable.TotalFilesCopied++;
-                                    dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                    dataForResultTable.ProgressbarValue = CopiedByteCount;
                                     continue;
                                 }
                             }
@@ -484,7 +484,7 @@ namespace Aldaro
                                     // when it falls in daylight time, so it compares with the
                                     // server time taken without DST. Example: 14:30 in summer with
                                     // a 1-hour delta becomes 13:30.
-                                    DateTime sourceTime = AfileInfoSource.LastWriteTime;
+                                    DateTime sourceTime = sourceFileInfo.LastWriteTime;
                                     if (sourceTime.IsDaylightSavingTime())
                                     {
                                         sourceTime -= tz.GetDaylightChanges(DateTime.Now.Year).Delta;
@@ -507,9 +507,9 @@ namespace Aldaro
                                     // so the file is skipped.
                                     if (ftpDate.AddHours(Ftp_Dest_TimeZone) >= sourceTime)
                                     {
-                                        CopiedFileCount += CurrentFileBytes;
+                                        CopiedByteCount += CurrentFileBytes;
                                         dataForResultTable.TotalFilesCopied++;
-                                        dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                        dataForResultTable.ProgressbarValue = CopiedByteCount;
                                         continue;
                                     }
                                 }
@@ -532,11 +532,11 @@ namespace Aldaro
                                     {
                                         fileSize = myFTP.GetFileSize(dataToRunProcess.CurrentDestinationPath + "/" + words[words.Length - 1]);
                                     }
-                                    if (fileSize == AfileInfoSource.Length)
+                                    if (fileSize == sourceFileInfo.Length)
                                     {
-                                        CopiedFileCount += CurrentFileBytes;
+                                        CopiedByteCount += CurrentFileBytes;
                                         dataForResultTable.TotalFilesCopied++;
-                                        dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                        dataForResultTable.ProgressbarValue = CopiedByteCount;
                                         continue;
                                     }
                                 }
@@ -571,13 +571,13 @@ namespace Aldaro
                             {
                                 if (ConnectionMode == 3)
                                 {
-                                    mySFTP.UploadFile(StartNames[someCounter2], dataToRunProcess.CurrentDestinationPath + "/" + words[words.Length - 1]);
+                                    mySFTP.UploadFile(StartNames[fileIndex], dataToRunProcess.CurrentDestinationPath + "/" + words[words.Length - 1]);
                                        
                                    
                                 }
                                 else
                                 {
-                                    myFTP.UploadFile(StartNames[someCounter2], dataToRunProcess.CurrentDestinationPath + "/" + words[words.Length - 1]);
+                                    myFTP.UploadFile(StartNames[fileIndex], dataToRunProcess.CurrentDestinationPath + "/" + words[words.Length - 1]);
                                        
                                 }
                                 dataForResultTable.TotalFilesCopied++;
@@ -600,9 +600,9 @@ namespace Aldaro
                         currentDestPath = dataToRunProcess.CurrentDestinationPath + "/";
                         // Each FinishNames part is followed by "/", so currentDestPath ends with a
                         // slash. Example: root "/bk" with parts "a","b" gives "/bk/a/b/".
-                        for (int someVariableCounter = 0; someVariableCounter < words1.Length; someVariableCounter++)
+                        for (int partIndex = 0; partIndex < words1.Length; partIndex++)
                         {
-                            currentDestPath = currentDestPath + words1[someVariableCounter] + "/";
+                            currentDestPath = currentDestPath + words1[partIndex] + "/";
                         }
                         // When the target folder equals the one the session is already in, the
                         // directory walk is skipped and the file goes straight into
@@ -621,9 +621,9 @@ namespace Aldaro
                                         temp = myFTP.FileExists(currentDestParentPath + "/" + words[words.Length - 1]);
                                     if (temp)
                                     {
-                                        CopiedFileCount += CurrentFileBytes;
+                                        CopiedByteCount += CurrentFileBytes;
                                         dataForResultTable.TotalFilesCopied++;
-                                        dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                        dataForResultTable.ProgressbarValue = CopiedByteCount;
                                         continue;
                                     }
                                 }
@@ -637,7 +637,7 @@ namespace Aldaro
                                     if (temp)
                                     {
                                         var tz = TimeZone.CurrentTimeZone;
-                                        DateTime sourceTime = AfileInfoSource.LastWriteTime;
+                                        DateTime sourceTime = sourceFileInfo.LastWriteTime;
                                         if (sourceTime.IsDaylightSavingTime())
                                         {
                                             sourceTime -= tz.GetDaylightChanges(DateTime.Now.Year).Delta;
@@ -656,9 +656,9 @@ namespace Aldaro
 
                                         if (ftpDate.AddHours(ftpDestTimeZone) >= sourceTime)
                                         {
-                                            CopiedFileCount += CurrentFileBytes;
+                                            CopiedByteCount += CurrentFileBytes;
                                             dataForResultTable.TotalFilesCopied++;
-                                            dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                            dataForResultTable.ProgressbarValue = CopiedByteCount;
                                             continue;
                                         }
                                     }
@@ -681,11 +681,11 @@ namespace Aldaro
                                         {
                                             fileSize = myFTP.GetFileSize(currentDestParentPath + "/" + words[words.Length - 1]);
                                         }
-                                        if (fileSize == AfileInfoSource.Length)
+                                        if (fileSize == sourceFileInfo.Length)
                                         {
-                                            CopiedFileCount += CurrentFileBytes;
+                                            CopiedByteCount += CurrentFileBytes;
                                             dataForResultTable.TotalFilesCopied++;
-                                            dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                            dataForResultTable.ProgressbarValue = CopiedByteCount;
                                             continue;
                                         }
                                     }
@@ -718,13 +718,13 @@ namespace Aldaro
                                 {
                                     if (ConnectionMode == 3)
                                     {
-                                        mySFTP.UploadFile(StartNames[someCounter2], currentDestParentPath + "/" + words[words.Length - 1]);
+                                        mySFTP.UploadFile(StartNames[fileIndex], currentDestParentPath + "/" + words[words.Length - 1]);
                                         
                                        
                                     }
                                     else
                                     {
-                                        myFTP.UploadFile(StartNames[someCounter2], currentDestParentPath + "/" + words[words.Length - 1]);
+                                        myFTP.UploadFile(StartNames[fileIndex], currentDestParentPath + "/" + words[words.Length - 1]);
                                         
                                     }
                                     dataForResultTable.TotalFilesCopied++;
@@ -748,39 +748,39 @@ namespace Aldaro
                             }
                             // The walk starts from the root and enters or creates each FinishNames
                             // part in turn, so nested folders exist before the upload.
-                            for (int someVariableCounter = 0; someVariableCounter < words1.Length; someVariableCounter++)
+                            for (int partIndex = 0; partIndex < words1.Length; partIndex++)
                             {
                                 if (ConnectionMode == 3)
                                 {
                                     try
                                     {
-                                        if (mySFTP.DirectoryExists(words1[someVariableCounter]))
+                                        if (mySFTP.DirectoryExists(words1[partIndex]))
                                         {
-                                            mySFTP.CurrentDirectory = mySFTP.CurrentDirectory + "/" + words1[someVariableCounter];
+                                            mySFTP.CurrentDirectory = mySFTP.CurrentDirectory + "/" + words1[partIndex];
                                         }
                                         else
                                         {
-                                            mySFTP.CreateDirectory(words1[someVariableCounter]);
-                                            mySFTP.CurrentDirectory = mySFTP.CurrentDirectory + "/" + words1[someVariableCounter];
+                                            mySFTP.CreateDirectory(words1[partIndex]);
+                                            mySFTP.CurrentDirectory = mySFTP.CurrentDirectory + "/" + words1[partIndex];
                                         }
                                     }
                                     catch
                                     {
-                                        mySFTP.CreateDirectory(words1[someVariableCounter]);
-                                        mySFTP.CurrentDirectory = mySFTP.CurrentDirectory + "/" + words1[someVariableCounter];
+                                        mySFTP.CreateDirectory(words1[partIndex]);
+                                        mySFTP.CurrentDirectory = mySFTP.CurrentDirectory + "/" + words1[partIndex];
                                     }
                                 }
                                 else
                                 {
-                                    if (myFTP.DirectoryExists(words1[someVariableCounter]))
+                                    if (myFTP.DirectoryExists(words1[partIndex]))
                                     {
-                                        myFTP.CurrentDirectory = myFTP.CurrentDirectory + "/" + words1[someVariableCounter];
+                                        myFTP.CurrentDirectory = myFTP.CurrentDirectory + "/" + words1[partIndex];
                                     }
                                     else
                                     {
 
-                                        myFTP.CreateDirectory(words1[someVariableCounter]);
-                                        myFTP.CurrentDirectory = myFTP.CurrentDirectory + "/" + words1[someVariableCounter];
+                                        myFTP.CreateDirectory(words1[partIndex]);
+                                        myFTP.CurrentDirectory = myFTP.CurrentDirectory + "/" + words1[partIndex];
                                     }
                                 }
                             }
@@ -808,9 +808,9 @@ namespace Aldaro
                                         temp = myFTP.FileExists(currentDestParentPath + "/" + words[words.Length - 1]);
                                     if (temp)
                                     {
-                                        CopiedFileCount += CurrentFileBytes;
+                                        CopiedByteCount += CurrentFileBytes;
                                         dataForResultTable.TotalFilesCopied++;
-                                        dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                        dataForResultTable.ProgressbarValue = CopiedByteCount;
                                         continue;
                                     }
                                 }
@@ -824,7 +824,7 @@ namespace Aldaro
                                     if (temp)
                                     {
                                         var tz = TimeZone.CurrentTimeZone;
-                                        DateTime sourceTime = AfileInfoSource.LastWriteTime;
+                                        DateTime sourceTime = sourceFileInfo.LastWriteTime;
                                         if (sourceTime.IsDaylightSavingTime())
                                         {
                                             sourceTime -= tz.GetDaylightChanges(DateTime.Now.Year).Delta;
@@ -846,9 +846,9 @@ namespace Aldaro
 
                                         if (ftpDate.AddHours(ftpDestTimeZone) >= sourceTime)
                                         {
-                                            CopiedFileCount += CurrentFileBytes;
+                                            CopiedByteCount += CurrentFileBytes;
                                             dataForResultTable.TotalFilesCopied++;
-                                            dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                            dataForResultTable.ProgressbarValue = CopiedByteCount;
                                             continue;
                                         }
                                     }
@@ -871,11 +871,11 @@ namespace Aldaro
                                         {
                                             fileSize = myFTP.GetFileSize(currentDestPath + "/" + words[words.Length - 1]);
                                         }
-                                        if (fileSize == AfileInfoSource.Length)
+                                        if (fileSize == sourceFileInfo.Length)
                                         {
-                                            CopiedFileCount += CurrentFileBytes;
+                                            CopiedByteCount += CurrentFileBytes;
                                             dataForResultTable.TotalFilesCopied++;
-                                            dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                            dataForResultTable.ProgressbarValue = CopiedByteCount;
                                             continue;
                                         }
                                     }
@@ -900,13 +900,13 @@ namespace Aldaro
                                 {
                                     if (ConnectionMode == 3)
                                     {
-                                        mySFTP.UploadFile(StartNames[someCounter2], currentDestParentPath + "/" + words[words.Length - 1]);
+                                        mySFTP.UploadFile(StartNames[fileIndex], currentDestParentPath + "/" + words[words.Length - 1]);
                                             
                                         
                                     }
                                     else
                                     {
-                                        myFTP.UploadFile(StartNames[someCounter2], currentDestParentPath + "/" + words[words.Length - 1]);
+                                        myFTP.UploadFile(StartNames[fileIndex], currentDestParentPath + "/" + words[words.Length - 1]);
                                             
                                     }
                                     dataForResultTable.TotalFilesCopied++;
@@ -924,7 +924,7 @@ namespace Aldaro
                     // Runs for every handled entry that did not take a skip-path continue,
                     // including marker entries and failed uploads, so progress moves forward
                     // either way.
-                    CopiedFileCount += CurrentFileBytes;
+                    CopiedByteCount += CurrentFileBytes;
                 }
             }
 
@@ -968,7 +968,7 @@ namespace Aldaro
         public byte StartRestoreFilesFromFtp(List<string> StartNames, List<string> FinishNames, ServerClient.Server _server, bool _isCopyAsZip, int totalSteps, ref int currentStep, DataSet DS_Service_Locale, string currentLocale)
         {
 
-            CopiedFileCount = 0;
+            CopiedByteCount = 0;
 
             CurrentFileBytes = 0;
             dataForResultTable.ProgressbarMaximum = Convert.ToInt32(Math.Min(dataToRunProcess.ALL_FILES_LENGTH, Int32.MaxValue));
@@ -1188,24 +1188,24 @@ namespace Aldaro
                             string currentFtpPath = "";
                             if (words.Length > 1)
                             {
-                                for (int someCounter2 = 0; someCounter2 < words.Length - 1; someCounter2++)
+                                for (int partIndex = 0; partIndex < words.Length - 1; partIndex++)
                                 {
                                     // Empty parts come from leading, trailing or doubled slashes
                                     // and are skipped, so they never add an empty "\\" segment to
                                     // the local path.
-                                    if (words[someCounter2].Length > 0)
+                                    if (words[partIndex].Length > 0)
                                     {
                                         // The last folder part gets no trailing backslash, because
                                         // one is added before the file name below. Example:
                                         // "a/b/f.txt" builds "a\\" then "a\\b", and the file path
                                         // becomes "a\\b\\f.txt".
-                                        if (someCounter2 == words.Length - 2)
+                                        if (partIndex == words.Length - 2)
                                         {
-                                            currentFtpPath += words[someCounter2];
+                                            currentFtpPath += words[partIndex];
                                         }
                                         else
                                         {
-                                            currentFtpPath = currentFtpPath + words[someCounter2] + "\\";
+                                            currentFtpPath = currentFtpPath + words[partIndex] + "\\";
                                         }
 
                                         DirectoryInfo directoryInfo = new DirectoryInfo(localFolder + "\\" + currentFtpPath);
@@ -1233,7 +1233,7 @@ namespace Aldaro
                                     if (ConnectionMode == 3)
                                     {
                                         // The size is read before the download so that
-                                        // CopiedFileCount can advance by this file after it
+                                        // CopiedByteCount can advance by this file after it
                                         // finishes. Files of 2 GB or more count as int.MaxValue.
                                         CurrentFileBytes = Convert.ToInt32(Math.Min(mySFTP.GetFileSize(dataToRunProcess.CurrentDestinationPath + "/" + destination_Location), Int32.MaxValue));
                                         mySFTP.DownloadFile(localFolder + "\\" + currentFtpPath, dataToRunProcess.CurrentDestinationPath + "/" + destination_Location, 0);
@@ -1255,7 +1255,7 @@ namespace Aldaro
                         }
                     // This line sits outside the cancel check and also runs for marker entries, so
                     // a skipped or marker entry adds the previous file's CurrentFileBytes again.
-                    CopiedFileCount += CurrentFileBytes;
+                    CopiedByteCount += CurrentFileBytes;
                 }
             }
 

@@ -24,7 +24,7 @@ namespace Aldaro
         {
             string currentFtpDir = "";
 
-            CopiedFileCount = 0;
+            CopiedByteCount = 0;
             CurrentFileBytes = 0;
             ActiveServer = _server;
             bool IsThereWarning = false;
@@ -200,7 +200,7 @@ namespace Aldaro
                 dataForResultTable.CurrentStatus = DS_Service_Locale.Tables[currentLocale].Rows[0]["CRL_Message24"].ToString();
                 LogInfo(Id, DS_Service_Locale.Tables[currentLocale].Rows[0]["CRL_Message24"].ToString());
 
-                // CollectFiles fills three parallel lists that are read by the same index dff: the
+                // CollectFiles fills three parallel lists that are read by the same index fileIndex: the
                 // remote name, the local target path and the remote size. A missing or extra entry
                 // in any one of them would pair a file with the wrong size or target.
                 CollectFiles(localFolder, dataToRunProcess.CurrentDestinationPath, _ftp, _sftp, ref arrayNamesOfFilesOnFtp
@@ -217,13 +217,13 @@ namespace Aldaro
                     LogInfo(Id, DS_Service_Locale.Tables[currentLocale].Rows[0]["CRL_Message18"].ToString());
                     dataForResultTable.ProgressbarValue = 0;
 
-                    int dff = -1;
+                    int fileIndex = -1;
                     foreach (string st in arrayNamesOfFilesOnFtp)
                     {
-                        dff++;
+                        fileIndex++;
                         // Collapses doubled slashes that come from joining remote path parts. For
                         // example, "/dest//a.txt" becomes "/dest/a.txt".
-                        string st2 = st.Replace("//", "/");
+                        string remotePath = st.Replace("//", "/");
                         try
                         {
                             if (dataToRunProcess.CancelRunning == true)
@@ -233,13 +233,13 @@ namespace Aldaro
                             {
                                 // Sizes above Int32.MaxValue, about 2 GB, are capped there, because
                                 // the byte counters are int.
-                                CurrentFileBytes = Convert.ToInt32(Math.Min(remoteFileSizes[dff], Int32.MaxValue));
-                                string[] arrayDirectories = arrayNamesOfFilesOnFtp_Local[dff].Split(Convert.ToChar("\\"));
+                                CurrentFileBytes = Convert.ToInt32(Math.Min(remoteFileSizes[fileIndex], Int32.MaxValue));
+                                string[] arrayDirectories = arrayNamesOfFilesOnFtp_Local[fileIndex].Split(Convert.ToChar("\\"));
 
                                 // An entry whose last segment is the marker stands for a
                                 // directory. The marker segment is dropped, so the folder check
                                 // and the creation loop work on the directory itself.
-                                string localTarget = arrayNamesOfFilesOnFtp_Local[dff];
+                                string localTarget = arrayNamesOfFilesOnFtp_Local[fileIndex];
                                 if (arrayDirectories[arrayDirectories.Length - 1] == "34_dr_jjj_<s>545")
                                     localTarget = string.Join("\\", arrayDirectories, 0, arrayDirectories.Length - 1);
                                 // Remote names are mapped onto local paths. Any target that
@@ -247,11 +247,11 @@ namespace Aldaro
                                 // for it.
                                 if (IsInsideLocalFolder(localTarget, localFolder) == false)
                                 {
-                                    LogError(Id, "Path is outside the local folder (" + st2 + ")");
+                                    LogError(Id, "Path is outside the local folder (" + remotePath + ")");
                                     continue;
                                 }
 
-                                string directorename2 = "";
+                                string localFolderPath = "";
                                 // Creates each parent folder in turn. For "C:\a\b\f.txt" the parts
                                 // are "C:", "a", "b" and "f.txt", and the loop checks "C:\", then
                                 // "C:\a\", then "C:\a\b". The last part is never created as a
@@ -259,11 +259,11 @@ namespace Aldaro
                                 for (int j = 0; j < arrayDirectories.Length - 1; j++)
                                 {
                                     if (j == arrayDirectories.Length - 2)
-                                        directorename2 += arrayDirectories[j];
+                                        localFolderPath += arrayDirectories[j];
                                     else
-                                        directorename2 += arrayDirectories[j] + "\\";
+                                        localFolderPath += arrayDirectories[j] + "\\";
 
-                                    DirectoryInfo dr = new DirectoryInfo(directorename2);
+                                    DirectoryInfo dr = new DirectoryInfo(localFolderPath);
                                     if (dr.Exists == false)
                                         dr.Create();
                                 }
@@ -273,7 +273,7 @@ namespace Aldaro
                                 if (arrayDirectories[arrayDirectories.Length - 1] == "34_dr_jjj_<s>545")
                                     continue;
 
-                                FileInfo f = new FileInfo(arrayNamesOfFilesOnFtp_Local[dff]);
+                                FileInfo f = new FileInfo(arrayNamesOfFilesOnFtp_Local[fileIndex]);
                                 // The comparison rules apply only when the local file already
                                 // exists. A missing local file always falls through to the
                                 // download.
@@ -283,10 +283,10 @@ namespace Aldaro
                                     // as done and skipped.
                                     if (syncMirrorAction == 0)
                                     {
-                                        CopiedFileCount += CurrentFileBytes;
+                                        CopiedByteCount += CurrentFileBytes;
 
                                         dataForResultTable.TotalFilesCopied += 1;
-                                        dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                        dataForResultTable.ProgressbarValue = CopiedByteCount;
                                         continue;
                                     }
                                     else if (syncMirrorAction == 1)
@@ -304,19 +304,19 @@ namespace Aldaro
 
                                         DateTime dt_ftp;
                                         if (ConnectionMode == 3)
-                                            dt_ftp = _sftp.GetFileDate(st2);
+                                            dt_ftp = _sftp.GetFileDate(remotePath);
                                         else
-                                            dt_ftp = _ftp.GetFileDate(st2);
+                                            dt_ftp = _ftp.GetFileDate(remotePath);
 
                                         // Action 1 downloads only when the shifted remote date is
                                         // later than the local date. Equal times count as up to
                                         // date.
                                         if (dt_ftp.AddHours(Ftp_Dest_TimeZone) <= dt)
                                         {
-                                            CopiedFileCount += CurrentFileBytes;
+                                            CopiedByteCount += CurrentFileBytes;
 
                                             dataForResultTable.TotalFilesCopied += 1;
-                                            dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                            dataForResultTable.ProgressbarValue = CopiedByteCount;
                                             continue;
                                         }
                                     }
@@ -331,18 +331,18 @@ namespace Aldaro
 
                                         DateTime dt_ftp;
                                         if (ConnectionMode == 3)
-                                            dt_ftp = _sftp.GetFileDate(st2);
+                                            dt_ftp = _sftp.GetFileDate(remotePath);
                                         else
-                                            dt_ftp = _ftp.GetFileDate(st2);
+                                            dt_ftp = _ftp.GetFileDate(remotePath);
 
                                         // Action 2 is the reverse of action 1. It downloads only
                                         // when the remote date is earlier than the local one.
                                         if (dt_ftp.AddHours(Ftp_Dest_TimeZone) >= dt)                              
                                         {
-                                            CopiedFileCount += CurrentFileBytes;
+                                            CopiedByteCount += CurrentFileBytes;
 
                                             dataForResultTable.TotalFilesCopied += 1;
-                                            dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                            dataForResultTable.ProgressbarValue = CopiedByteCount;
                                             continue;
                                         }
                                     }
@@ -350,18 +350,18 @@ namespace Aldaro
                                     {
                                         long ssz;
                                         if (ConnectionMode == 3)
-                                            ssz = _sftp.GetFileSize(st2);
+                                            ssz = _sftp.GetFileSize(remotePath);
                                         else
-                                            ssz = _ftp.GetFileSize(st2);
+                                            ssz = _ftp.GetFileSize(remotePath);
 
                                         // Action 3 downloads only when the remote file is strictly
                                         // larger than the local one.
                                         if (ssz <= f.Length)
                                         {
-                                            CopiedFileCount += CurrentFileBytes;
+                                            CopiedByteCount += CurrentFileBytes;
 
                                             dataForResultTable.TotalFilesCopied += 1;
-                                            dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                            dataForResultTable.ProgressbarValue = CopiedByteCount;
                                             continue;
                                         }
                                     }
@@ -369,18 +369,18 @@ namespace Aldaro
                                     {
                                         long ssz;
                                         if (ConnectionMode == 3)
-                                            ssz = _sftp.GetFileSize(st2);
+                                            ssz = _sftp.GetFileSize(remotePath);
                                         else
-                                            ssz = _ftp.GetFileSize(st2);
+                                            ssz = _ftp.GetFileSize(remotePath);
 
                                         // Action 4 downloads only when the remote file is strictly
                                         // smaller than the local one.
                                         if (ssz >= f.Length)
                                         {
-                                            CopiedFileCount += CurrentFileBytes;
+                                            CopiedByteCount += CurrentFileBytes;
 
                                             dataForResultTable.TotalFilesCopied += 1;
-                                            dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                            dataForResultTable.ProgressbarValue = CopiedByteCount;
                                             continue;
                                         }
                                     }
@@ -389,24 +389,24 @@ namespace Aldaro
                                 // The third argument is passed as 0 to both clients.
                                 if (ConnectionMode == 3)
                                 {
-                                    _sftp.DownloadFile(arrayNamesOfFilesOnFtp_Local[dff], st2, 0);
+                                    _sftp.DownloadFile(arrayNamesOfFilesOnFtp_Local[fileIndex], remotePath, 0);
                                 }
                                 else
                                 {
-                                    _ftp.DownloadFile(arrayNamesOfFilesOnFtp_Local[dff], st2, 0);
+                                    _ftp.DownloadFile(arrayNamesOfFilesOnFtp_Local[fileIndex], remotePath, 0);
                                 }
 
-                                // Progress is measured in bytes. CopiedFileCount adds up the sizes
+                                // Progress is measured in bytes. CopiedByteCount adds up the sizes
                                 // of downloaded and skipped files alike, so the bar reaches its
                                 // maximum even when nothing was transferred.
-                                CopiedFileCount += CurrentFileBytes;
+                                CopiedByteCount += CurrentFileBytes;
                                 dataForResultTable.TotalFilesCopied += 1;
-                                dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                dataForResultTable.ProgressbarValue = CopiedByteCount;
                             }
                         }
                         catch (Exception exer)
                         {
-                            LogError(Id, exer.Message + " (" + st2 + ")");
+                            LogError(Id, exer.Message + " (" + remotePath + ")");
                         }
                     }
                 }
@@ -466,9 +466,9 @@ namespace Aldaro
                                         bVal = _ftp.FileExists(parts1[parts1.Length - 1]);
                                     if (bVal == true)
                                     {
-                                        CopiedFileCount += CurrentFileBytes;
+                                        CopiedByteCount += CurrentFileBytes;
                                         dataForResultTable.TotalFilesCopied += 1;
-                                        dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                        dataForResultTable.ProgressbarValue = CopiedByteCount;
                                         continue;
                                     }
                                 }
@@ -500,9 +500,9 @@ namespace Aldaro
                                         // download rule.
                                         if (dt_ftp.AddHours(Ftp_Dest_TimeZone) >= dt)
                                         {                             
-                                            CopiedFileCount += CurrentFileBytes;
+                                            CopiedByteCount += CurrentFileBytes;
                                             dataForResultTable.TotalFilesCopied += 1;
-                                            dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                            dataForResultTable.ProgressbarValue = CopiedByteCount;
                                             continue;
                                         }
                                     }
@@ -534,9 +534,9 @@ namespace Aldaro
                                         // the remote one.
                                         if (dt_ftp.AddHours(Ftp_Dest_TimeZone) <= dt)
                                         {
-                                            CopiedFileCount += CurrentFileBytes;
+                                            CopiedByteCount += CurrentFileBytes;
                                             dataForResultTable.TotalFilesCopied += 1;
-                                            dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                            dataForResultTable.ProgressbarValue = CopiedByteCount;
                                             continue;
                                         }
                                     }
@@ -559,9 +559,9 @@ namespace Aldaro
                                         // Action 3 uploads only when the local file is larger.
                                         if (ssz >= fi.Length)
                                         {
-                                            CopiedFileCount += CurrentFileBytes;
+                                            CopiedByteCount += CurrentFileBytes;
                                             dataForResultTable.TotalFilesCopied += 1;
-                                            dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                            dataForResultTable.ProgressbarValue = CopiedByteCount;
                                             continue;
                                         }
                                     }
@@ -578,9 +578,9 @@ namespace Aldaro
                                         if (_sftp.FileExists(parts1[parts1.Length - 1]) == true &&
                                             _sftp.GetFileSize(dataToRunProcess.CurrentDestinationPath + "/" + parts1[parts1.Length - 1]) <= fi.Length)
                                         {
-                                            CopiedFileCount += CurrentFileBytes;
+                                            CopiedByteCount += CurrentFileBytes;
                                             dataForResultTable.TotalFilesCopied += 1;
-                                            dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                            dataForResultTable.ProgressbarValue = CopiedByteCount;
                                             continue;
                                         }
                                     }
@@ -589,9 +589,9 @@ namespace Aldaro
                                         if (_ftp.FileExists(parts1[parts1.Length - 1]) == true &&
                                             _ftp.GetFileSize(dataToRunProcess.CurrentDestinationPath + "/" + parts1[parts1.Length - 1]) <= fi.Length)
                                         {
-                                            CopiedFileCount += CurrentFileBytes;
+                                            CopiedByteCount += CurrentFileBytes;
                                             dataForResultTable.TotalFilesCopied += 1;
-                                            dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                            dataForResultTable.ProgressbarValue = CopiedByteCount;
                                             continue;
                                         }
                                     }
@@ -669,9 +669,9 @@ namespace Aldaro
 
                                         if (bVal == true)
                                         {
-                                            CopiedFileCount += CurrentFileBytes;
+                                            CopiedByteCount += CurrentFileBytes;
                                             dataForResultTable.TotalFilesCopied += 1;
-                                            dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                            dataForResultTable.ProgressbarValue = CopiedByteCount;
                                             continue;
                                         }
                                     }
@@ -704,9 +704,9 @@ namespace Aldaro
                                             // Ftp_Dest_TimeZone instead.
                                             if (dt_ftp.AddHours(ftpDestTimeZone) >= dt)
                                             {
-                                                CopiedFileCount += CurrentFileBytes;
+                                                CopiedByteCount += CurrentFileBytes;
                                                 dataForResultTable.TotalFilesCopied += 1;
-                                                dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                                dataForResultTable.ProgressbarValue = CopiedByteCount;
                                                 continue;
                                             }
                                         }
@@ -737,9 +737,9 @@ namespace Aldaro
 
                                             if (dt_ftp.AddHours(ftpDestTimeZone) <= dt)
                                             {
-                                                CopiedFileCount += CurrentFileBytes;
+                                                CopiedByteCount += CurrentFileBytes;
                                                 dataForResultTable.TotalFilesCopied += 1;
-                                                dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                                dataForResultTable.ProgressbarValue = CopiedByteCount;
                                                 continue;
                                             }
                                         }
@@ -762,9 +762,9 @@ namespace Aldaro
 
                                             if (ssz >= fi.Length)
                                             {
-                                                CopiedFileCount += CurrentFileBytes;
+                                                CopiedByteCount += CurrentFileBytes;
                                                 dataForResultTable.TotalFilesCopied += 1;
-                                                dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                                dataForResultTable.ProgressbarValue = CopiedByteCount;
                                                 continue;
                                             }
                                         }
@@ -776,9 +776,9 @@ namespace Aldaro
                                             if (_sftp.FileExists(currentFtpDir + "/" + parts1[parts1.Length - 1]) == true &&
                                                 _sftp.GetFileSize(currentFtpDir + "/" + parts1[parts1.Length - 1]) <= fi.Length)
                                             {
-                                                CopiedFileCount += CurrentFileBytes;
+                                                CopiedByteCount += CurrentFileBytes;
                                                 dataForResultTable.TotalFilesCopied += 1;
-                                                dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                                dataForResultTable.ProgressbarValue = CopiedByteCount;
                                                 continue;
                                             }
                                         }
@@ -787,9 +787,9 @@ namespace Aldaro
                                             if (_ftp.FileExists(currentFtpDir + "/" + parts1[parts1.Length - 1]) == true &&
                                                 _ftp.GetFileSize(currentFtpDir + "/" + parts1[parts1.Length - 1]) <= fi.Length)
                                             {
-                                                CopiedFileCount += CurrentFileBytes;
+                                                CopiedByteCount += CurrentFileBytes;
                                                 dataForResultTable.TotalFilesCopied += 1;
-                                                dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                                dataForResultTable.ProgressbarValue = CopiedByteCount;
                                                 continue;
                                             }
                                         }
@@ -909,9 +909,9 @@ namespace Aldaro
 
                                         if (bVal == true)
                                         {
-                                            CopiedFileCount += CurrentFileBytes;
+                                            CopiedByteCount += CurrentFileBytes;
                                             dataForResultTable.TotalFilesCopied += 1;
-                                            dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                            dataForResultTable.ProgressbarValue = CopiedByteCount;
                                             continue;
                                         }
                                     }
@@ -944,9 +944,9 @@ namespace Aldaro
 
                                             if (dt_ftp.AddHours(ftpDestTimeZone) >= dt)
                                             {
-                                                CopiedFileCount += CurrentFileBytes;
+                                                CopiedByteCount += CurrentFileBytes;
                                                 dataForResultTable.TotalFilesCopied += 1;
-                                                dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                                dataForResultTable.ProgressbarValue = CopiedByteCount;
                                                 continue;
                                             }
                                         }
@@ -977,9 +977,9 @@ namespace Aldaro
 
                                             if (dt_ftp.AddHours(ftpDestTimeZone) <= dt)
                                             {
-                                                CopiedFileCount += CurrentFileBytes;
+                                                CopiedByteCount += CurrentFileBytes;
                                                 dataForResultTable.TotalFilesCopied += 1;
-                                                dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                                dataForResultTable.ProgressbarValue = CopiedByteCount;
                                                 continue;
                                             }
                                         }
@@ -1002,9 +1002,9 @@ namespace Aldaro
 
                                             if (ssz >= fi.Length)
                                             {
-                                                CopiedFileCount += CurrentFileBytes;
+                                                CopiedByteCount += CurrentFileBytes;
                                                 dataForResultTable.TotalFilesCopied += 1;
-                                                dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                                dataForResultTable.ProgressbarValue = CopiedByteCount;
                                                 continue;
                                             }
                                         }
@@ -1016,9 +1016,9 @@ namespace Aldaro
                                             if (_sftp.FileExists(currentFtpDir + "/" + parts1[parts1.Length - 1]) == true &&
                                                     _sftp.GetFileSize(cur_dir + "/" + parts1[parts1.Length - 1]) <= fi.Length)
                                             {
-                                                CopiedFileCount += CurrentFileBytes;
+                                                CopiedByteCount += CurrentFileBytes;
                                                 dataForResultTable.TotalFilesCopied += 1;
-                                                dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                                dataForResultTable.ProgressbarValue = CopiedByteCount;
                                                 continue;
                                             }
                                         }
@@ -1027,9 +1027,9 @@ namespace Aldaro
                                             if (_ftp.FileExists(currentFtpDir + "/" + parts1[parts1.Length - 1]) == true &&
                                                 _ftp.GetFileSize(cur_dir + "/" + parts1[parts1.Length - 1]) <= fi.Length)
                                             {
-                                                CopiedFileCount += CurrentFileBytes;
+                                                CopiedByteCount += CurrentFileBytes;
                                                 dataForResultTable.TotalFilesCopied += 1;
-                                                dataForResultTable.ProgressbarValue = CopiedFileCount;
+                                                dataForResultTable.ProgressbarValue = CopiedByteCount;
                                                 continue;
                                             }
                                         }
@@ -1075,7 +1075,7 @@ namespace Aldaro
                         // Bytes are added after every entry that reaches this point. That includes
                         // a transfer whose failure was caught above as a warning, and a directory
                         // entry, which carries over the size from the previous file.
-                        CopiedFileCount += CurrentFileBytes;
+                        CopiedByteCount += CurrentFileBytes;
                     }
                     catch (Exception exer)
                     {

@@ -30,7 +30,7 @@ namespace Aldaro
         public Byte StartCopyringFilesToFtp_AsBackup_Zip(Server _server, Boolean _isCopyAsZip, 
             Int32 totalSteps, ref Int32 currentStep, DataSet DS_Service_Locale, String currentLocale)
         {
-            this.CopiedFileCount = 0;
+            this.CopiedByteCount = 0;
             this.CurrentFileBytes = 0;
             // The maximum comes from ALL_FILES_LENGTH, capped at Int32.MaxValue (about 2 GB).
             dataForResultTable.ProgressbarMaximum = Convert.ToInt32(Math.Min(dataToRunProcess.ALL_FILES_LENGTH, Int32.MaxValue)); 
@@ -304,8 +304,8 @@ namespace Aldaro
                     }
 
                     // Adds CurrentFileBytes, the value the progress handlers leave behind, to
-                    // CopiedFileCount. The counter was reset to 0 at the start of the call.
-                    this.CopiedFileCount += this.CurrentFileBytes;
+                    // CopiedByteCount. The counter was reset to 0 at the start of the call.
+                    this.CopiedByteCount += this.CurrentFileBytes;
                 }
             }
 
@@ -685,12 +685,12 @@ namespace Aldaro
                                      // Mask entries must look like "*.ext" and everything else
                                      // must match the whole name. "*.log" matches "a.LOG", but
                                      // "a*.log" is treated as a literal name.
-                                     FileInfo fileInfo2 = new FileInfo(_sourceFolder + "\\" + s.FileName);
+                                     FileInfo fileInfo = new FileInfo(_sourceFolder + "\\" + s.FileName);
                                      for (Int32 i2 = 0; i2 < filterList.Length; i2++)
                                      {
                                          if (filterList[i2].Trim().ToLower().StartsWith("*."))
                                          {
-                                             if (fileInfo2.Extension.ToLower() == filterList[i2].Trim().ToLower().Substring(1))
+                                             if (fileInfo.Extension.ToLower() == filterList[i2].Trim().ToLower().Substring(1))
                                              {
                                                  canRun = FileFilterIsInclude;
                                                  break;
@@ -698,7 +698,7 @@ namespace Aldaro
                                          }
                                          else
                                          {
-                                             if (fileInfo2.Name.ToLower() == filterList[i2].Trim().ToLower())
+                                             if (fileInfo.Name.ToLower() == filterList[i2].Trim().ToLower())
                                              {
                                                  canRun = FileFilterIsInclude;
                                                  break;
@@ -873,12 +873,12 @@ namespace Aldaro
                                  if (filterList != null && filterList.Length > 0)
                                  {
                                      canRun = !FileFilterIsInclude;
-                                     FileInfo fileInfo2 = new FileInfo(_sourceFolder + "\\" + s.FileName);
+                                     FileInfo fileInfo = new FileInfo(_sourceFolder + "\\" + s.FileName);
                                      for (Int32 i2 = 0; i2 < filterList.Length; i2++)
                                      {
                                          if (filterList[i2].Trim().ToLower().StartsWith("*."))
                                          {
-                                             if (fileInfo2.Extension.ToLower() == filterList[i2].Trim().ToLower().Substring(1))
+                                             if (fileInfo.Extension.ToLower() == filterList[i2].Trim().ToLower().Substring(1))
                                              {
                                                  canRun = FileFilterIsInclude;
                                                  break;
@@ -886,7 +886,7 @@ namespace Aldaro
                                          }
                                          else
                                          {
-                                             if (fileInfo2.Name.ToLower() == filterList[i2].Trim().ToLower())
+                                             if (fileInfo.Name.ToLower() == filterList[i2].Trim().ToLower())
                                              {
                                                  canRun = FileFilterIsInclude;
                                                  break;

@@ -283,9 +283,9 @@ namespace Aldaro
 
             // The byte total is capped at Int32.MaxValue, about 2 GiB, because the bar is int.
             dataForResultTable.ProgressbarMaximum = Convert.ToInt32(Math.Min(dataToRunProcess.ALL_FILES_LENGTH, Int32.MaxValue));
-            // The bar value is the count from CopiedFileCount plus the bytes of the current file,
+            // The bar value is the count from CopiedByteCount plus the bytes of the current file,
             // measured against a maximum in bytes.
-            dataForResultTable.ProgressbarValue = CopiedFileCount + Convert.ToInt32(Math.Min(e.BytesTransferred, Int32.MaxValue));
+            dataForResultTable.ProgressbarValue = CopiedByteCount + Convert.ToInt32(Math.Min(e.BytesTransferred, Int32.MaxValue));
         }
 
         /// <summary>
@@ -299,7 +299,7 @@ namespace Aldaro
             }
 
             dataForResultTable.ProgressbarMaximum = Convert.ToInt32(Math.Min(dataToRunProcess.ALL_FILES_LENGTH, Int32.MaxValue));
-            dataForResultTable.ProgressbarValue = CopiedFileCount + Convert.ToInt32(Math.Min(e.BytesTransferred, Int32.MaxValue));
+            dataForResultTable.ProgressbarValue = CopiedByteCount + Convert.ToInt32(Math.Min(e.BytesTransferred, Int32.MaxValue));
         }
 
         /// <summary>

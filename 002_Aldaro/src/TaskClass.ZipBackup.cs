@@ -24,7 +24,7 @@ namespace Aldaro
             string DestinationZipFile = "";
             string DestinationZipName = "";
 
-            CopiedFileCount = 0;
+            CopiedByteCount = 0;
             CurrentFileBytes = 0;
             ActiveServer = _server;
 
@@ -312,14 +312,14 @@ namespace Aldaro
                             LogInfo(Id, DS_Service_Locale.Tables[currentLocale].Rows[0]["CRL_Message4"].ToString());
                             for (i = 0; i < ZipFile.Entries.Count; i++)
                             {
-                                ZipEntry _ze = ZipFile[i];
-                                if (_ze != null)
+                                ZipEntry entry = ZipFile[i];
+                                if (entry != null)
                                 {
                                     char[] spliter = { System.Convert.ToChar("/") };
                                     // Entry names are split on "/", the separator DotNetZip
                                     // writes. Every segment, the file name included, is
                                     // compared with the folder patterns below.
-                                    String[] destination_folder_file_array = _ze.FileName.Split(spliter);
+                                    String[] destination_folder_file_array = entry.FileName.Split(spliter);
                                     String[] folderPatternArray = null;
                                     // FolderFilter is a comma-separated list of names, compared
                                     // trimmed and case-insensitively. Entries that the filter
@@ -391,7 +391,7 @@ namespace Aldaro
                                     // covers. IncludeSubFolder 2 allows top-level names only.
                                     // IncludeSubFolder 1 allows up to SubFolderLevel segments. A
                                     // value of 0 means no limit.
-                                    if (_ze.IsDirectory)
+                                    if (entry.IsDirectory)
                                     {
                                         if (IncludeSubFolder > 0)
                                         {
@@ -420,7 +420,7 @@ namespace Aldaro
                                         }
                                     }
 
-                                    if (!_ze.IsDirectory)
+                                    if (!entry.IsDirectory)
                                     {
                                         Boolean _FileFilterSuccess = true;
                                         String[] fileFilterArray = null;
@@ -461,9 +461,9 @@ namespace Aldaro
                                             // Only files that are gone from SourceFolder are
                                             // removed. Directory entries are never removed in this
                                             // loop.
-                                            if (!File.Exists(SourceFolder + "\\" + _ze.FileName))
+                                            if (!File.Exists(SourceFolder + "\\" + entry.FileName))
                                             {
-                                                ZipFile.RemoveEntry(_ze);
+                                                ZipFile.RemoveEntry(entry);
                                                 // Removing an entry shifts the later ones down by
                                                 // one, so the same index is examined again.
                                                 i--;
@@ -493,20 +493,20 @@ namespace Aldaro
                                 List<ZipEntry> folderRemoveList = new List<ZipEntry>();
                                 for (i = 0; i < ZipFile.Entries.Count; i++)
                                 {
-                                    ZipEntry _ze = ZipFile[i];
-                                    if (_ze != null && _ze.IsDirectory)
+                                    ZipEntry entry = ZipFile[i];
+                                    if (entry != null && entry.IsDirectory)
                                     {
                                         Boolean _isEmpty = true;
                                         for (j = 0; j < ZipFile.Entries.Count; j++)
                                         {
-                                            ZipEntry _ze2 = ZipFile[j];
+                                            ZipEntry otherEntry = ZipFile[j];
                                             // A folder counts as empty when no other entry name
                                             // starts with its name. This relies on folder names
                                             // ending in a separator, so "a\" is not treated as the
                                             // parent of "ab\".
-                                            if (_ze.FileName != _ze2.FileName)
+                                            if (entry.FileName != otherEntry.FileName)
                                             {
-                                                if (_ze2.FileName.StartsWith(_ze.FileName))
+                                                if (otherEntry.FileName.StartsWith(entry.FileName))
                                                 {
                                                     _isEmpty = false;
                                                     break;
@@ -515,7 +515,7 @@ namespace Aldaro
                                         }
                                         if (_isEmpty)
                                         {
-                                            folderRemoveList.Add(_ze);
+                                            folderRemoveList.Add(entry);
                                         }
                                     }
                                     if (dataToRunProcess.CancelRunning)

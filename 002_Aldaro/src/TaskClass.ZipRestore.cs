@@ -26,7 +26,7 @@ namespace Aldaro
         {
             // These counters are shared with the progress handlers and are reset here so that
             // totals from an earlier run do not carry over.
-            CopiedFileCount = 0;
+            CopiedByteCount = 0;
             CurrentFileBytes = 0;
             dataForResultTable.TotalFilesToCopy = 0;
             dataToRunProcess.ALL_FILES_LENGTH = 0;
@@ -166,47 +166,47 @@ namespace Aldaro
                                 if (!folderFilterIsInclude)
                                 {
                                     //if folder is on exclude-lictening then need to check all folders for match
-                                    bool continue1 = true;
+                                    bool isAccepted = true;
                                     for (int y = 0; y < lineElements.Length; y++)
                                     {
                                         for (int i = 0; i < lineElementsFolderFilter.Length; i++)
                                         {
                                             if (lineElements[y].ToLower() == lineElementsFolderFilter[i].Trim().ToLower())
                                             {
-                                                continue1 = false;
+                                                isAccepted = false;
                                                 break;
                                             }
                                         }
-                                        if (continue1 == false)
+                                        if (isAccepted == false)
                                         {
                                             break;
                                         }
                                     }
-                                    if (continue1 == false)
+                                    if (isAccepted == false)
                                     {
                                         continue;
                                     }
                                 }
                                 else
                                 {
-                                    bool continue1 = true;
+                                    bool isAccepted = true;
                                     for (int j = 0; j < lineElements.Length; j++)
                                     {
-                                        continue1 = false;
+                                        isAccepted = false;
                                         for (int i = 0; i < lineElementsFolderFilter.Length; i++)
                                         {
                                             if (lineElements[j].ToLower() == lineElementsFolderFilter[i].Trim().ToLower())
                                             {
-                                                continue1 = true;
+                                                isAccepted = true;
                                                 break;
                                             }
                                         }
-                                        if (continue1 == false)
+                                        if (isAccepted == false)
                                         {
                                             break;
                                         }
                                     }
-                                    if (continue1 == false)
+                                    if (isAccepted == false)
                                     {
                                         continue;
                                     }
@@ -295,12 +295,12 @@ namespace Aldaro
                             }
                             else
                             {
-                                bool continue1 = true;
-                                char[] charSeparators12 = new char[] { Convert.ToChar(",") };
+                                bool isAccepted = true;
+                                char[] filterSeparators = new char[] { Convert.ToChar(",") };
                                 string[] lineElementsFileFilter = null;
                                 if (FileFilter.Length > 0)
                                 {
-                                    lineElementsFileFilter = FileFilter.Split(charSeparators12);
+                                    lineElementsFileFilter = FileFilter.Split(filterSeparators);
                                 }
                                 if (lineElementsFileFilter != null && lineElementsFileFilter.Length > 0)
                                 {
@@ -309,14 +309,14 @@ namespace Aldaro
                                     // include mode only matching files pass, and in exclude mode
                                     // only non-matching files pass. An empty FileFilter lets every
                                     // file through.
-                                    continue1 = !FileFilterIsInclude;
+                                    isAccepted = !FileFilterIsInclude;
                                     for (int i = 0; i < lineElementsFileFilter.Length; i++)
                                     {
                                         if (lineElementsFileFilter[i].Trim().ToLower().StartsWith("*."))
                                         {
                                             if (lineElements[lineElements.Length - 1].ToLower().EndsWith(lineElementsFileFilter[i].Trim().ToLower().Substring(1)))
                                             {
-                                                continue1 = FileFilterIsInclude;
+                                                isAccepted = FileFilterIsInclude;
                                                 break;
                                             }
                                         }
@@ -324,13 +324,13 @@ namespace Aldaro
                                         {
                                             if (lineElements[lineElements.Length - 1].ToLower() == lineElementsFileFilter[i].Trim().ToLower())
                                             {
-                                                continue1 = FileFilterIsInclude;
+                                                isAccepted = FileFilterIsInclude;
                                                 break;
                                             }
                                         }
                                     }
                                 }
-                                if (continue1)
+                                if (isAccepted)
                                 {
                                     _StartNames.Add(entry.FileName);
                                     if (lineElements.Length > 1)
@@ -408,7 +408,7 @@ namespace Aldaro
         public byte StartRestoreFilesFromFtp_Zip(Server _server, bool _isCopyAsZip,
             int totalSteps, ref int currentStep, DataSet DS_Service_Locale, string currentLocale)
         {
-            CopiedFileCount = 0;
+            CopiedByteCount = 0;
             CurrentFileBytes = 0;
             dataForResultTable.ProgressbarMaximum = Convert.ToInt32(dataToRunProcess.ALL_FILES_LENGTH);
             ActiveServer = _server;
@@ -618,7 +618,7 @@ namespace Aldaro
                         LogErrorEntry(Id, Ex.Message);
                         dataToRunProcess.IsWarning = true;
                     }
-                    CopiedFileCount += CurrentFileBytes;
+                    CopiedByteCount += CurrentFileBytes;
                 }
             }
             // Only the client that was used is disconnected.
@@ -662,9 +662,9 @@ namespace Aldaro
                     // The value is updated only while the finished byte count is below the
                     // maximum. Conversion overflow is swallowed, so a progress failure never
                     // aborts extraction.
-                    if (dataForResultTable.ProgressbarMaximum > CopiedFileCount)
+                    if (dataForResultTable.ProgressbarMaximum > CopiedByteCount)
                     {
-                        dataForResultTable.ProgressbarValue = CopiedFileCount + Convert.ToInt32(e.BytesTransferred);
+                        dataForResultTable.ProgressbarValue = CopiedByteCount + Convert.ToInt32(e.BytesTransferred);
                         CurrentFileBytes = Convert.ToInt32(e.BytesTransferred);
                     }
                 }
@@ -674,13 +674,13 @@ namespace Aldaro
             }
             if (e.EventType == Ionic.Zip.ZipProgressEventType.Extracting_AfterExtractEntry)
             {
-                // After each file, its bytes move from CurrentFileBytes into CopiedFileCount, so
+                // After each file, its bytes move from CurrentFileBytes into CopiedByteCount, so
                 // the next entry starts counting from zero. Directory entries are not counted as
                 // copied files.
                 if (e.CurrentEntry.IsDirectory == false)
                 {
                     dataForResultTable.TotalFilesCopied = dataForResultTable.TotalFilesCopied + 1;
-                    CopiedFileCount = CopiedFileCount + CurrentFileBytes;
+                    CopiedByteCount = CopiedByteCount + CurrentFileBytes;
                     CurrentFileBytes = 0;
                 }
             }
@@ -699,9 +699,9 @@ namespace Aldaro
             {
                 try
                 {
-                    if (dataForResultTable.ProgressbarMaximum > CopiedFileCount)
+                    if (dataForResultTable.ProgressbarMaximum > CopiedByteCount)
                     {
-                        dataForResultTable.ProgressbarValue = CopiedFileCount + Convert.ToInt32(e.BytesTransferred);
+                        dataForResultTable.ProgressbarValue = CopiedByteCount + Convert.ToInt32(e.BytesTransferred);
                         CurrentFileBytes = Convert.ToInt32(e.BytesTransferred);
                     }
                 }
@@ -714,7 +714,7 @@ namespace Aldaro
                 if (e.CurrentEntry.IsDirectory == false)
                 {
                     dataForResultTable.TotalFilesCopied = dataForResultTable.TotalFilesCopied + 1;
-                    CopiedFileCount = CopiedFileCount + CurrentFileBytes;
+                    CopiedByteCount = CopiedByteCount + CurrentFileBytes;
                     CurrentFileBytes = 0;
                 }
             }

@@ -131,7 +131,7 @@ namespace Aldaro
         #endregion
         #region "CopyFileCallBackFunctionPrivateVariables"
         private int CurrentFileBytes;
-        private int CopiedFileCount;
+        private int CopiedByteCount;
         private bool cancelFlag;
         private string[] SourcePaths;
         private string[] DestinationPaths;
