@@ -1002,7 +1002,6 @@ namespace Aldaro
                                 // harm. Each segment is created in the current directory and then
                                 // entered. For example, "a/b" creates dir+"a", then dir+"a/b".
                                 string[] split = ftpDestination[_countDestination].Split(charSeparators2);
-                                string fullPath = "";
 
                                 foreach (string s in split)
                                 {
@@ -1013,7 +1012,6 @@ namespace Aldaro
 
                                     if (s.Length > 0)
                                     {
-                                        fullPath = fullPath.Trim() + s + "/";
                                         if (isSftp == true)
                                         {
                                             if (_isDir == false)

@@ -341,7 +341,7 @@ namespace Aldaro
                 List<string> destinations = new List<string>();
                 foreach (string file in ofd.FileNames)
                 {
-                    files.Add(LocalName(file));
+                    files.Add(ToBackslashPath(file));
                     destinations.Add("");
                 }
                 RunTransfer(files, new List<string>(), destinations, false, "");
@@ -374,12 +374,12 @@ namespace Aldaro
             DirectoryInfo[] subFolders = di.GetDirectories();
             foreach (FileInfo fi in fileInfos)
             {
-                files.Add(LocalName(fi.FullName));
+                files.Add(ToBackslashPath(fi.FullName));
                 destinations.Add(destination);
             }
             if (fileInfos.Length == 0 && subFolders.Length == 0)
             {
-                files.Add(LocalName(di.FullName) + "\\r234dedfghygdswertfer");
+                files.Add(ToBackslashPath(di.FullName) + "\\r234dedfghygdswertfer");
                 destinations.Add(destination);
             }
             foreach (DirectoryInfo sub in subFolders)
@@ -390,7 +390,7 @@ namespace Aldaro
         /// DownloadUploadProgressForm takes the remote name from the last '\' segment of a local
         /// path.
         /// </summary>
-        private static string LocalName(string path)
+        private static string ToBackslashPath(string path)
         {
             return path.Replace(Path.DirectorySeparatorChar, '\\');
         }

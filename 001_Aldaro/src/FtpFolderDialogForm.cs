@@ -503,7 +503,7 @@ namespace Aldaro {
             {
 
                 string selectedfolder = "";
-                bool exit = true;
+                bool walkUp = true;
                 TreeNode parentnode = null;
                 TreeNode parentnode_prev = null;
                 selectedfolder = e.Node.Text;
@@ -513,12 +513,12 @@ namespace Aldaro {
                 {
                     // Walks up the tree to the root to build the path. For example, node "c" under
                     // "b" under "a" gives "a/b/c", then "/a/b/c" below.
-                    while (exit)
+                    while (walkUp)
                     {
                         parentnode = parentnode_prev.Parent;
                         if (parentnode == treeView1.Nodes[0])
                         {
-                            exit = false;
+                            walkUp = false;
                         }
                         else
                         {
@@ -807,7 +807,7 @@ namespace Aldaro {
 
 		private void btnSelect_Click(object sender, EventArgs e) {
 
-			bool exit = true;
+			bool walkUp = true;
 			TreeNode parentnode = null;
 			TreeNode parentnode_prev = null;
 
@@ -824,12 +824,12 @@ namespace Aldaro {
                     parentnode_prev = treeView1.SelectedNode;
                     selectedfolder = treeView1.SelectedNode.Text;
 
-                    while (exit) {
+                    while (walkUp) {
                         parentnode = parentnode_prev.Parent;
 
                         if (parentnode == treeView1.Nodes[0])
                         {
-                            exit = false;
+                            walkUp = false;
                         }
                         else
                         {
@@ -869,18 +869,18 @@ namespace Aldaro {
         private void btnNewFolder_Click(object sender, EventArgs e) {
             NewFtpFolderForm nf = new NewFtpFolderForm();
             if (nf.ShowDialog() == DialogResult.OK) {
-                bool dialogresult_b = true;
+                bool nameIsFree = true;
                 // The duplicate check is exact and case-sensitive. It covers only the nodes
                 // currently under the selected node, which are whatever the last expansion loaded.
                 foreach (TreeNode node in treeView1.SelectedNode.Nodes) {
                     if (nf.getNewFolderName == node.Text)
                     {
-                        dialogresult_b = false;
+                        nameIsFree = false;
                         break;
                     }
                 }
 
-                if (dialogresult_b == false) {
+                if (nameIsFree == false) {
                     MessageBox.Show(Aldaro.Properties.Resources.ResourceManager.GetString("FtpFolderDialogForm_Message1"),
                         "Aldaro", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                     nf.Dispose();
@@ -888,7 +888,7 @@ namespace Aldaro {
                 }
                 else
                 {
-					bool exit = true;
+					bool walkUp = true;
 					TreeNode parentnode = null;
 					TreeNode parentnode_prev = null;
 
@@ -898,13 +898,13 @@ namespace Aldaro {
 
                         if (treeView1.SelectedNode != treeView1.Nodes[0])
                         {
-                            while (exit)
+                            while (walkUp)
                             {
                                 parentnode = parentnode_prev.Parent;
 
                                 if (parentnode == treeView1.Nodes[0])
                                 {
-                                    exit = false;
+                                    walkUp = false;
                                 }
                                 else
                                 {

@@ -65,10 +65,10 @@ namespace Aldaro
         /// Hold only the most recently embedded bar and its painters; every row gets its own in
         /// Load_ListViewHost1.
         /// </summary>
-        private ProgressODoom.ProgressBarEx TimeAnswerPgoressBar;
-        private ProgressODoom.PlainBackgroundPainter plainBackgroundPainterTimeAnswerPgoressBar;
-        private ProgressODoom.JavaProgressPainter javaProgressPainterTimeAnswerPgoressBar;
-        private ProgressODoom.StyledBorderPainter styledBorderPainterTimeAnswerPgoressBar;
+        private ProgressODoom.ProgressBarEx taskProgressBar;
+        private ProgressODoom.PlainBackgroundPainter plainBackgroundPainterTaskProgressBar;
+        private ProgressODoom.JavaProgressPainter javaProgressPainterTaskProgressBar;
+        private ProgressODoom.StyledBorderPainter styledBorderPainterTaskProgressBar;
 
         private delegate void UpdateResultsDelegate();
 
@@ -257,12 +257,12 @@ namespace Aldaro
 
                 // Each timer polls every 3000 ms. Its handler stops it while working and restarts
                 // it afterwards.
-                timerAlarmTrayNotifications.Interval = (3000);
+                timerAlarmTrayNotifications.Interval = 3000;
                 timerAlarmTrayNotifications.Enabled = true;
                 timerAlarmTrayNotifications.Elapsed += new System.Timers.ElapsedEventHandler(timerAlarmTrayNotifications_Tick);
                 timerAlarmTrayNotifications.Start();
 
-                timerAlarmSoundNotifications.Interval = (3000);
+                timerAlarmSoundNotifications.Interval = 3000;
                 timerAlarmSoundNotifications.Enabled = true;
                 timerAlarmSoundNotifications.Elapsed += new System.Timers.ElapsedEventHandler(timerAlarmSoundNotifications_Tick);
                 timerAlarmSoundNotifications.Start();
@@ -343,7 +343,7 @@ namespace Aldaro
                     // go. A fresh bar is embedded for every new row further down.
                     if (listViewHost1.GetEmbeddedControl(3, i) as ProgressODoom.ProgressBarEx != null)
                     {
-                        listViewHost1.RemoveEmbeddedControl(listViewHost1.GetEmbeddedControl(3, i) as ProgressODoom.ProgressBarEx);
+                        listViewHost1.RemoveEmbeddedControl(listViewHost1.GetEmbeddedControl(3, i));
                     }
 
                 }
@@ -360,7 +360,6 @@ namespace Aldaro
             // Callers accept or reject pending changes before calling. A row still marked Deleted
             // survives Copy and would throw DeletedRowInaccessibleException when its Name is read.
             DataTable DT_Temp_Main = DS_Main.Tables[0].Copy();
-            int r = 0;
             bool flagDarkInterval = false;
             foreach (DataRow row in DT_Temp_Main.Rows)
             {
@@ -403,7 +402,6 @@ namespace Aldaro
                 }
 
                 lst.Add(li);
-                r++;
             }
             listViewHost1.Items.AddRange(lst.ToArray());
 
@@ -413,21 +411,21 @@ namespace Aldaro
             for (int i = 0; i < listViewHost1.Items.Count; i++)
             {
 
-                TimeAnswerPgoressBar = new ProgressODoom.ProgressBarEx();
-                this.plainBackgroundPainterTimeAnswerPgoressBar = new ProgressODoom.PlainBackgroundPainter();
-                this.styledBorderPainterTimeAnswerPgoressBar = new ProgressODoom.StyledBorderPainter();
-                this.styledBorderPainterTimeAnswerPgoressBar.Border3D = System.Windows.Forms.Border3DStyle.Flat;
-                this.javaProgressPainterTimeAnswerPgoressBar = new ProgressODoom.JavaProgressPainter();
-                this.TimeAnswerPgoressBar.BackgroundPainter = this.plainBackgroundPainterTimeAnswerPgoressBar;
-                this.TimeAnswerPgoressBar.BorderPainter = this.styledBorderPainterTimeAnswerPgoressBar;
-                this.TimeAnswerPgoressBar.ProgressPainter = this.javaProgressPainterTimeAnswerPgoressBar;
+                taskProgressBar = new ProgressODoom.ProgressBarEx();
+                this.plainBackgroundPainterTaskProgressBar = new ProgressODoom.PlainBackgroundPainter();
+                this.styledBorderPainterTaskProgressBar = new ProgressODoom.StyledBorderPainter();
+                this.styledBorderPainterTaskProgressBar.Border3D = System.Windows.Forms.Border3DStyle.Flat;
+                this.javaProgressPainterTaskProgressBar = new ProgressODoom.JavaProgressPainter();
+                this.taskProgressBar.BackgroundPainter = this.plainBackgroundPainterTaskProgressBar;
+                this.taskProgressBar.BorderPainter = this.styledBorderPainterTaskProgressBar;
+                this.taskProgressBar.ProgressPainter = this.javaProgressPainterTaskProgressBar;
 
-                this.TimeAnswerPgoressBar.BackColor = Color.Gray;
-                this.TimeAnswerPgoressBar.ForeColor = Color.Navy;
-                this.TimeAnswerPgoressBar.Value = (0);
-                this.plainBackgroundPainterTimeAnswerPgoressBar.Color = Color.White;
-                this.javaProgressPainterTimeAnswerPgoressBar.Color = Color.Gray;
-                listViewHost1.AddEmbeddedControl(this.TimeAnswerPgoressBar, 3, listViewHost1.Items[i].Index);
+                this.taskProgressBar.BackColor = Color.Gray;
+                this.taskProgressBar.ForeColor = Color.Navy;
+                this.taskProgressBar.Value = 0;
+                this.plainBackgroundPainterTaskProgressBar.Color = Color.White;
+                this.javaProgressPainterTaskProgressBar.Color = Color.Gray;
+                listViewHost1.AddEmbeddedControl(this.taskProgressBar, 3, listViewHost1.Items[i].Index);
 
             }
             listViewHost1.EndUpdate();
@@ -1493,12 +1491,10 @@ namespace Aldaro
             System.Data.DataRow rowDS_ServiceSettings = DS_ServiceSettings.Tables[0].Rows.Find("GlobalStatusSoundNotification");
             if (rowDS_ServiceSettings != null)
             { rowDS_ServiceSettings["Value"]= _client.StatusSoundNotification;
-                rowDS_ServiceSettings = null;
             }
 
 
-            System.Data.DataSet DS_Temp = new DataSet();
-            DS_Temp = DS_ServiceSettings.GetChanges();
+            System.Data.DataSet DS_Temp = DS_ServiceSettings.GetChanges();
             try
             {
                 DS_Temp = _client.Save_DS_ServiceSettings(DS_Temp);
@@ -1540,12 +1536,10 @@ namespace Aldaro
             if (rowDS_ServiceSettings != null)
             {
                 rowDS_ServiceSettings["Value"] = _client.StatusTrayNotification;
-                rowDS_ServiceSettings = null;
             }
 
 
-            System.Data.DataSet DS_Temp = new DataSet();
-            DS_Temp = DS_ServiceSettings.GetChanges();
+            System.Data.DataSet DS_Temp = DS_ServiceSettings.GetChanges();
             // A returned set replaces the local settings; null or an exception rolls the row back.
             try
             {
@@ -1583,12 +1577,10 @@ namespace Aldaro
             if (rowDS_ServiceSettings != null)
             {
                 rowDS_ServiceSettings["Value"] = _client.StatusEmailNotification;
-                rowDS_ServiceSettings = null;
             }
 
             
-            System.Data.DataSet DS_Temp = new DataSet();
-            DS_Temp = DS_ServiceSettings.GetChanges();
+            System.Data.DataSet DS_Temp = DS_ServiceSettings.GetChanges();
             try
             {
                 DS_Temp = _client.Save_DS_ServiceSettings(DS_Temp);
@@ -1625,12 +1617,10 @@ namespace Aldaro
             if (rowDS_ServiceSettings != null)
             {
                 rowDS_ServiceSettings["Value"] = _client.StatusSmsNotification;
-                rowDS_ServiceSettings = null;
             }
 
 
-            System.Data.DataSet DS_Temp = new DataSet();
-            DS_Temp = DS_ServiceSettings.GetChanges();
+            System.Data.DataSet DS_Temp = DS_ServiceSettings.GetChanges();
             try
             {
                 DS_Temp = _client.Save_DS_ServiceSettings(DS_Temp);
@@ -1677,10 +1667,10 @@ namespace Aldaro
                 // balloon is followed by a 2 s sleep, so three messages hold the pool thread about
                 // 6 s.
                 timerAlarmTrayNotifications.Stop();
-                List<String> listGautTray = _client.Get_AlarmTray();
-                if (listGautTray.Count > 0 && _client.StatusTrayNotification)
+                List<String> trayAlarms = _client.Get_AlarmTray();
+                if (trayAlarms.Count > 0 && _client.StatusTrayNotification)
                 {
-                    foreach (String item in listGautTray)
+                    foreach (String item in trayAlarms)
                     {
                         trayIcon.ShowBalloonTip(2000, "Aldaro", item, ToolTipIcon.Info);
                         Thread.Sleep(2000);
@@ -1700,10 +1690,10 @@ namespace Aldaro
                 // by a 1 s pause. Each item is passed to SoundPlayer as a file path or URL.
                 timerAlarmSoundNotifications.Stop();
 
-                List<String> listGet = _client.Get_AlarmSound();
-                if (listGet.Count > 0 && _client.StatusSoundNotification)
+                List<String> soundAlarms = _client.Get_AlarmSound();
+                if (soundAlarms.Count > 0 && _client.StatusSoundNotification)
                 {
-                    foreach (String item in listGet)
+                    foreach (String item in soundAlarms)
                     {
                        SoundPlayer simpleSound = new SoundPlayer(item);
                        simpleSound.PlaySync();
@@ -1905,18 +1895,18 @@ namespace Aldaro
                             bool flagFind = false;
 
                             bool flagCont = true;
-                            int interval = 0;
+                            int copyNumber = 0;
 
                             // Picks the lowest n from 1 for which "Name (n)" is not already a task
                             // name. Example: cloning "Daily" while "Daily (1)" exists gives "Daily
                             // (2)". Cloning "Daily (1)" gives "Daily (1) (1)".
                             while (flagCont)
                             {
-                                interval++;
+                                copyNumber++;
                                 flagFind = false;
                                 foreach (DataRow rowCheck in DS_Main.Tables[0].Rows)
                                 {
-                                    if (rowCheck["Name"].ToString() == nameTask + " (" + interval.ToString() + ")")
+                                    if (rowCheck["Name"].ToString() == nameTask + " (" + copyNumber.ToString() + ")")
                                     {
                                         flagFind = true;
                                         break;
@@ -1926,7 +1916,7 @@ namespace Aldaro
                                 if (!flagFind)
                                 {
                                     flagCont = false;
-                                    nameTask = nameTask + " (" + interval.ToString() + ")";
+                                    nameTask = nameTask + " (" + copyNumber.ToString() + ")";
                                 }
                             }
                             if (!flagFind)

@@ -1,5 +1,5 @@
 //------------------------------------------------------------------------------
-// Strongly typed access to Resources.resx (written in the form the resource designer generates).
+// Strongly typed access to Resources.resx.
 //------------------------------------------------------------------------------
 
 namespace Aldaro.Properties {
