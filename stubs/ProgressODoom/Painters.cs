@@ -1,5 +1,5 @@
 // Stand-in for the ProgressODoom painters (an outside library that no registry serves), written
-// from the callers in 001_Aldaro: the background, border and progress painters that MainForm and
+// from the callers in Aldaro: the background, border and progress painters that MainForm and
 // its designer hand to ProgressBarEx, with the members they set.
 using System;
 using System.Drawing;

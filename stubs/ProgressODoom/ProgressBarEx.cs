@@ -1,5 +1,5 @@
 // Stand-in for the ProgressODoom progress-bar control (an outside library that no registry serves),
-// written from the callers in 001_Aldaro (MainForm and its designer): a control that paints its
+// written from the callers in Aldaro (MainForm and its designer): a control that paints its
 // Value between Minimum and Maximum with the painters it is given, and its Text (or the
 // percentage) on top.
 using System;
