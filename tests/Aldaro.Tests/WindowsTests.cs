@@ -527,7 +527,7 @@ namespace Aldaro.Tests
             return boxes;
         }
 
-        private static string LocalName(string path)
+        private static string ToBackslashPath(string path)
         {
             return path.Replace(Path.DirectorySeparatorChar, '\\');
         }
@@ -543,7 +543,7 @@ namespace Aldaro.Tests
                 Assert.Single(boxes);
 
                 // The local file was deleted after it was chosen.
-                boxes = Transfer(new List<string> { LocalName(Path.Combine(local, "deleted.txt")) }, new List<string>(), new List<string> { "" }, false, "");
+                boxes = Transfer(new List<string> { ToBackslashPath(Path.Combine(local, "deleted.txt")) }, new List<string>(), new List<string> { "" }, false, "");
                 Assert.Single(boxes);
                 Assert.Contains("deleted.txt", boxes[0]);
             }
@@ -606,7 +606,7 @@ namespace Aldaro.Tests
                 File.WriteAllText(Path.Combine(local, "x.txt"), "x");
                 // As ExplorerFtpForm sends a folder: the empty folder as its marker entry.
                 List<string> boxes = Transfer(
-                    new List<string> { LocalName(Path.Combine(local, "empty")) + "\\r234dedfghygdswertfer", LocalName(Path.Combine(local, "x.txt")) },
+                    new List<string> { ToBackslashPath(Path.Combine(local, "empty")) + "\\r234dedfghygdswertfer", ToBackslashPath(Path.Combine(local, "x.txt")) },
                     new List<string>(), new List<string> { "up/empty", "up" }, false, "");
                 Assert.Empty(boxes);
                 Assert.Equal("x", File.ReadAllText(Path.Combine(ftp.Root, "up", "x.txt")));
